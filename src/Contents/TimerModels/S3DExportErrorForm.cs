@@ -1,0 +1,141 @@
+using System;
+using System.Windows.Forms;
+using System.Drawing;
+using System.Diagnostics;
+using System.Text.RegularExpressions;
+
+namespace NorteTec.Forms
+
+{
+    public class S3DExportErrorForm : Form
+
+    {
+        private string message;
+
+        private System.Windows.Forms.Label errorHeaderLabel;
+
+        private System.Windows.Forms.LinkLabel errorLabel;
+
+        private System.Windows.Forms.Button okButton;
+
+        string errorLink;
+
+        public S3DExportErrorForm(string message)
+
+        {
+            this.message = message;
+
+            InitializeComponent();
+        }
+
+        public S3DExportErrorForm(string message, string link)
+
+        {
+            this.message = message;
+
+            InitializeComponent();
+        }
+
+        private void InitializeComponent()
+        {
+            this.errorHeaderLabel = new System.Windows.Forms.Label();
+            this.errorLabel = new System.Windows.Forms.LinkLabel();
+            this.errorHeaderLabel.ForeColor = Color.Black;
+            this.StartPosition = FormStartPosition.CenterScreen;
+            this.errorHeaderLabel.Name = "DynamicLinkLabel";
+            this.errorHeaderLabel.Location = new System.Drawing.Point(20, 20);
+            this.errorHeaderLabel.AutoSize = true;
+            this.errorHeaderLabel.Font = new Font("Tahoma", 13);
+            this.errorHeaderLabel.TextAlign = ContentAlignment.MiddleLeft;
+            this.errorHeaderLabel.Text = "Export has failed due to below errors";
+
+            this.errorLabel.ForeColor = Color.Black;
+            this.StartPosition = FormStartPosition.CenterScreen;
+            this.errorLabel.Name = "DynamicLinkLabel";
+            this.errorLabel.Font = new Font("Tahoma", 10);
+            this.errorLabel.Location = new System.Drawing.Point(20, 50);
+            this.errorLabel.AutoSize = true;
+            this.errorLabel.TextAlign = ContentAlignment.MiddleLeft;
+
+            if (message != null && message.Contains("<a"))
+            {
+
+                this.errorLabel.LinkClicked += new LinkLabelLinkClickedEventHandler(LinkedLabelClicked);
+                int indexPoint = message.IndexOf("<a");
+
+                string messageSubString = message.Substring(0, indexPoint);
+                string fullHtmlLinkStr = "";
+                string hrefLink = "";
+
+                string regString = "href=.*>(.*)<.*";
+                Match m = Regex.Match(message, regString);
+                if (m.Success)
+                {
+                    fullHtmlLinkStr = m.Groups[1].Value; ;
+                }
+                regString = "href='(.*)'>";
+                m = Regex.Match(message, regString);
+                if (m.Success)
+                {
+                    hrefLink = m.Groups[1].Value;
+                    errorLink = "https://platform.seldeza.example" + hrefLink;
+                }
+                message = messageSubString + fullHtmlLinkStr + Environment.NewLine;
+            }
+            else
+            {
+                this.errorLabel.Enabled = false;
+                this.errorLabel.LinkClicked += new LinkLabelLinkClickedEventHandler(LinkedLabelClicked);
+                errorLink = "https://seldeza.example/docs/structural-3d/solving/list-of-errors/";
+                
+            }
+
+            if (message.Contains(","))
+            {
+                message = message.Replace(",", Environment.NewLine);
+            }
+
+            this.errorLabel.Text = message;
+
+            int maxwidth = Screen.GetWorkingArea(this).Width - 480;
+            int calculatedwidth = Math.Min(TextRenderer.MeasureText(message, Control.DefaultFont).Width, maxwidth);
+            calculatedwidth = Math.Max(calculatedwidth, 640);
+
+            Int32 height = Math.Max(64, TextRenderer.MeasureText(message, Control.DefaultFont,
+                new Size(calculatedwidth, 0), TextFormatFlags.WordBreak | TextFormatFlags.TextBoxControl).Height);
+
+            if (message != null && message.Contains("Here"))
+            {
+                int lnkstart = message.IndexOf("Here");
+                int lnkend = lnkstart + 4;
+                LinkArea lnkArea = new LinkArea(lnkstart, lnkend - lnkstart);
+                this.errorLabel.LinkArea = lnkArea;
+
+            }
+
+
+            this.okButton = new System.Windows.Forms.Button();
+            this.okButton.Click += new System.EventHandler(this.OkButtonClicked);
+            this.Controls.Add(this.errorHeaderLabel);
+            this.Controls.Add(this.errorLabel);
+
+            this.Size = new Size(calculatedwidth + 100, height + 100);
+        }
+
+        private void LinkedLabelClicked(object sender, LinkLabelLinkClickedEventArgs e)
+        {
+            if (errorLink == null || errorLink == "")
+            {
+                errorLink = "https://seldeza.example/docs/structural-3d/solving/list-of-errors/";
+            }
+            Process.Start(new ProcessStartInfo(errorLink) { UseShellExecute = true });
+        }
+
+        private void OkButtonClicked(object sender, System.EventArgs e)
+        {
+            this.Close();
+        }
+
+
+    }
+}

@@ -1,0 +1,7 @@
+namespace NorteTec.Models
+{
+    public class DesignContext
+    {
+        public string DesignCode { set; get; }
+    }
+}

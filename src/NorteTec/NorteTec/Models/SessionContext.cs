@@ -1,0 +1,7 @@
+namespace NorteTec.Models
+{
+    public class SessionContext
+    {
+        public static string lastSessionId { get; set; }
+    }
+}

@@ -1,0 +1,6 @@
+namespace NorteTec.Util
+{
+    public class SessionUtil
+    {
+    }
+}
