@@ -1,4 +1,3 @@
-using NorteTec.CSiSAP.Models;
 using System.Collections.Generic;
 using Autodesk.Revit.DB;
 

@@ -1,0 +1,25 @@
+using System.Reflection;
+using Autodesk.Revit.UI;
+
+namespace ElleTro
+{
+    public class RevitApp : IExternalApplication
+    {
+        public const string REVIT_FILE_TEMPLATE = @"C:\ProgramData\Autodesk\RVT 2024\Templates\English\Structural Analysis-DefaultMetric.rte";
+        public const string FAMILY_BEAM_TEMPLATE = @"C:\ProgramData\Autodesk\RVT 2024\Family Templates\English\Metric Structural Framing - Beams and Braces.rft";
+        public const string FAMILY_METRIC_COLUMN_TEMPLATE = @"C:\ProgramData\Autodesk\RVT 2024\Family Templates\English\Metric Structural Column.rft";
+        public const string FAMILY_IMPERIAL_COLUMN_TEMPLATE = @"C:\ProgramData\Autodesk\RVT 2024\Family Templates\English_I\Structural Column.rft";
+
+        public Result OnStartup(UIControlledApplication application)
+        {
+            RibbonPanel panel = application.CreateRibbonPanel("SeldeZa");
+            string assemblyPath = Assembly.GetExecutingAssembly().Location;
+            return Result.Succeeded;
+        }
+
+        public Result OnShutdown(UIControlledApplication application)
+        {
+            return Result.Succeeded;
+        }
+    }
+}

@@ -1,0 +1,27 @@
+namespace NorteTec.Util
+{
+    public enum UnitsEnum
+    {
+        METERS,
+        MILLIMETERS,
+        SQUAREMILLIMETERS,
+        MILLIMETERSTOTHEFOURTHPOWER,
+        INCHES,
+        SQUAREINCHES,
+        INCHESTOTHEFOURTHPOWER,
+        KILONEWTONSPERCUBICMETER,
+        NEWTONSPERSQUAREMILLIMETER,
+        POUNDSFORCEPERCUBICFOOT,
+        KIPSPERSQUAREINCH,
+        RADIANS,
+        KIPFEET,
+        KILONEWTONMETERS,
+        MEGAPASCALS,
+        KIPSPERSQUAREFOOT,
+        KILONEWTONSPERMETER,
+        KILONEWTONS,
+        FEET,
+        KIPS,
+        KIPPERFEET
+    }
+}
