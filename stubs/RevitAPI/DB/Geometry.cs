@@ -179,7 +179,7 @@ namespace Autodesk.Revit.DB
             => Enumerable.Range(0, 17).Select(i => Evaluate(i / 16.0, true)).ToList();
     }
 
-    public class Plane : GeometryObject
+    public partial class Plane : GeometryObject
     {
         public XYZ Origin { get; private set; }
         public XYZ Normal { get; private set; }
