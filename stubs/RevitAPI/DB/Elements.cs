@@ -1,4 +1,6 @@
 // Stand-in for Autodesk Revit's API (a CAD host, not rebuilt): the element classes of the in-memory model.
+using System.Collections.Generic;
+
 namespace Autodesk.Revit.DB
 {
     public class Reference
@@ -10,6 +12,9 @@ namespace Autodesk.Revit.DB
     public partial class Family : Element { }
     public partial class FamilySymbol : ElementType
     {
+        /// <summary>The family's geometry in its own coordinates, set when the family is loaded.</summary>
+        internal List<GeometryObject> symbolGeometry = new List<GeometryObject>();
+
         public Family Family { get; internal set; }
         public string FamilyName => Family?.Name;
     }
@@ -17,6 +22,8 @@ namespace Autodesk.Revit.DB
     public partial class FamilyInstance : Element
     {
         public FamilySymbol Symbol { get; set; }
+        /// <summary>Where the family's geometry is placed in the model, set when the instance is created.</summary>
+        internal Transform placement = Transform.Identity;
         public override ElementId GetTypeId() => Symbol?.Id ?? ElementId.InvalidElementId;
     }
     public partial class Level : Element { }
