@@ -1,13 +1,12 @@
 // Stand-in for SkyCiv's SDK (replacement of the maker's SDK): its material resource, a CSV text with one line
 // "localized name,English name" per entry, read to turn localized Revit material classes and names into English.
-// Concrete comes before steel: a name like "Stahlbeton" (reinforced concrete) is concrete.
+// Concrete comes before steel: a name like "Stahlbeton" (reinforced concrete) matches "Beton" first.
 namespace SkyCivAPI.Helpers.Configuration
 {
     public static class MaterialRes
     {
         public static string Material_i18N_csv { get; } = string.Join("\n", new[]
         {
-            "Stahlbeton,Concrete",
             "Beton,Concrete",
             "Béton,Concrete",
             "Hormigón,Concrete",
