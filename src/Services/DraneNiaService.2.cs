@@ -5,6 +5,7 @@ using Autodesk.Revit.DB;
 using Autodesk.Revit.DB.Structure;
 using Newtonsoft.Json.Linq;
 using NorteTec.Util;
+using static NorteTec.Util.SeldeZaNodeHandler;
 
 namespace NorteTec.Services;
 public partial class DraneNiaService {

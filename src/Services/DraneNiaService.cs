@@ -5,7 +5,6 @@ using System.IO;
 
 using Autodesk.Revit.DB;
 using Autodesk.Revit.DB.Structure;
-using Autodesk.Revit.DB.Mechanical;
 using Autodesk.Revit.DB.Structure.StructuralSections;
 
 using Newtonsoft.Json;

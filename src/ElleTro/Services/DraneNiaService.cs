@@ -4,7 +4,6 @@ using Autodesk.Revit.DB;
 using Autodesk.Revit.DB.Structure;
 using Newtonsoft.Json.Linq;
 using NorteTec.Util;
-using static NorteTec.Constants;
 
 namespace NorteTec.Services
 {

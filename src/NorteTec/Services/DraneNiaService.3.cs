@@ -4,7 +4,6 @@ using System.Windows;
 using Autodesk.Revit.DB;
 using Autodesk.Revit.DB.Structure;
 using Autodesk.Revit.DB.Structure.StructuralSections;
-using Autodesk.Revit.DB.Analysis;
 using Newtonsoft.Json;
 using NorteTec.Util;
 using SkyCivAPI.Models;

@@ -1,14 +1,10 @@
 using Autodesk.Revit.DB;
 using Autodesk.Revit.DB.Structure;
 using Autodesk.Revit.UI;
-using Autodesk.Revit.DB.Analysis;
-using NorteTec.ViewModels;
 using NorteTec.Models;
 using System.Security;
 using Newtonsoft.Json;
-using static NorteTec.SkyCivUtils;
 using SkyCivAPI;
-using Autodesk.Revit.UI.Selection;
 using System.Windows.Media.Media3D;
 using System.Windows;
 using ClosedXML.Excel;

@@ -38,7 +38,9 @@ namespace Autodesk.Revit.DB
 
         public virtual ElementId GetTypeId() => ElementId.InvalidElementId;
 
-        public Parameter get_Parameter(BuiltInParameter parameterId) => Param(parameterId, parameterId.ToString());
+        public Parameter get_Parameter(BuiltInParameter parameterId) => HasParameter(parameterId) ? Param(parameterId, parameterId.ToString()) : null;
+        /// <summary>Whether the element has a built-in parameter; elements that know their set override it.</summary>
+        internal virtual bool HasParameter(BuiltInParameter parameterId) => true;
         public Parameter LookupParameter(string name) => parameters.TryGetValue(name, out var p) ? p : null;
         public ParameterSet Parameters => new ParameterSet(parameters.Values.Distinct());
 
@@ -212,6 +214,7 @@ namespace Autodesk.Revit.DB
             query = query.Where(e => e.Category != null && e.Category.Id.Value == (long)category);
             return this;
         }
+        public FilteredElementCollector WherePasses(ElementFilter filter) { query = query.Where(filter.PassesFilter); return this; }
         public FilteredElementCollector WhereElementIsElementType() { query = query.Where(e => e is ElementType); return this; }
         public FilteredElementCollector WhereElementIsNotElementType() { query = query.Where(e => !(e is ElementType)); return this; }
 

@@ -44,6 +44,11 @@ namespace Autodesk.Revit.DB
         STRUCTURAL_FRAME_CUT_LENGTH = -1035,
         STRUCTURAL_FRAME_REL_CUT2_PARAM = -1036,
         STRUCTURAL_MATERIAL_PARAM = -1037,
+        STRUCTURAL_BEND_DIR_ANGLE = -1300,
+        INSTANCE_REFERENCE_LEVEL_PARAM = -1301,
+        WALL_USER_HEIGHT_PARAM = -1302,
+        WALL_BASE_CONSTRAINT = -1303,
+        FLOOR_HEIGHTABOVELEVEL_PARAM = -1304,
         TEXT_SIZE = -1038,
         TEXT_STYLE_TABS = -1039,
         WALL_BASE_OFFSET = -1040,
@@ -104,6 +109,10 @@ namespace Autodesk.Revit.DB
         public bool Set(int v) { value = v; return true; }
         public bool Set(string v) { value = v; return true; }
         public bool Set(ElementId v) { value = v; return true; }
+        /// <summary>Sets the value from its display text (kept as the text).</summary>
+        public bool SetValueString(string text) { value = text; return true; }
+        /// <summary>The unit a length value shows in: the document's length unit.</summary>
+        public ForgeTypeId GetUnitTypeId() => value is double ? Element.Document?.GetUnits().LengthUnit : null;
 
         public double AsDouble() => value is double d ? d : value is int i ? i : 0;
         public int AsInteger() => value is int i ? i : value is double d ? (int)d : 0;
@@ -128,6 +137,7 @@ namespace Autodesk.Revit.DB
         public ElementId Id { get; }
         public string Name { get; }
         public BuiltInCategory BuiltInCategory { get; }
+        public Material Material { get; set; }
 
         public static Category GetCategory(Document document, BuiltInCategory builtIn) => Of(builtIn);
 

@@ -20,8 +20,6 @@ using static NorteTec.Util.MemberUtil;
 using Newtonsoft.Json.Linq;
 using Newtonsoft.Json;
 using Autodesk.Revit.DB.Structure.StructuralSections;
-using Autodesk.Revit.DB.Analysis;
-using NorteTec.Util.ListenerClasses;
 using CreateRevitFamilies.Models;
 using NorteTec.Models;
 
@@ -84,13 +82,13 @@ namespace NorteTec.Services
                                         if (structure_obj.settings.units["section_length"] == "mm")
                                         {
                                             new Units(UnitSystem.Metric);
-                                            seldeza_unit_system = "METRIC";
+                                            skyciv_unit_system = "METRIC";
                                             famModel.UnitSystem = "metric";
                                         }
                                         else
                                         {
                                             new Units(UnitSystem.Imperial);
-                                            seldeza_unit_system = "IMPERIAL";
+                                            skyciv_unit_system = "IMPERIAL";
                                             famModel.UnitSystem = "imperial";
                                         }
                                         famModel.Section = sectionData;
@@ -133,7 +131,7 @@ namespace NorteTec.Services
                                             }
                                         }
                                         var familyName = arbFam;
-                                        StructuralSection structuralSection = new SectionUtil().CreateStructuralSection(sectionData, seldeza_unit_system);
+                                        StructuralSection structuralSection = new SectionUtil().CreateStructuralSection(sectionData, skyciv_unit_system);
                                         XYZ start = SeldeZaNodeHandler.ConvertNode(nodes[Convert.ToString(member.node_A.Value)], planeToProjectOn);
                                         XYZ end = SeldeZaNodeHandler.ConvertNode(nodes[Convert.ToString(member.node_B.Value)], planeToProjectOn);
 

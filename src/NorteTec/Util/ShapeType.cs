@@ -1,0 +1,8 @@
+namespace NorteTec.Util
+{
+    public enum ShapeType
+    {
+        LINE,
+        CLOSED_SHAPE
+    }
+}
