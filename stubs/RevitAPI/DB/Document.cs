@@ -199,6 +199,12 @@ namespace Autodesk.Revit.DB
         }
     }
 
+    /// <summary>A rule that elements pass or not, for <c>FilteredElementCollector.WherePasses</c>.</summary>
+    public abstract class ElementFilter
+    {
+        internal abstract bool Passes(Element element);
+    }
+
     public class FilteredElementCollector : IEnumerable<Element>
     {
         IEnumerable<Element> query;
@@ -212,6 +218,7 @@ namespace Autodesk.Revit.DB
             query = query.Where(e => e.Category != null && e.Category.Id.Value == (long)category);
             return this;
         }
+        public FilteredElementCollector WherePasses(ElementFilter filter) { query = query.Where(filter.Passes); return this; }
         public FilteredElementCollector WhereElementIsElementType() { query = query.Where(e => e is ElementType); return this; }
         public FilteredElementCollector WhereElementIsNotElementType() { query = query.Where(e => !(e is ElementType)); return this; }
 
