@@ -69,7 +69,7 @@ namespace Autodesk.Revit.DB
             family = null;
             var source = Application?.Saved(filename);
             if (source == null || !source.IsFamilyDocument) return false;
-            var name = Path.GetFileNameWithoutExtension(Path.GetFullPath(filename));
+            var name = Path.GetFileNameWithoutExtension(filename.Replace('\\', '/'));
             if (AllElements.OfType<Family>().Any(f => f.Name == name)) return false;
 
             family = AddElement(new Family { Name = name, FamilyCategory = source.OwnerFamily.FamilyCategory });
@@ -211,4 +211,10 @@ namespace Autodesk.Revit.DB
     {
         public static readonly ForgeTypeId Length = new ForgeTypeId("autodesk.spec.aec:length");
     }
+}
+
+namespace Autodesk.Revit.DB.Structure
+{
+    /// <summary>What a structural family or instance is used as.</summary>
+    public enum StructuralType { NonStructural, Beam, Brace, Column, Footing, UnknownFraming }
 }
