@@ -1,7 +1,6 @@
 using Autodesk.Revit.DB;
 using Autodesk.Revit.DB.Structure;
 using CreateRevitFamilies.Models;
-using CreateRevitFamilies.Utilities;
 using System;
 using System.Collections.Generic;
 using System.Linq;

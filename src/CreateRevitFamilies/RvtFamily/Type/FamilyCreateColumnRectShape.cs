@@ -64,7 +64,7 @@ namespace CreateRevitFamilies.RvtFamily.Type
             //
             string saveFileName = FamilyName;
 
-            string saveFilePath = Directory.GetCurrentDirectory() + "\\exportedFamilies\\" + saveFileName + ".rfa";
+            string saveFilePath = Path.GetDirectoryName(_rvtDoc.PathName) + "\\" + saveFileName + ".rfa";
 
 
             // open an Active transaction

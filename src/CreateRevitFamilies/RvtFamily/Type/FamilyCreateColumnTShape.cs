@@ -1,18 +1,12 @@
 using Autodesk.Revit.DB;
-using Autodesk.Revit.DB.ExtensibleStorage;
-using CoordinateSystem;
 using CreateRevitFamilies.Models;
-using CreateRevitFamilies.Services;
-using CreateRevitFamilies.UI.ViewModels;
-using Ok_RvtPlugin.Services;
-using Plugin_CivSupFormFamilies;
 using System;
 using System.Collections.Generic;
 using System.Linq;
 
 namespace CreateRevitFamilies.RvtFamily.Type
 {
-    public class FamilyCreateColumnTShape : FamilyCreateColumnBaseShape, CreateRevitFamilies.RvtFamily.FamilyCreateParamsSchema.RC_C_ShapeInterface.IFamilyCreateColumnShape
+    public class FamilyCreateColumnTShape : FamilyCreateColumnBaseShape, IFamilyCreateColumnShape
     {
         Autodesk.Revit.ApplicationServices.Application _rvtApp;
         Autodesk.Revit.DB.Document _rvtDoc;

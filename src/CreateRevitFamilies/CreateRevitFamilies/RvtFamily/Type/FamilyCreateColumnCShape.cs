@@ -8,7 +8,6 @@ using Autodesk.Revit.Attributes;
 using Autodesk.Revit.UI;
 using Autodesk.Revit.UI.Selection;
 using Autodesk.Revit.ApplicationServices;
-using Image = Autodesk.Revit.DB.Image;
 using System.IO;
 using System.Windows;
 using ClosedXML.Excel;

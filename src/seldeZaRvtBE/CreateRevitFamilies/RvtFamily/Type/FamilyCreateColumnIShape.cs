@@ -65,7 +65,7 @@ namespace CreateRevitFamilies.RvtFamily.Type
                 transaction.Commit();
                 string path;
                 string filename = FamilyName;
-                path = Directory.GetCurrentDirectory() + "\\exportedFamilies\\" + filename + ".rfa";
+                path = Path.GetDirectoryName(_rvtDoc.PathName) + "\\" + filename + ".rfa";
                 Console.WriteLine("FamilyCreateColumnIShape:Done with Processing, now saving. " + path);
                 SaveAsOptions opts = new SaveAsOptions();
                 opts.OverwriteExistingFile = true;
