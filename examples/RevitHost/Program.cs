@@ -72,7 +72,7 @@ namespace RevitHost
             var command = (IExternalCommand)Assembly.LoadFrom(button.AssemblyName).CreateInstance(button.ClassName);
             var data = new ExternalCommandData { Application = uiApplication, JournalData = journal };
             string message = "";
-            var result = command.Execute(data, ref message, new ElementSet());
+            var result = command.Execute(data, ref message, new Autodesk.Revit.DB.ElementSet());
             Console.WriteLine($"{name}: {result}{(string.IsNullOrEmpty(message) ? "" : ": " + message)}");
             return result == Result.Succeeded;
         }

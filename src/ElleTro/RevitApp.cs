@@ -14,6 +14,7 @@ namespace ElleTro
         {
             RibbonPanel panel = application.CreateRibbonPanel("SeldeZa");
             string assemblyPath = Assembly.GetExecutingAssembly().Location;
+            panel.AddItem(new PushButtonData("ConvertIFC", "Convert IFC", assemblyPath, "ElleTro.RevitCommandConvertIFC"));
             return Result.Succeeded;
         }
 

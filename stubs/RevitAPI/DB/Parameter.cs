@@ -119,7 +119,7 @@ namespace Autodesk.Revit.DB
         public int Size => Count;
     }
 
-    public class Category
+    public partial class Category
     {
         static readonly Dictionary<BuiltInCategory, Category> categories = new Dictionary<BuiltInCategory, Category>();
 

@@ -20,8 +20,6 @@ namespace Autodesk.Revit.UI
         Result Execute(ExternalCommandData commandData, ref string message, ElementSet elements);
     }
 
-    public class ElementSet : List<Element> { }
-
     public class ExternalCommandData
     {
         public UIApplication Application { get; set; }
