@@ -19,11 +19,11 @@ namespace ElleTro
         public Result Execute(ExternalCommandData commandData, ref string message, ElementSet elements)
         {
             UIApplication uiApp = commandData.Application;
-            UIDocument uiDoc = uiApp.ActiveUIDocument;
-            Document doc = uiDoc.Document;
             BaseUtil.ChangeStateAllItmes(uiApp, false);
             try
             {
+                UIDocument uiDoc = uiApp.ActiveUIDocument;
+                Document doc = uiDoc.Document;
                 IList<Reference> pickedRefs = uiDoc.Selection.PickObjects(ObjectType.Element, new IFCSelectionFilter(), "Select the IFC elements to convert");
                 ElementSet elementsSelected = new ElementSet();
                 foreach (Reference pickedRef in pickedRefs)
