@@ -100,7 +100,16 @@ namespace Autodesk.Revit.DB
         public Category FamilyCategory { get; set; }
         public ISet<ElementId> GetFamilySymbolIds() => new HashSet<ElementId>(symbolIds.Where(id => Document.GetElement(id) != null));
 
-        internal override string Describe() => FamilyCategory == null ? null : "category " + FamilyCategory.Name;
+        internal override string Describe()
+        {
+            var parts = new List<string>();
+            if (FamilyCategory != null) parts.Add("category " + FamilyCategory.Name);
+            var manager = Document.FamilyManager;
+            if (manager != null)
+                parts.AddRange(manager.Parameters.Where(p => manager.CurrentType.values.ContainsKey(p.Definition.Name))
+                    .Select(p => p.Definition.Name + " = " + manager.CurrentType.values[p.Definition.Name].ToString("0.######", System.Globalization.CultureInfo.InvariantCulture)));
+            return parts.Count == 0 ? null : string.Join(", ", parts);
+        }
     }
 
     public partial class Category

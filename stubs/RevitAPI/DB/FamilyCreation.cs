@@ -160,7 +160,8 @@ namespace Autodesk.Revit.DB
 
         internal override string Describe()
         {
-            var refs = string.Join(" and ", references.Select(r => Document.GetElement(r.ElementId)?.Name ?? r.ElementId.ToString()));
+            string Of(Reference r) { var e = Document.GetElement(r.ElementId); return string.IsNullOrEmpty(e?.Name) ? $"{e?.GetType().Name} {r.ElementId}" : e.Name; }
+            var refs = string.Join(" and ", references.Select(Of));
             if (isAlignment) return "aligns " + refs;
             var value = Value;
             return $"{refs}{(value == null ? "" : " = " + value.Value.ToString("0.######", CultureInfo.InvariantCulture))}{(FamilyLabel == null ? "" : ", label " + FamilyLabel.Definition.Name)}";

@@ -32,6 +32,7 @@ namespace CreateRevitFamilies.RvtFamily.Type
             _rvtApp = familyCreationModel.RevitApp;
             _rvtDoc = familyCreationModel.RevitDoc;
             _fDoc = familyCreationModel.FamilyDoc;
+            FamilyDoc = _fDoc;
             dynamic section = familyCreationModel.Section;
             var standardType = familyCreationModel.StructuralType.ToString();
 

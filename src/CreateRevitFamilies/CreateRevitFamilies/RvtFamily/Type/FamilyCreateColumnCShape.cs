@@ -65,7 +65,7 @@ namespace CreateRevitFamilies.RvtFamily.Type
             AddReferencePlanes(section);
             Extrusion extrusion = CreateSolid(section);
             AddAlignments(extrusion);
-            ConvertValue(section);
+            AddParameters(section);
             //// Add dimentions
             AddDimensions();
             transaction.Commit();
