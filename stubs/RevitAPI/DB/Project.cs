@@ -234,17 +234,12 @@ namespace Autodesk.Revit.DB
         public Location Location { get; internal set; }
     }
 
-    public abstract partial class ElementFilter
-    {
-        public abstract bool PassesFilter(Element element);
-    }
-
     public partial class ElementCategoryFilter : ElementFilter
     {
         readonly ElementId categoryId;
         public ElementCategoryFilter(BuiltInCategory category) { categoryId = new ElementId(category); }
         public ElementCategoryFilter(ElementId categoryId) { this.categoryId = categoryId; }
-        public override bool PassesFilter(Element element) => element.Category != null && element.Category.Id == categoryId;
+        internal override bool Passes(Element element) => element.Category != null && element.Category.Id == categoryId;
     }
 
     /// <summary>A part of a transaction: a roll-back drops what was added since its start.</summary>
