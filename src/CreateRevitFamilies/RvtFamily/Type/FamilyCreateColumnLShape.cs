@@ -1,7 +1,6 @@
 using Autodesk.Revit.DB;
 using Autodesk.Revit.DB.Structure;
 using CreateRevitFamilies.Models;
-using CreateRevitFamilies.Utilities;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -33,6 +32,7 @@ namespace CreateRevitFamilies.RvtFamily.Type
             _rvtApp = familyCreationModel.RevitApp;
             _rvtDoc = familyCreationModel.RevitDoc;
             _fDoc = familyCreationModel.FamilyDoc;
+            FamilyDoc = _fDoc;
             dynamic section = familyCreationModel.Section;
             var standardType = familyCreationModel.StructuralType.ToString();
 
