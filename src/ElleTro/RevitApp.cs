@@ -15,6 +15,7 @@ namespace ElleTro
             RibbonPanel panel = application.CreateRibbonPanel("SeldeZa");
             string assemblyPath = Assembly.GetExecutingAssembly().Location;
             panel.AddItem(new PushButtonData("ConvertIFC", "Convert IFC", assemblyPath, "ElleTro.RevitCommandConvertIFC"));
+            panel.AddItem(new PushButtonData("RevitCommandExport", "Export to S3D", assemblyPath, "ElleTro.RevitCommandExport"));
             return Result.Succeeded;
         }
 

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Text;
 using Autodesk.Revit.DB;
-using SeldeZaAPI.Models;
+using SkyCivAPI.Models;
 using NorteTec.Models;
 using NorteTec.Util;
 using ElleTro;
@@ -508,7 +508,7 @@ namespace NorteTec.Extensions
             return wallPlanarFaces;
         }
 
-        public static bool IsPlatePointsInSamePlane(string plateNodesStr, List<SeldeZaAPI.Models.Node> nodes)
+        public static bool IsPlatePointsInSamePlane(this string plateNodesStr, List<SkyCivAPI.Models.Node> nodes)
         {
             return PlateUtil.IsPlatePointsInSamePlane(plateNodesStr, nodes);
         }

@@ -1,6 +1,6 @@
 using Autodesk.Revit.DB;
 using Autodesk.Revit.DB.Structure.StructuralSections;
-using SeldeZaAPI.Models;
+using SkyCivAPI.Models;
 using ElleTro;
 using System;
 using System.Collections.Generic;
@@ -14,7 +14,7 @@ namespace NorteTec.Util
     public partial class SectionUtil
     {
         //Gets the section properties
-        public static SectionProperties GetSectionProperties(Element element, FamilyInstance familyInstance, Document doc, SeldeZaAPI.Models.Material material, Dictionary<string, double> dimensions)
+        public static SectionProperties GetSectionProperties(Element element, FamilyInstance familyInstance, Document doc, SkyCivAPI.Models.Material material, Dictionary<string, double> dimensions)
         {
             StructuralSection ss = familyInstance.Symbol.GetStructuralSection();
 
@@ -231,7 +231,7 @@ namespace NorteTec.Util
 
             if (RevitCommandExport.unit_system == "METRIC")
             {
-                factor = BaseUtil.GetConversionUnit("Milimeters", "from");
+                factor = BaseUtil.GetConversionUnit("Millimeters", "from");
                 BaseUtil.GetConversionUnit("SquareMillimeters", "from");
                 BaseUtil.GetConversionUnit("MillimetersToTheFourthPower", "from");
             }

@@ -323,7 +323,7 @@ namespace ElleTro.Extensions
                     plate.MaterialId = matchMat.Index;
                 }
 
-                double thickness = wall.WallType.Width * scale;
+                double thickness = wall.WallType.Width;
                 if (RevitCommandExport.unit_system == "IMPERIAL")
                     thickness *= 12;
                 else
@@ -496,7 +496,9 @@ namespace ElleTro.Extensions
                 double distScale = BaseUtil.GetConversionUnit("Meters", "from");
                 scale = BaseUtil.GetConversionUnit("Kilonewtons", "from");
             }
-            
+            else
+                scale = BaseUtil.GetConversionUnit("Kips", "from");
+
             PL pl = new PL(PLindex);
             XYZ forceVector = element.ForceVector;
             pl.X_mag = forceVector.X * scale;
@@ -524,7 +526,6 @@ namespace ElleTro.Extensions
                 forceScale = 6.852176585679177E-05;
             }
 
-            DL dl = new DL(DLindex);
             XYZ startPoint = element.StartPoint;
             XYZ endPoint = element.EndPoint;
             XYZ _startPoint = new XYZ(element.StartPoint.X * distScale, element.StartPoint.Y * distScale, element.StartPoint.Z * distScale);
@@ -550,6 +551,7 @@ namespace ElleTro.Extensions
                 Member iteratedMember = members.Where(x => x.Index == memberInList).FirstOrDefault();
                 if (iteratedMember != null)
                 {
+                    DL dl = new DL(DLindex);
                     int nodeAIndex = iteratedMember.NodeA;
                     int nodeBIndex = iteratedMember.NodeB;
                     Node nodeA = nodes.Where(n => n.Index == nodeAIndex).First();
@@ -701,7 +703,7 @@ namespace ElleTro.Extensions
             return NodeUtil.findID(x, y, z, nodes, true);
         }
 
-        public static bool containsID(double x, double y, double z, List<Node> nodes)
+        public static bool containsID(this double x, double y, double z, List<Node> nodes)
         {
             double scale = 1.0;
             if (RevitCommandExport.unit_system == "METRIC")

@@ -2,8 +2,8 @@ using System;
 using System.Linq;
 using Autodesk.Revit.DB;
 using Autodesk.Revit.DB.Structure;
-using SeldeZaAPI.Helpers.Configuration;
-using SeldeZaAPI.Models;
+using SkyCivAPI.Helpers.Configuration;
+using SkyCivAPI.Models;
 using NorteTec.Models;
 using NorteTec.Services;
 using NorteTec.Util;
@@ -19,7 +19,7 @@ namespace NorteTec.Util
         /// <param name="doc">Revit document</param>
         /// <param name="materialIndex">Index of the material</param>
         /// <param name="materialId">Id of the Revit material</param>
-        public static SeldeZaAPI.Models.Material GetMaterial(Document doc, int materialIndex, ElementId materialId)
+        public static SkyCivAPI.Models.Material GetMaterial(Document doc, int materialIndex, ElementId materialId)
         {
             double conversionLength = 1, conversionElasticity = 1, conversionPressure = 1;
 
@@ -37,10 +37,10 @@ namespace NorteTec.Util
                 conversionPressure = BaseUtil.GetConversionUnit("KipsPerSquareInch", "from");
             }
 
-            SeldeZaAPI.Models.Material seldeZaMaterial = null;
+            SkyCivAPI.Models.Material seldeZaMaterial = null;
             if (materialId == ElementId.InvalidElementId)
             {
-                seldeZaMaterial = new SeldeZaAPI.Models.Material(materialIndex, "Unknown");
+                seldeZaMaterial = new SkyCivAPI.Models.Material(materialIndex, "Unknown");
             }
             else
             {
@@ -51,7 +51,7 @@ namespace NorteTec.Util
                 materialName = materialName.Replace("\"", "");
                 materialName = materialName.Replace("'", "");
 
-                seldeZaMaterial = new SeldeZaAPI.Models.Material(materialIndex, materialName);
+                seldeZaMaterial = new SkyCivAPI.Models.Material(materialIndex, materialName);
 
                 
                 PropertySetElement pse = doc.GetElement(material.StructuralAssetId) as PropertySetElement;

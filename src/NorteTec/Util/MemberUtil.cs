@@ -4,7 +4,7 @@ using Autodesk.Revit.DB.Structure;
 
 namespace NorteTec.Util
 {
-    public class MemberUtil
+    public partial class MemberUtil
     {
         // Applies the S3D rotation angle (degrees) of a member: a beam's cross-section rotation,
         // a column's rotation about its vertical axis

@@ -166,7 +166,7 @@ namespace Autodesk.Revit.DB
         }
     }
 
-    public class FamilyParameter
+    public partial class FamilyParameter
     {
         internal FamilyParameter(string name, ForgeTypeId group, ForgeTypeId spec, bool isInstance)
         {
@@ -192,7 +192,7 @@ namespace Autodesk.Revit.DB
         IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();
     }
 
-    public class FamilyType
+    public partial class FamilyType
     {
         internal readonly Dictionary<string, double> values = new Dictionary<string, double>();
         internal FamilyType(string name) { Name = name; }

@@ -93,7 +93,9 @@ namespace Autodesk.Revit.DB
 
     public class Parameter
     {
-        object value;
+        object stored;
+        // Read-only parameters that the element works out read their value from it.
+        object value { get => Element.ComputedParameter(Definition.Name) ?? stored; set => stored = value; }
 
         internal Parameter(Element element, string name) { Element = element; Definition = new Definition(name); }
 
@@ -118,7 +120,8 @@ namespace Autodesk.Revit.DB
         public int AsInteger() => value is int i ? i : value is double d ? (int)d : 0;
         public string AsString() => value as string;
         public ElementId AsElementId() => value as ElementId ?? ElementId.InvalidElementId;
-        public string AsValueString() => value is double d ? d.ToString("0.###", System.Globalization.CultureInfo.InvariantCulture) : value?.ToString();
+        public string AsValueString() => Element.ValueString(this) ?? AsStoredValueString();
+        string AsStoredValueString() => value is double d ? d.ToString("0.###", System.Globalization.CultureInfo.InvariantCulture) : value?.ToString();
     }
 
     public class ParameterSet : List<Parameter>

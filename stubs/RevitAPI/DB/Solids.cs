@@ -14,6 +14,7 @@ namespace Autodesk.Revit.DB
         public UV(double u, double v) { U = u; V = v; }
         public double U { get; }
         public double V { get; }
+        public static UV operator *(double f, UV a) => new UV(a.U * f, a.V * f);
     }
 
     public enum SetComparisonResult { Disjoint = 2, Overlap = 4, Subset = 8, Superset = 16, Equal = 64 }
