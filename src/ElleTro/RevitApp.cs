@@ -14,6 +14,7 @@ namespace ElleTro
         {
             RibbonPanel panel = application.CreateRibbonPanel("SeldeZa");
             string assemblyPath = Assembly.GetExecutingAssembly().Location;
+            panel.AddItem(new PushButtonData("RevitCommandImport", "Import S3D model", assemblyPath, "ElleTro.RevitCommandImport"));
             panel.AddItem(new PushButtonData("ConvertIFC", "Convert IFC", assemblyPath, "ElleTro.RevitCommandConvertIFC"));
             panel.AddItem(new PushButtonData("RevitCommandExport", "Export to S3D", assemblyPath, "ElleTro.RevitCommandExport"));
             return Result.Succeeded;

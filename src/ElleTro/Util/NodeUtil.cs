@@ -513,7 +513,7 @@ namespace NorteTec.Util
 
         public static double GetDist2points(XYZ p1, XYZ p2)
         {
-            var differenceVec = new Vector3D(p2.X - p1.X, p2.Y - p1.Y, p2.Z - p1.Z);
+            var differenceVec = new XYZ(p2.X - p1.X, p2.Y - p1.Y, p2.Z - p1.Z);
             return Math.Sqrt(differenceVec.X * differenceVec.X + differenceVec.Y * differenceVec.Y + differenceVec.Z * differenceVec.Z);
         }
     }

@@ -7,11 +7,6 @@ using Autodesk.Revit.DB.Structure.StructuralSections;
 using Newtonsoft.Json;
 using NorteTec.Util;
 using SkyCivAPI.Models;
-using SkyCivAPI.Services;
-using SkyCivAPI.Extensions;
-using SkyCivAPI.Models.StructuralAnalysis;
-using SkyCivAPI.Models.StructuralAnalysis.Loading;
-using SkyCivAPI.Models.StructuralAnalysis.Loading.Patterns;
 using Autodesk.Revit.UI;
 
 namespace NorteTec.Services

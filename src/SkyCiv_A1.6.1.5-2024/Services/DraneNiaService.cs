@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Windows.Forms;
-using SkyCivAPI.ThreeDimension.Analysis;
 using Autodesk.Revit.DB;
 using Autodesk.Revit.DB.Structure;
 using Autodesk.Revit.ApplicationServices;
@@ -33,7 +32,7 @@ namespace NorteTec.Services
                     foreach (string id in plateIds)
                     {
                         dynamic plateNode = nodesContainer[Convert.ToString(id)];
-                        XYZ platePt = SkyCivNodeHandler.ConvertNode(plateNode, axis);
+                        XYZ platePt = SeldeZaNodeHandler.ConvertNode(plateNode, axis);
                         platePt = new XYZ(platePt.X, platePt.Y, platePt.Z);
 
                         platePoints.Add(platePt);

@@ -282,6 +282,8 @@ namespace NorteTec.Services
 
             Console.WriteLine("SkyCivObjectHandler:: handleSkyCivObject:Before  Handle Line Loads  ");
 
+            HandleLineLoads(newDoc, structureObject, levels, easySectionsTraking);
+
 
 
 

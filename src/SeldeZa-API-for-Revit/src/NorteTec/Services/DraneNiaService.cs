@@ -1,7 +1,6 @@
 using Autodesk.Revit.Attributes;
 using Autodesk.Revit.DB;
 using Autodesk.Revit.UI;
-using Autodesk.Revit.UI.Events;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
@@ -11,7 +10,6 @@ using System.Runtime.InteropServices;
 using System.Windows;
 using System.Linq;
 using Autodesk.Revit.DB.Structure;
-using SeldeZaAPI.Objects;
 using NorteTec.Util;
 
 using static NorteTec.Util.MemberUtil;
