@@ -94,6 +94,7 @@ namespace NorteTec.Services
 
 
                     level_conversion_factor = BaseUtil.GetConversionUnit(UnitsEnum.METERS, "to");
+                    section_length_conv_factor = BaseUtil.GetConversionUnit(UnitsEnum.MILLIMETERS, "to");
                     if (structureObject.settings.units["length"] == "mm")
                     {
                         length_conv_factor = BaseUtil.GetConversionUnit(UnitsEnum.MILLIMETERS, "to");
@@ -130,6 +131,8 @@ namespace NorteTec.Services
                     section_length_conv_factor = BaseUtil.GetConversionUnit(UnitsEnum.INCHES, "to");
                     force_conv_factor = BaseUtil.GetConversionUnit(UnitsEnum.KIPS, "to");
                     line_load_conv_factor = BaseUtil.GetConversionUnit(UnitsEnum.KIPPERFEET, "to");
+                    level_conversion_factor = BaseUtil.GetConversionUnit(UnitsEnum.FEET, "to");
+                    area_load_conv_factor = BaseUtil.GetConversionUnit(UnitsEnum.KIPSPERSQUAREFOOT, "to");
                 }
 
                 SkyCivlevel = new FilteredElementCollector(newDoc)

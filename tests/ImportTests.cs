@@ -1,0 +1,208 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.IO.Compression;
+using System.Linq;
+using Autodesk.Revit.DB;
+using Autodesk.Revit.DB.Structure;
+using Autodesk.Revit.UI;
+using Newtonsoft.Json.Linq;
+using NorteTec.Services;
+using Xunit;
+
+namespace SeldeZa.Tests
+{
+    public class ImportTests
+    {
+        const double Foot = 0.3048;
+
+        static JObject Node(double x, double y, double z) => new JObject { ["x"] = x, ["y"] = y, ["z"] = z };
+        static JObject Member(int a, int b) => new JObject { ["node_A"] = a, ["node_B"] = b, ["section_id"] = 1, ["rotation_angle"] = 0 };
+
+        /// <summary>An S3D model: nodes and members as given, one rectangular section, one steel material, levels.</summary>
+        static JObject Model(string axis, bool metric, JObject nodes, JObject members, params double[] levels)
+        {
+            var units = metric
+                ? new JObject { ["length"] = "m", ["section_length"] = "mm", ["force"] = "kn", ["pressure"] = "kpa" }
+                : new JObject { ["length"] = "ft", ["section_length"] = "in", ["force"] = "kip", ["pressure"] = "ksf" };
+            var rectangle = new JObject
+            {
+                ["shape"] = "rectangle",
+                ["dimensions"] = new JObject { ["b"] = new JObject { ["value"] = 200 }, ["h"] = new JObject { ["value"] = 400 } },
+                ["points_centroid_shifted"] = new JArray(new JArray(-100, -200, "regular"), new JArray(100, -200, "regular"), new JArray(100, 200, "regular"), new JArray(-100, 200, "regular")),
+            };
+            return new JObject
+            {
+                ["settings"] = new JObject { ["units"] = units, ["vertical_axis"] = axis },
+                ["gridlines_and_elevations"] = new JArray(levels.Select(e => new JObject { ["name"] = "L" + e, ["elevation"] = e, ["gridlines"] = new JArray() })),
+                ["nodes"] = nodes,
+                ["members"] = members,
+                ["sections"] = new JObject { ["1"] = new JObject { ["name"] = "R200x400", ["material_id"] = 1, ["area"] = 80000, ["Iy"] = 1.0667e9, ["Iz"] = 2.667e8, ["J"] = 7.3e8, ["aux"] = new JObject { ["polygons"] = new JArray(rectangle) } } },
+                ["materials"] = new JObject { ["1"] = new JObject { ["name"] = "Structural Steel", ["class"] = "steel" } },
+                ["supports"] = new JObject(),
+                ["plates"] = new JObject(),
+                ["point_loads"] = new JObject(),
+                ["distributed_loads"] = new JObject(),
+            };
+        }
+
+        /// <summary>Writes the model as a .zip in a new folder; returns the zip's absolute path.</summary>
+        static string Zip(string json, string name = "model")
+        {
+            var folder = Path.Combine(Path.GetTempPath(), "import-" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(folder);
+            var zip = Path.Combine(folder, name + ".zip");
+            using (var archive = ZipFile.Open(zip, ZipArchiveMode.Create))
+            using (var writer = new StreamWriter(archive.CreateEntry(name + ".json").Open()))
+                writer.Write(json);
+            return zip;
+        }
+
+        static (Result result, string message, UIApplication app) Import(string zip)
+        {
+            var app = RevitHost.Program.Start();
+            var command = new ElleTro.RevitCommandImport();
+            var data = new ExternalCommandData { Application = app, JournalData = new Dictionary<string, string> { ["zip"] = zip } };
+            string message = "";
+            var result = command.Execute(data, ref message, new ElementSet());
+            return (result, message, app);
+        }
+
+        static List<T> All<T>(Document doc) where T : Element => new FilteredElementCollector(doc).OfClass(typeof(T)).Cast<T>().ToList();
+
+        [Fact]
+        public void ImportCommandBuildsAndSavesTheModelsStructure()
+        {
+            // Two beams at 3 m on level "L3", a support at node 1, a floor plate with a pressure, node loads, a line load.
+            var model = Model("Z", true,
+                new JObject { ["1"] = Node(0, 0, 3), ["2"] = Node(4, 0, 3), ["3"] = Node(4, 5, 3), ["4"] = Node(0, 5, 3) },
+                new JObject { ["1"] = Member(1, 2), ["2"] = Member(2, 3) }, 3);
+            model["supports"] = new JObject { ["1"] = new JObject { ["node"] = 1, ["restraint_code"] = "FFFRRR" } };
+            model["plates"] = new JObject { ["1"] = new JObject { ["nodes"] = "1,2,3,4", ["thickness"] = 200, ["material_id"] = 1, ["offset"] = 0 } };
+            model["pressures"] = new JObject { ["1"] = new JObject { ["plate_id"] = 1, ["x_mag"] = 0, ["y_mag"] = 0, ["z_mag"] = -2 } };
+            model["point_loads"] = new JObject
+            {
+                ["1"] = new JObject { ["type"] = "n", ["node"] = 2, ["x_mag"] = 1, ["y_mag"] = 0, ["z_mag"] = -10 },
+                ["2"] = new JObject { ["type"] = "n", ["node"] = 3, ["x_mag"] = 0, ["y_mag"] = 0, ["z_mag"] = -5 },
+            };
+            model["distributed_loads"] = new JObject { ["1"] = new JObject { ["member"] = 1, ["x_mag_A"] = 0, ["y_mag_A"] = 0, ["z_mag_A"] = -3, ["x_mag_B"] = 0, ["y_mag_B"] = 0, ["z_mag_B"] = -3, ["position_A"] = 0, ["position_B"] = 100 } };
+            var zip = Zip(model.ToString(), "frame");
+
+            var (result, message, app) = Import(zip);
+
+            Assert.True(result == Result.Succeeded, message);
+            Assert.All(app.GetRibbonPanels().Single().GetItems(), item => Assert.True(item.Enabled));
+            var doc = app.ActiveUIDocument.Document;
+            var saved = Path.Combine(Path.GetDirectoryName(zip), "frame", "frame.rvt");
+            Assert.True(File.Exists(saved));
+            var listing = File.ReadAllText(saved);
+            Assert.Equal(doc.Listing(), listing);
+
+            var level = All<Level>(doc).Single(l => l.Name == "L3_SC");
+            Assert.Equal(3 / Foot, level.Elevation, 6);
+
+            var beams = All<FamilyInstance>(doc).Where(f => f.StructuralType == StructuralType.Beam).ToList();
+            Assert.Equal(2, beams.Count);
+            var first = ((LocationCurve)beams[0].Location).Curve;
+            Assert.True(first.GetEndPoint(0).IsAlmostEqualTo(new XYZ(0, 0, 3 / Foot)));
+            Assert.True(first.GetEndPoint(1).IsAlmostEqualTo(new XYZ(4 / Foot, 0, 3 / Foot)));
+            Assert.Equal("R200x400_Beam", beams[0].Symbol.FamilyName);
+            Assert.Equal("Structural Steel", doc.GetElement(beams[0].StructuralMaterialId).Name);
+            var manager = AnalyticalToPhysicalAssociationManager.GetAnalyticalToPhysicalAssociationManager(doc);
+            Assert.All(All<AnalyticalMember>(doc), m => Assert.Contains(manager.GetAssociatedElementId(m.Id), beams.Select(b => b.Id)));
+
+            var support = All<BoundaryConditions>(doc).Single();
+            Assert.True(support.Point.IsAlmostEqualTo(new XYZ(0, 0, 3 / Foot)));
+            Assert.Contains("restraints FFFRRR", listing);
+
+            var floor = All<Floor>(doc).Single();
+            Assert.Equal(0.2 / Foot, floor.FloorType.GetCompoundStructure().GetWidth(), 6);
+            Assert.Equal(floor.Id, manager.GetAssociatedElementId(All<AnalyticalPanel>(doc).Single().Id));
+            Assert.Equal(-2 * 304.7990612, All<AreaLoad>(doc).Single().ForceVector1.Z, 6);
+
+            var pointLoads = All<PointLoad>(doc);
+            Assert.Equal(new[] { -10 * 3280.83, -5 * 3280.83 }, pointLoads.Select(p => p.ForceVector.Z));
+            Assert.True(pointLoads[0].Point.IsAlmostEqualTo(new XYZ(4 / Foot, 0, 3 / Foot)));
+
+            var lineLoad = All<LineLoad>(doc).Single();
+            Assert.Equal(beams[0].Id, lineLoad.HostElementId);
+            Assert.Equal(-3 * 999.997, lineLoad.ForceVector1.Z, 6);
+        }
+
+        [Theory]
+        [InlineData("Z")]
+        [InlineData("Y")]
+        public void MembersAlongTheVerticalAxisBecomeColumns(string axis)
+        {
+            // Member 1 runs along Y, member 2 along Z; levels at 0 and 3 m.
+            var model = Model(axis, true,
+                new JObject { ["1"] = Node(0, 0, 0), ["2"] = Node(0, 3, 0), ["3"] = Node(0, 0, 3) },
+                new JObject { ["1"] = Member(1, 2), ["2"] = Member(1, 3) }, 0, 3);
+
+            var (result, message, app) = Import(Zip(model.ToString()));
+
+            Assert.True(result == Result.Succeeded, message);
+            var doc = app.ActiveUIDocument.Document;
+            var column = All<FamilyInstance>(doc).Single(f => f.StructuralType == StructuralType.Column);
+            var beam = All<FamilyInstance>(doc).Single(f => f.StructuralType == StructuralType.Beam);
+            var vertical = axis == "Z" ? new XYZ(0, 0, 3 / Foot) : new XYZ(0, 3 / Foot, 0);
+            Assert.Equal("R200x400_Column", column.Symbol.FamilyName);
+            Assert.True(((LocationCurve)beam.Location).Curve.GetEndPoint(1).IsAlmostEqualTo(axis == "Z" ? new XYZ(0, 3 / Foot, 0) : new XYZ(0, 0, 3 / Foot)));
+            Assert.True(((LocationPoint)column.Location).Point.IsAlmostEqualTo(XYZ.Zero));
+            // The column's top is the level at the height of its end along the vertical axis.
+            var top = (Level)doc.GetElement(column.get_Parameter(BuiltInParameter.FAMILY_TOP_LEVEL_PARAM).AsElementId());
+            Assert.Equal(vertical.GetLength(), top.Elevation, 6);
+        }
+
+        [Theory]
+        [InlineData(true, 2 / Foot, 10 * 3280.83, 200 / (Foot * 1000), UnitSystem.Metric)]
+        [InlineData(false, 2, 10 * 4448.2216152605 / Foot, 8 / 12.0, UnitSystem.Imperial)]
+        public void LengthsForcesAndThicknessesAreConvertedFromTheModelsUnits(bool metric, double length, double force, double thickness, UnitSystem system)
+        {
+            var model = Model("Z", metric,
+                new JObject { ["1"] = Node(0, 0, 0), ["2"] = Node(2, 0, 0), ["3"] = Node(2, 2, 0), ["4"] = Node(0, 2, 0) },
+                new JObject { ["1"] = Member(1, 2) }, 0);
+            model["plates"] = new JObject { ["1"] = new JObject { ["nodes"] = "1,2,3,4", ["thickness"] = metric ? 200 : 8, ["material_id"] = 1, ["offset"] = 0 } };
+            model["point_loads"] = new JObject { ["1"] = new JObject { ["type"] = "n", ["node"] = 2, ["x_mag"] = 0, ["y_mag"] = 0, ["z_mag"] = 10 } };
+
+            var (result, message, app) = Import(Zip(model.ToString()));
+
+            Assert.True(result == Result.Succeeded, message);
+            var doc = app.ActiveUIDocument.Document;
+            Assert.Equal(system, doc.GetUnits().UnitSystem);
+            var beam = All<FamilyInstance>(doc).Single();
+            Assert.Equal(length, ((LocationCurve)beam.Location).Curve.GetEndPoint(1).X, 6);
+            Assert.Equal(force, All<PointLoad>(doc).Single().ForceVector.Z, 1);
+            Assert.Equal(thickness, All<Floor>(doc).Single().FloorType.GetCompoundStructure().GetWidth(), 6);
+        }
+
+        [Fact]
+        public void RestraintCodesGiveFixedSpringOrReleased()
+        {
+            var support = JObject.Parse("{ \"tx\": 1500.0 }");
+
+            var fixedStatus = DraneNiaService.CreateStatus('F', support, "tx");
+            var spring = DraneNiaService.CreateStatus('S', support, "tx");
+            var released = DraneNiaService.CreateStatus('R', support, "tx");
+
+            Assert.Equal(TranslationRotationValue.Fixed, fixedStatus["state"]);
+            Assert.Equal(0, fixedStatus["value"]);
+            Assert.Equal(TranslationRotationValue.Spring, spring["state"]);
+            Assert.Equal(1500.0, spring["value"]);
+            Assert.Equal(TranslationRotationValue.Release, released["state"]);
+            Assert.Equal(0, released["value"]);
+        }
+
+        [Fact]
+        public void AModelThatDoesNotParseFailsTheImport()
+        {
+            var zip = Zip("{ \"nodes\": { \"1\": ");
+
+            var (result, message, app) = Import(zip);
+
+            Assert.Equal(Result.Failed, result);
+            Assert.Contains(zip, message);
+            Assert.All(app.GetRibbonPanels().Single().GetItems(), item => Assert.True(item.Enabled));
+        }
+    }
+}
