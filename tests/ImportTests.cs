@@ -177,6 +177,41 @@ namespace SeldeZa.Tests
         }
 
         [Fact]
+        public void PlatesBecomeWallsFloorsOrSlabsByTheirNormal()
+        {
+            // A vertical plate (wall), a horizontal one at 3 m (floor) and one rising 2 m over 3 m along Y (slab).
+            var model = Model("Z", true,
+                new JObject
+                {
+                    ["1"] = Node(0, 0, 0), ["2"] = Node(4, 0, 0), ["3"] = Node(4, 0, 3), ["4"] = Node(0, 0, 3),
+                    ["5"] = Node(4, 4, 3), ["6"] = Node(0, 4, 3),
+                    ["7"] = Node(0, 5, 0), ["8"] = Node(4, 5, 0), ["9"] = Node(4, 8, 2), ["10"] = Node(0, 8, 2),
+                },
+                new JObject { ["1"] = Member(4, 3) }, 0, 3);
+            model["plates"] = new JObject
+            {
+                ["1"] = new JObject { ["nodes"] = "1,2,3,4", ["thickness"] = 250, ["material_id"] = 1, ["offset"] = 0 },
+                ["2"] = new JObject { ["nodes"] = "4,3,5,6", ["thickness"] = 200, ["material_id"] = 1, ["offset"] = 0 },
+                ["3"] = new JObject { ["nodes"] = "7,8,9,10", ["thickness"] = 150, ["material_id"] = 1, ["offset"] = 0 },
+            };
+
+            var (result, message, app) = Import(Zip(model.ToString()));
+
+            Assert.True(result == Result.Succeeded, message);
+            var doc = app.ActiveUIDocument.Document;
+            var wall = All<Wall>(doc).Single();
+            Assert.Equal(0.25 / Foot, wall.WallType.Width, 6);
+            Assert.True(((LocationCurve)wall.Location).Curve.GetEndPoint(1).IsAlmostEqualTo(new XYZ(4 / Foot, 0, 0)));
+            var floors = All<Floor>(doc);
+            Assert.Equal(2, floors.Count);
+            var floorTop = floors[0].get_BoundingBox(null).Max.Z;
+            Assert.Equal(3 / Foot, floorTop, 6);
+            var slabTop = floors[1].get_BoundingBox(null).Max.Z;
+            Assert.Equal(2 / Foot, slabTop, 6);
+            Assert.Equal(2, All<AnalyticalPanel>(doc).Count);
+        }
+
+        [Fact]
         public void RestraintCodesGiveFixedSpringOrReleased()
         {
             var support = JObject.Parse("{ \"tx\": 1500.0 }");

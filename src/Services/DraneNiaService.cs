@@ -352,7 +352,7 @@ namespace NorteTec.Services {
             }
 
             Line slopeParameter = null;
-            if (Math.Abs(highest_XYZ.Subtract(lowest_XYZ).X) >= Math.Abs(highest_XYZ.Subtract(lowest_XYZ).Y))
+            if (Math.Abs(highest_XYZ.Subtract(lowest_XYZ).X) < Math.Abs(highest_XYZ.Subtract(lowest_XYZ).Y))
             {
                 slopeParameter = Line.CreateBound(new XYZ(0, lowest_XYZ.Y, max_z), new XYZ(0, highest_XYZ.Y, max_z));
             }
