@@ -5,6 +5,7 @@ using NorteTec.Models;
 using System.Security;
 using Newtonsoft.Json;
 using SkyCivAPI;
+using Autodesk.Revit.UI.Selection;
 using System.Windows.Media.Media3D;
 using System.Windows;
 using ClosedXML.Excel;

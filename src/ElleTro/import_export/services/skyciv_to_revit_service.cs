@@ -4,6 +4,7 @@ using Newtonsoft.Json.Linq;
 using NorteTec.Models;
 using NorteTec.Util;
 using Autodesk.Revit.DB;
+using Autodesk.Revit.UI.Selection;
 using Autodesk.Revit.DB.Structure;
 using Autodesk.Revit.ApplicationServices;
 using System;
