@@ -29,7 +29,14 @@ namespace Autodesk.Revit.ApplicationServices
         {
             var full = Path.GetFullPath(fileName);
             if (savedDocuments.TryGetValue(full, out var saved)) return saved;
-            return NewProjectDocument(fileName);
+            var doc = NewProjectDocument(fileName);
+            // A file saved outside this session opens as a new project document at its path.
+            if (File.Exists(full))
+            {
+                doc.PathName = full;
+                doc.Title = Path.GetFileNameWithoutExtension(full.Replace('\\', '/'));
+            }
+            return doc;
         }
 
         internal Document Saved(string path) => savedDocuments.TryGetValue(Path.GetFullPath(path), out var d) ? d : null;
