@@ -1,0 +1,174 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using Autodesk.Revit.ApplicationServices;
+using Autodesk.Revit.DB;
+using Autodesk.Revit.DB.Structure;
+using CreateRevitFamilies.Models;
+using CreateRevitFamilies.RvtFamily;
+using CreateRevitFamilies.RvtFamily.Type;
+using Newtonsoft.Json.Linq;
+using Xunit;
+
+namespace SeldeZa.Tests
+{
+    public class FamilyTests
+    {
+        // An S3D section as the model's "sections" hold it: its outline centred on the centroid, in section units.
+        static JObject Section(string name, string shape, Dictionary<string, double> dimensions, params double[][] outline)
+        {
+            var dims = new JObject();
+            foreach (var d in dimensions) dims[d.Key] = new JObject { ["value"] = d.Value };
+            var points = new JArray(outline.Select(p => new JArray(p[0], p[1], "regular")));
+            var polygon = new JObject { ["shape"] = shape, ["dimensions"] = dims, ["points_centroid_shifted"] = points };
+            return new JObject
+            {
+                ["name"] = name,
+                ["material_id"] = 1,
+                ["aux"] = new JObject { ["polygons"] = new JArray(polygon), ["centroid_point"] = new JObject { ["x"] = 0, ["y"] = 0 } },
+            };
+        }
+
+        static double[][] Shifted(double dx, double dy, params double[][] outline) => outline.Select(p => new[] { p[0] - dx, p[1] - dy }).ToArray();
+        static Dictionary<string, double> Dims(params (string, double)[] dims) => dims.ToDictionary(d => d.Item1, d => d.Item2);
+
+        // One section per shape, with its area (mm²), overall width and depth (mm) and the dimensions its creator makes parameters of.
+        public static IEnumerable<object[]> Shapes()
+        {
+            yield return new object[] { Section("R300x500", "rectangle", Dims(("b", 300), ("h", 500)),
+                Shifted(150, 250, new[] { 0.0, 0 }, new[] { 300.0, 0 }, new[] { 300.0, 500 }, new[] { 0.0, 500 })), 300 * 500.0, 300, 500, "b h" };
+            yield return new object[] { Section("I400", "ibeam", Dims(("h", 400), ("TFw", 200), ("TFt", 15), ("BFw", 200), ("BFt", 15), ("Wt", 10)),
+                Shifted(100, 200, new[] { 0.0, 0 }, new[] { 200.0, 0 }, new[] { 200.0, 15 }, new[] { 105.0, 15 }, new[] { 105.0, 385 }, new[] { 200.0, 385 },
+                    new[] { 200.0, 400 }, new[] { 0.0, 400 }, new[] { 0.0, 385 }, new[] { 95.0, 385 }, new[] { 95.0, 15 }, new[] { 0.0, 15 })),
+                2 * 200 * 15 + 370 * 10.0, 200, 400, "TFt Wt TFw h" };
+            yield return new object[] { Section("C300", "channel", Dims(("h", 300), ("TFw", 90), ("TFt", 12), ("BFw", 90), ("BFt", 12), ("Wt", 8)),
+                Shifted(25, 150, new[] { 0.0, 0 }, new[] { 90.0, 0 }, new[] { 90.0, 12 }, new[] { 8.0, 12 }, new[] { 8.0, 288 }, new[] { 90.0, 288 },
+                    new[] { 90.0, 300 }, new[] { 0.0, 300 })),
+                2 * 90 * 12 + 276 * 8.0, 90, 300, "TFt TFw Wt h BFt BFw" };
+            yield return new object[] { Section("L150x100", "angle", Dims(("h", 150), ("BFw", 100), ("BFt", 10), ("LFt", 10)),
+                Shifted(25, 50, new[] { 0.0, 0 }, new[] { 100.0, 0 }, new[] { 100.0, 10 }, new[] { 10.0, 10 }, new[] { 10.0, 150 }, new[] { 0.0, 150 })),
+                100 * 10 + 140 * 10.0, 100, 150, "BFt BFw LFt h" };
+            yield return new object[] { Section("T200", "tbeam", Dims(("h", 200), ("TFw", 150), ("TFt", 12), ("Wt", 8)),
+                Shifted(75, 140, new[] { 71.0, 0 }, new[] { 79.0, 0 }, new[] { 79.0, 188 }, new[] { 150.0, 188 }, new[] { 150.0, 200 }, new[] { 0.0, 200 },
+                    new[] { 0.0, 188 }, new[] { 71.0, 188 })),
+                150 * 12 + 188 * 8.0, 150, 200, "TFt TFw Wt h" };
+            yield return new object[] { Section("CHS200x10", "hollow circle", Dims(("D", 200), ("t", 10)),
+                Enumerable.Range(0, 16).Select(i => new[] { 100 * Math.Cos(i * Math.PI / 8), 100 * Math.Sin(i * Math.PI / 8) }).ToArray()),
+                Math.PI / 4 * (200 * 200 - 180 * 180), 200, 200, "D t" };
+            yield return new object[] { Section("RHS200x300", "hollow rectangle", Dims(("b", 200), ("h", 300), ("t", 10), ("tb", 10)),
+                Shifted(100, 150, new[] { 0.0, 0 }, new[] { 200.0, 0 }, new[] { 200.0, 300 }, new[] { 0.0, 300 })),
+                200 * 300 - 180 * 280.0, 200, 300, "b h t tb" };
+        }
+
+        static (Application, Document) Project()
+        {
+            var app = new Application();
+            var doc = app.NewProjectDocument(ElleTro.RevitApp.REVIT_FILE_TEMPLATE);
+            var folder = Path.Combine(Path.GetTempPath(), "families-" + Guid.NewGuid().ToString("N"));
+            doc.SaveAs(Path.Combine(folder, "model.rvt"));
+            return (app, doc);
+        }
+
+        static FamilyCreationModel Model(Application app, Document doc, JObject section, string unitSystem) => new FamilyCreationModel
+        {
+            RevitApp = app,
+            RevitDoc = doc,
+            StructuralType = StructuralType.Column,
+            UnitSystem = unitSystem,
+            Section = section,
+            FamilyName = section["name"] + "_" + StructuralType.Column,
+        };
+
+        // What SectionToFamilyUtil.MakeFamily does for a column.
+        static (string, Family) MakeColumnFamily(FamilyCreationModel model)
+        {
+            var status = new CreateFamilyService().CreateFamily(model);
+            Family family = null;
+            if (status == "Success")
+                model.RevitDoc.LoadFamily(Path.GetDirectoryName(model.RevitDoc.PathName) + "\\" + model.FamilyName + ".rfa", out family);
+            return (status, family);
+        }
+
+        [Theory]
+        [MemberData(nameof(Shapes))]
+        public void CreateFamilyMakesAColumnFamilyOfTheSectionAndItLoads(JObject section, double area, double width, double depth, string parameters)
+        {
+            var (app, doc) = Project();
+            var model = Model(app, doc, section, "metric");
+
+            var (status, family) = MakeColumnFamily(model);
+
+            Assert.Equal("Success", status);
+            Assert.Equal(section["name"] + "_Column", family.Name);
+            Assert.Equal(BuiltInCategory.OST_StructuralColumns, family.FamilyCategory.BuiltInCategory);
+            var symbol = (FamilySymbol)doc.GetElement(family.GetFamilySymbolIds().Single());
+            // The section's dimensions are family parameters, in feet.
+            foreach (var name in parameters.Split(' '))
+                Assert.Equal((double)section["aux"]["polygons"][0]["dimensions"][name]["value"] / 304.8, symbol.LookupParameter(name).AsDouble(), 9);
+            // The column's solid is the section's outline extruded.
+            var solid = symbol.symbolGeometry.OfType<Solid>().Single();
+            var box = BoundingBoxXYZ.Of(solid.Edges.SelectMany(e => e.Tessellate()));
+            Assert.Equal(width / 304.8, box.Max.X - box.Min.X, 6);
+            Assert.Equal(depth / 304.8, box.Max.Y - box.Min.Y, 6);
+            // (Arcs are faceted: a circle's area comes out 0.6% short.)
+            Assert.InRange(solid.Volume / (box.Max.Z - box.Min.Z) / (area / 304.8 / 304.8), 0.99, 1 + 1e-9);
+            // Each labelled dimension in the family measures its parameter's value between its reference planes.
+            var labelled = new FilteredElementCollector(model.FamilyDoc).OfClass(typeof(Dimension)).Cast<Dimension>().Where(d => d.FamilyLabel != null).ToList();
+            Assert.NotEmpty(labelled);
+            Assert.All(labelled, d => Assert.Equal(symbol.LookupParameter(d.FamilyLabel.Definition.Name).AsDouble(), d.Value.Value, 6));
+            Assert.Equal(2, new FilteredElementCollector(model.FamilyDoc).OfClass(typeof(Dimension)).Cast<Dimension>().Count(d => d.Value == null));
+        }
+
+        [Fact]
+        public void ImperialSectionsAreReadInInches()
+        {
+            var (app, doc) = Project();
+            var section = Section("R12x24", "rectangle", Dims(("b", 12), ("h", 24)), new[] { -6.0, -12 }, new[] { 6.0, -12 }, new[] { 6.0, 12 }, new[] { -6.0, 12 });
+
+            var (status, family) = MakeColumnFamily(Model(app, doc, section, "imperial"));
+
+            var symbol = (FamilySymbol)doc.GetElement(family.GetFamilySymbolIds().Single());
+            Assert.Equal(1.0, symbol.LookupParameter("b").AsDouble(), 9);
+            Assert.Equal(2.0, symbol.LookupParameter("h").AsDouble(), 9);
+        }
+
+        [Fact]
+        public void ConvertValueTakesMillimetresOrInchesToFeet()
+        {
+            var metric = new FamilyCreateColumnBaseShape { UnitSystem = "metric" };
+            var imperial = new FamilyCreateColumnBaseShape { UnitSystem = "imperial" };
+
+            Assert.Equal(1.0, metric.ConvertValue(304.8), 12);
+            Assert.Equal(1.0, imperial.ConvertValue(12), 12);
+            Assert.Equal(1.0, metric.mmToFeet(304.8), 12);
+            Assert.Equal(1.0, imperial.mmToFeet(12), 12);
+            Assert.Equal(6.0, imperial.ConvertValue(12, 0.5), 12);
+            Assert.Equal(0.5, imperial.ConversionFactor);
+        }
+
+        [Fact]
+        public void CreateFamilyReportsFailureForASectionWithoutPolygons()
+        {
+            var (app, doc) = Project();
+            var section = Section("Empty", "rectangle", Dims());
+            ((JObject)section["aux"]).Remove("polygons");
+
+            var (status, family) = MakeColumnFamily(Model(app, doc, section, "metric"));
+
+            Assert.Equal("failure", status);
+            Assert.Null(family);
+            Assert.False(File.Exists(Path.Combine(Path.GetDirectoryName(doc.PathName), "Empty_Column.rfa")));
+        }
+
+        [Fact]
+        public void CreateFamilyFailsForAShapeWithoutCreator()
+        {
+            var (app, doc) = Project();
+            var section = Section("Z100", "zsection", Dims(("h", 100)), new[] { 0.0, 0 }, new[] { 1.0, 0 }, new[] { 1.0, 1 });
+
+            var error = Assert.Throws<Exception>(() => MakeColumnFamily(Model(app, doc, section, "metric")));
+            Assert.StartsWith("Problem in Creating the Family::", error.Message);
+        }
+    }
+}
