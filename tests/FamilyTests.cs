@@ -1,10 +1,12 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.IO.Compression;
 using System.Linq;
 using Autodesk.Revit.ApplicationServices;
 using Autodesk.Revit.DB;
 using Autodesk.Revit.DB.Structure;
+using Autodesk.Revit.UI;
 using CreateRevitFamilies.Models;
 using CreateRevitFamilies.RvtFamily;
 using CreateRevitFamilies.RvtFamily.Type;
@@ -118,6 +120,65 @@ namespace SeldeZa.Tests
             Assert.NotEmpty(labelled);
             Assert.All(labelled, d => Assert.Equal(symbol.LookupParameter(d.FamilyLabel.Definition.Name).AsDouble(), d.Value.Value, 6));
             Assert.Equal(2, new FilteredElementCollector(model.FamilyDoc).OfClass(typeof(Dimension)).Cast<Dimension>().Count(d => d.Value == null));
+        }
+
+        [Fact]
+        public void ImportMakesAColumnFamilyForEachSectionShape()
+        {
+            // Seven columns, 3 m high along Z, 2 m apart, each of its own section: one per shape.
+            var shapes = Shapes().ToList();
+            var nodes = new JObject();
+            var members = new JObject();
+            var sections = new JObject();
+            for (int i = 0; i < shapes.Count; i++)
+            {
+                nodes[(2 * i + 1).ToString()] = new JObject { ["x"] = 2 * i, ["y"] = 0, ["z"] = 0 };
+                nodes[(2 * i + 2).ToString()] = new JObject { ["x"] = 2 * i, ["y"] = 0, ["z"] = 3 };
+                members[(i + 1).ToString()] = new JObject { ["node_A"] = 2 * i + 1, ["node_B"] = 2 * i + 2, ["section_id"] = i + 1, ["rotation_angle"] = 0 };
+                var section = (JObject)shapes[i][0];
+                section["area"] = (double)shapes[i][1];
+                sections[(i + 1).ToString()] = section;
+            }
+            var model = new JObject
+            {
+                ["settings"] = new JObject { ["units"] = new JObject { ["length"] = "m", ["section_length"] = "mm", ["force"] = "kn", ["pressure"] = "kpa" }, ["vertical_axis"] = "Z" },
+                ["gridlines_and_elevations"] = new JArray(new[] { 0, 3 }.Select(e => new JObject { ["name"] = "L" + e, ["elevation"] = e, ["gridlines"] = new JArray() })),
+                ["nodes"] = nodes,
+                ["members"] = members,
+                ["sections"] = sections,
+                ["materials"] = new JObject { ["1"] = new JObject { ["name"] = "Structural Steel", ["class"] = "steel" } },
+                ["supports"] = new JObject(),
+                ["plates"] = new JObject(),
+                ["point_loads"] = new JObject(),
+                ["distributed_loads"] = new JObject(),
+            };
+            var folder = Path.Combine(Path.GetTempPath(), "columns-" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(folder);
+            var zip = Path.Combine(folder, "columns.zip");
+            using (var archive = ZipFile.Open(zip, ZipArchiveMode.Create))
+            using (var writer = new StreamWriter(archive.CreateEntry("columns.json").Open()))
+                writer.Write(model.ToString());
+            var app = RevitHost.Program.Start();
+            string message = "";
+
+            var result = new ElleTro.RevitCommandImport().Execute(
+                new ExternalCommandData { Application = app, JournalData = new Dictionary<string, string> { ["zip"] = zip } }, ref message, new ElementSet());
+
+            Assert.True(result == Result.Succeeded, message);
+            var doc = app.ActiveUIDocument.Document;
+            var columns = new FilteredElementCollector(doc).OfClass(typeof(FamilyInstance)).Cast<FamilyInstance>().ToList();
+            Assert.Equal(shapes.Count, columns.Count);
+            for (int i = 0; i < shapes.Count; i++)
+            {
+                var section = (JObject)shapes[i][0];
+                var column = columns[i];
+                Assert.Equal(StructuralType.Column, column.StructuralType);
+                Assert.Equal(section["name"] + "_Column", column.Symbol.FamilyName);
+                Assert.True(((LocationPoint)column.Location).Point.IsAlmostEqualTo(new XYZ(2 * i / 0.3048, 0, 0)));
+                foreach (var name in ((string)shapes[i][4]).Split(' '))
+                    Assert.Equal((double)section["aux"]["polygons"][0]["dimensions"][name]["value"] / 304.8, column.Symbol.LookupParameter(name).AsDouble(), 9);
+            }
+            Assert.Equal(shapes.Count, new FilteredElementCollector(doc).OfClass(typeof(Family)).Count());
         }
 
         [Fact]
