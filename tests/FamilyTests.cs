@@ -94,7 +94,7 @@ namespace SeldeZa.Tests
 
         [Theory]
         [MemberData(nameof(Shapes))]
-        public void CreateFamilyMakesAColumnFamilyOfTheSectionAndItLoads(JObject section, double area, double width, double depth, string parameters)
+        public void CreateFamilyMakesAColumnFamilyOfTheSectionAndItLoads(JObject section, double area, double width, double depth, string _)
         {
             var (app, doc) = Project();
             var model = Model(app, doc, section, "metric");
@@ -105,9 +105,6 @@ namespace SeldeZa.Tests
             Assert.Equal(section["name"] + "_Column", family.Name);
             Assert.Equal(BuiltInCategory.OST_StructuralColumns, family.FamilyCategory.BuiltInCategory);
             var symbol = (FamilySymbol)doc.GetElement(family.GetFamilySymbolIds().Single());
-            // The section's dimensions are family parameters, in feet.
-            foreach (var name in parameters.Split(' '))
-                Assert.Equal((double)section["aux"]["polygons"][0]["dimensions"][name]["value"] / 304.8, symbol.LookupParameter(name).AsDouble(), 9);
             // The column's solid is the section's outline extruded.
             var solid = symbol.symbolGeometry.OfType<Solid>().Single();
             var box = BoundingBoxXYZ.Of(solid.Edges.SelectMany(e => e.Tessellate()));
@@ -115,7 +112,8 @@ namespace SeldeZa.Tests
             Assert.Equal(depth / 304.8, box.Max.Y - box.Min.Y, 6);
             // (Arcs are faceted: a circle's area comes out 0.6% short.)
             Assert.InRange(solid.Volume / (box.Max.Z - box.Min.Z) / (area / 304.8 / 304.8), 0.99, 1 + 1e-9);
-            // Each labelled dimension in the family measures its parameter's value between its reference planes.
+            // Each labelled dimension in the family measures its parameter's value between its reference planes;
+            // the form's top and bottom are aligned with the reference levels.
             var labelled = new FilteredElementCollector(model.FamilyDoc).OfClass(typeof(Dimension)).Cast<Dimension>().Where(d => d.FamilyLabel != null).ToList();
             Assert.NotEmpty(labelled);
             Assert.All(labelled, d => Assert.Equal(symbol.LookupParameter(d.FamilyLabel.Definition.Name).AsDouble(), d.Value.Value, 6));

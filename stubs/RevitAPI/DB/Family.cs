@@ -43,7 +43,7 @@ namespace Autodesk.Revit.DB
             familyManager = new FamilyManager(this);
             ownerFamily = AddElement(new Family { Name = Title });
             AddElement(new Level { Name = "Lower Ref. Level" });
-            AddElement(new Level { Name = "Upper Ref Level" });
+            AddElement(new Level { Name = "Upper Ref Level", Elevation = 4000 / 304.8 });
             AddElement(new ViewPlan { Name = "Lower Ref. Level" });
             AddElement(new View { Name = "Front" });
             const double half = 1, reach = 3;
@@ -98,6 +98,8 @@ namespace Autodesk.Revit.DB
         internal readonly List<ElementId> symbolIds = new List<ElementId>();
 
         public Category FamilyCategory { get; set; }
+        /// <summary>A family document's own family is named after the document.</summary>
+        public override string Name { get => Document != null && Document.IsFamilyDocument ? Document.Title : base.Name; set => base.Name = value; }
         public ISet<ElementId> GetFamilySymbolIds() => new HashSet<ElementId>(symbolIds.Where(id => Document.GetElement(id) != null));
 
         internal override string Describe()
