@@ -258,6 +258,21 @@ namespace Autodesk.Revit.DB.Structure
             => document.AddElement(new LoadCase { Name = name });
     }
 
+    public partial class LineLoad
+    {
+        /// <summary>A uniform line load from one point to another, on no host.</summary>
+        public static LineLoad Create(Document document, XYZ startPoint, XYZ endPoint, XYZ forceVector, XYZ momentVector, LineLoadType symbol, SketchPlane plane)
+        {
+            var load = new LineLoad { Curve = Line.CreateBound(startPoint, endPoint), ForceVector1 = forceVector, MomentVector1 = momentVector ?? XYZ.Zero, Name = "Line Load" };
+            load.Category = Category.Of(BuiltInCategory.OST_LineLoads);
+            document.AddElement(load);
+            load.get_Parameter(BuiltInParameter.LOAD_LINEAR_FORCE_FX2).Set(forceVector.X);
+            load.get_Parameter(BuiltInParameter.LOAD_LINEAR_FORCE_FY2).Set(forceVector.Y);
+            load.get_Parameter(BuiltInParameter.LOAD_LINEAR_FORCE_FZ2).Set(forceVector.Z);
+            return load;
+        }
+    }
+
     public abstract partial class LoadBase
     {
         public ElementId LoadCaseId { get; set; } = ElementId.InvalidElementId;
