@@ -107,16 +107,20 @@ namespace ElleTro
                     }
                     member.SectionId = section.Value.Index;
 
+                    // A beam's offsets are read against its section's width: a section loaded by name has none.
                     FamilyInstance familyInstance = (FamilyInstance)physical;
-                    double offsetAy = 0, offsetBy = 0, offsetAx = 0, offsetBx = 0, offsetAz = 0, offsetBz = 0;
-                    OffsetUtil.ExtractOffsets(sectionLengthFactor, familyInstance, ref section, familyInstance.StructuralType,
-                        ref offsetAy, ref offsetBy, ref offsetAx, ref offsetBx, ref offsetAz, ref offsetBz);
-                    member.Offset_Ax = offsetAx;
-                    member.Offset_Ay = offsetAy;
-                    member.Offset_Az = offsetAz;
-                    member.Offset_Bx = offsetBx;
-                    member.Offset_By = offsetBy;
-                    member.Offset_Bz = offsetBz;
+                    if (familyInstance.StructuralType != StructuralType.Beam || section.Value.SectionSubItem != null)
+                    {
+                        double offsetAy = 0, offsetBy = 0, offsetAx = 0, offsetBx = 0, offsetAz = 0, offsetBz = 0;
+                        OffsetUtil.ExtractOffsets(sectionLengthFactor, familyInstance, ref section, familyInstance.StructuralType,
+                            ref offsetAy, ref offsetBy, ref offsetAx, ref offsetBx, ref offsetAz, ref offsetBz);
+                        member.Offset_Ax = offsetAx;
+                        member.Offset_Ay = offsetAy;
+                        member.Offset_Az = offsetAz;
+                        member.Offset_Bx = offsetBx;
+                        member.Offset_By = offsetBy;
+                        member.Offset_Bz = offsetBz;
+                    }
                 }
                 members.Add(member);
             }

@@ -214,7 +214,6 @@ namespace ElleTro.Extensions
 
                 if (structuralSection != null)
                 {
-                    section.Area = structuralSection.SectionArea;
                     DimensionInfo dimensionInfo = SectionUtil.GetSectionWiseDims(familyInstance, structuralSection, sectionProperties);
                     sectionSubItem.Dimensions = dimensionInfo.DimsDict;
                     sectionSubItem.Shape = dimensionInfo.Shape;
