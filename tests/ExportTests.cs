@@ -1,7 +1,10 @@
+using System;
 using System.Collections.Generic;
 using System.IO;
+using System.IO.Compression;
 using System.Linq;
 using System.Windows.Forms;
+using Application = System.Windows.Forms.Application;
 using Autodesk.Revit.DB;
 using Autodesk.Revit.DB.Structure;
 using Autodesk.Revit.UI;
@@ -41,6 +44,81 @@ namespace SeldeZa.Tests
         }
 
         static double[] Xyz(JToken node) => new[] { (double)node["x"], (double)node["y"], (double)node["z"] };
+
+        // A portal frame with a slab on its beams: two columns and four beams, two supports, loads on nodes, a beam and the slab.
+        const string PortalFrame = @"{
+  'settings': { 'units': { 'length': 'm', 'section_length': 'mm', 'force': 'kn', 'pressure': 'kpa' }, 'vertical_axis': 'Z' },
+  'gridlines_and_elevations': [ { 'name': 'Ground', 'elevation': 0, 'gridlines': [] }, { 'name': 'Roof', 'elevation': 3, 'gridlines': [] } ],
+  'nodes': { '1': { 'x': 0, 'y': 0, 'z': 0 }, '2': { 'x': 0, 'y': 0, 'z': 3 }, '3': { 'x': 5, 'y': 0, 'z': 3 },
+             '4': { 'x': 5, 'y': 0, 'z': 0 }, '5': { 'x': 0, 'y': 4, 'z': 3 }, '6': { 'x': 5, 'y': 4, 'z': 3 } },
+  'members': {
+    '1': { 'node_A': 1, 'node_B': 2, 'section_id': 1, 'rotation_angle': 0 }, '2': { 'node_A': 2, 'node_B': 3, 'section_id': 2, 'rotation_angle': 0 },
+    '3': { 'node_A': 4, 'node_B': 3, 'section_id': 1, 'rotation_angle': 0 }, '4': { 'node_A': 2, 'node_B': 5, 'section_id': 2, 'rotation_angle': 0 },
+    '5': { 'node_A': 3, 'node_B': 6, 'section_id': 2, 'rotation_angle': 0 }, '6': { 'node_A': 5, 'node_B': 6, 'section_id': 2, 'rotation_angle': 0 } },
+  'plates': { '1': { 'nodes': '2,3,6,5', 'thickness': 250, 'material_id': 1, 'offset': 0 } },
+  'sections': {
+    '1': { 'name': 'C300', 'material_id': 1, 'area': 90000, 'Iy': 675000000, 'Iz': 675000000, 'J': 1140000000,
+           'aux': { 'polygons': [ { 'shape': 'rectangle', 'dimensions': { 'b': { 'value': 300 }, 'h': { 'value': 300 } },
+             'points_centroid_shifted': [ [ -150, -150, 'regular' ], [ 150, -150, 'regular' ], [ 150, 150, 'regular' ], [ -150, 150, 'regular' ] ] } ] } },
+    '2': { 'name': 'B200x400', 'material_id': 1, 'area': 80000, 'Iy': 1066666667, 'Iz': 266666667, 'J': 731000000,
+           'aux': { 'polygons': [ { 'shape': 'rectangle', 'dimensions': { 'b': { 'value': 200 }, 'h': { 'value': 400 } },
+             'points_centroid_shifted': [ [ -100, -200, 'regular' ], [ 100, -200, 'regular' ], [ 100, 200, 'regular' ], [ -100, 200, 'regular' ] ] } ] } } },
+  'materials': { '1': { 'name': 'Structural Steel', 'class': 'steel', 'density': 7850, 'elasticity_modulus': 200000, 'poissons_ratio': 0.27 } },
+  'supports': { '1': { 'node': 1, 'restraint_code': 'FFFFFF' }, '2': { 'node': 4, 'restraint_code': 'FFFRRR' } },
+  'point_loads': { '1': { 'type': 'n', 'node': 2, 'x_mag': 5, 'y_mag': 0, 'z_mag': -10 }, '2': { 'type': 'n', 'node': 3, 'x_mag': 0, 'y_mag': 0, 'z_mag': -12 } },
+  'distributed_loads': { '1': { 'member': 2, 'x_mag_A': 0, 'y_mag_A': 0, 'z_mag_A': -3, 'x_mag_B': 0, 'y_mag_B': 0, 'z_mag_B': -3, 'position_A': 0, 'position_B': 100 } },
+  'pressures': { '1': { 'plate_id': 1, 'axes': 'global', 'x_mag': 0, 'y_mag': 0, 'z_mag': -2 } }
+}";
+
+        static string Point(JToken node) => string.Join(" ", Xyz(node).Select(c => Math.Round(c, 3).ToString(System.Globalization.CultureInfo.InvariantCulture)));
+
+        [Fact]
+        public void AnImportedModelExportsWithItsNodesMembersSupportsPlatesAndLoads()
+        {
+            var folder = Path.Combine(Path.GetTempPath(), "export-round-trip-" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(folder);
+            var zip = Path.Combine(folder, "portal.zip");
+            using (var archive = ZipFile.Open(zip, ZipArchiveMode.Create))
+            using (var writer = new StreamWriter(archive.CreateEntry("portal.json").Open()))
+                writer.Write(PortalFrame.Replace('\'', '\"'));
+            var json = Path.Combine(folder, "exported.json");
+            var ui = RevitHost.Program.Start();
+
+            Assert.True(RevitHost.Program.Run(ui, "RevitCommandImport", new Dictionary<string, string> { ["zip"] = zip }));
+            Assert.True(RevitHost.Program.Run(ui, "RevitCommandExport", new Dictionary<string, string> { ["json"] = json }));
+
+            var source = JObject.Parse(PortalFrame);
+            var model = JObject.Parse(File.ReadAllText(json));
+            IEnumerable<JToken> Values(JObject m, string part) => ((JObject)m[part]).Properties().Select(p => p.Value);
+            string At(JObject m, JToken id) => Point(m["nodes"][(string)id]);
+            string Ends(JObject m, JToken member) => At(m, member["node_A"]) + " - " + At(m, member["node_B"]);
+            string MemberEnds(JObject m, JToken id) => Ends(m, m["members"][(string)id]);
+
+            Assert.Equal(Values(source, "nodes").Select(Point).OrderBy(p => p), Values(model, "nodes").Select(Point).OrderBy(p => p));
+            Assert.Equal(Values(source, "members").Select(m => Ends(source, m)).OrderBy(e => e), Values(model, "members").Select(m => Ends(model, m)).OrderBy(e => e));
+            foreach (var member in Values(model, "members"))
+            {
+                var original = Values(source, "members").Single(m => Ends(source, m) == Ends(model, member));
+                var dimensions = model["sections"][(string)member["section_id"]]["aux"]["polygons"][0]["dimensions"];
+                var originalDimensions = source["sections"][(string)original["section_id"]]["aux"]["polygons"][0]["dimensions"];
+                Assert.Equal((double)originalDimensions["b"]["value"], (double)dimensions["b"]["value"], 6);
+                Assert.Equal((double)originalDimensions["h"]["value"], (double)dimensions["h"]["value"], 6);
+            }
+            Assert.Equal(new[] { "0 0 0 FFFFFF", "5 0 0 FFFRRR" }, Values(model, "supports").Select(s => At(model, s["node"]) + " " + s["restraint_code"]).OrderBy(s => s));
+            Assert.Equal(new[] { "0 0 3: 5 0 -10", "5 0 3: 0 0 -12" },
+                Values(model, "point_loads").Select(l => At(model, l["node"]) + ": " + Point(new JObject { ["x"] = l["x_mag"], ["y"] = l["y_mag"], ["z"] = l["z_mag"] })).OrderBy(l => l));
+            var lineLoad = Values(model, "distributed_loads").Single();
+            Assert.Equal("0 0 3 - 5 0 3", MemberEnds(model, lineLoad["member"]));
+            Assert.Equal(-3, (double)lineLoad["z_mag_A"], 3);
+            Assert.Equal(-3, (double)lineLoad["z_mag_B"], 3);
+            var plate = Values(model, "plates").Single();
+            Assert.Equal(new[] { "0 0 3", "0 4 3", "5 0 3", "5 4 3" }, ((string)plate["nodes"]).Split(',').Select(id => At(model, id)).OrderBy(p => p));
+            Assert.Equal(250, (double)plate["thickness"], 6);
+            var pressure = Values(model, "pressures").Single();
+            Assert.Same(plate, model["plates"][(string)pressure["plate_id"]]);
+            // ToPlatePressure writes a metric pressure in MPa: 2 kPa.
+            Assert.Equal(-0.002, (double)pressure["z_mag"], 6);
+        }
 
         [Fact]
         public void MetricModelsAreWrittenInMetresAndKilonewtonsImperialInFeetAndKips()
