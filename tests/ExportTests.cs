@@ -121,7 +121,7 @@ namespace SeldeZa.Tests
         }
 
         [Fact]
-        public void MetricModelsAreWrittenInMetresAndKilonewtonsImperialInFeetAndKips()
+        public void MetricModelsAreWrittenInMetresKilonewtonsAndMegapascalsImperialInFeetKipsAndKsi()
         {
             foreach (var unitSystem in new[] { UnitSystem.Metric, UnitSystem.Imperial })
             {
@@ -129,6 +129,23 @@ namespace SeldeZa.Tests
                 var beam = Member(doc, Ft(0, 0, 0), Ft(10, 0, 0));
                 PointLoad.Create(doc, beam.Id, Ft(10, 0, 0), new XYZ(0, 0, Kn(-10)), XYZ.Zero, null);
                 LineLoad.Create(doc, Ft(0, 0, 0), Ft(10, 0, 0), new XYZ(0, 0, UnitUtils.ConvertToInternalUnits(-2, UnitTypeId.KilonewtonsPerMeter)), null, null, null);
+                // A slab of steel S355: 7850 kg/m³, E 200000 MPa, yield 355 MPa.
+                var steel = (Material)doc.GetElement(Material.Create(doc, "Steel S355"));
+                var asset = new StructuralAsset("S355", StructuralAssetClass.Metal)
+                {
+                    Density = 7850 * 0.3048 * 0.3048 * 0.3048,
+                    YoungModulus = new XYZ(1, 1, 1) * UnitUtils.ConvertToInternalUnits(200000, UnitTypeId.NewtonsPerSquareMillimeter),
+                    PoissonRatio = new XYZ(0.3, 0.3, 0.3),
+                    MinimumYieldStress = UnitUtils.ConvertToInternalUnits(355, UnitTypeId.NewtonsPerSquareMillimeter),
+                };
+                steel.StructuralAssetId = PropertySetElement.Create(doc, asset).Id;
+                var floorType = (FloorType)doc.GetElement(Autodesk.Revit.DB.Floor.GetDefaultFloorType(doc, false));
+                var layers = floorType.GetCompoundStructure();
+                layers.SetMaterialId(0, steel.Id);
+                floorType.SetCompoundStructure(layers);
+                var outline = Loop(Ft(0, 0, 0), Ft(10, 0, 0), Ft(10, 10, 0), Ft(0, 10, 0));
+                var slab = Autodesk.Revit.DB.Floor.Create(doc, new List<CurveLoop> { outline }, floorType.Id, new FilteredElementCollector(doc).OfClass(typeof(Level)).First().Id, true, null, 0);
+                AnalyticalToPhysicalAssociationManager.GetAnalyticalToPhysicalAssociationManager(doc).AddAssociation(AnalyticalPanel.Create(doc, outline).Id, slab.Id);
 
                 var model = Export(ui, "scales-" + unitSystem);
 
@@ -142,6 +159,13 @@ namespace SeldeZa.Tests
                 var lineLoad = model["distributed_loads"]["1"];
                 Assert.Equal(metric ? -2 : -0.137043, (double)lineLoad["z_mag_A"], 5);
                 Assert.Equal(1, (int)lineLoad["member"]);
+                var material = model["materials"][(string)model["plates"]["1"]["material_id"]];
+                Assert.Equal("steel", (string)material["class"]);
+                Assert.Equal(metric ? 7850 : 490.06, (double)material["density"], 2);
+                Assert.Equal(metric ? 200000 : 29007.55, (double)material["elasticity_modulus"], 2);
+                Assert.Equal(metric ? 355 : 51.488, (double)material["yield_strength"], 3);
+                Assert.Equal(0.3, (double)material["poissons_ratio"], 9);
+                Assert.Equal(metric ? 300 : 11.811, (double)model["plates"]["1"]["thickness"], 2);
             }
         }
 
