@@ -4,6 +4,7 @@ using Newtonsoft.Json.Linq;
 using NorteTec.Models;
 using NorteTec.Util;
 using Autodesk.Revit.DB;
+using Autodesk.Revit.UI.Selection;
 using Autodesk.Revit.DB.Structure;
 using Autodesk.Revit.ApplicationServices;
 using System;
@@ -94,6 +95,7 @@ namespace NorteTec.Services
 
 
                     level_conversion_factor = BaseUtil.GetConversionUnit(UnitsEnum.METERS, "to");
+                    section_length_conv_factor = BaseUtil.GetConversionUnit(UnitsEnum.MILLIMETERS, "to");
                     if (structureObject.settings.units["length"] == "mm")
                     {
                         length_conv_factor = BaseUtil.GetConversionUnit(UnitsEnum.MILLIMETERS, "to");
@@ -130,6 +132,8 @@ namespace NorteTec.Services
                     section_length_conv_factor = BaseUtil.GetConversionUnit(UnitsEnum.INCHES, "to");
                     force_conv_factor = BaseUtil.GetConversionUnit(UnitsEnum.KIPS, "to");
                     line_load_conv_factor = BaseUtil.GetConversionUnit(UnitsEnum.KIPPERFEET, "to");
+                    level_conversion_factor = BaseUtil.GetConversionUnit(UnitsEnum.FEET, "to");
+                    area_load_conv_factor = BaseUtil.GetConversionUnit(UnitsEnum.KIPSPERSQUAREFOOT, "to");
                 }
 
                 SkyCivlevel = new FilteredElementCollector(newDoc)
