@@ -211,23 +211,24 @@ namespace SeldeZa.Tests
         }
 
         [Fact]
-        public void PlatesComeFromFloorsAndWallsWithTheirOpeningsAndNotFromWarpedOutlines()
+        public void PlatesComeFromFloorsAndWallsWithTheirOpeningsButNotFromWarpedOutlines()
         {
             var (ui, doc) = NewDocument(UnitSystem.Metric);
             var level = new FilteredElementCollector(doc).OfClass(typeof(Level)).First();
             var association = AnalyticalToPhysicalAssociationManager.GetAnalyticalToPhysicalAssociationManager(doc);
-            Element Floor(params XYZ[] outline)
+            Element Floor(XYZ[] outline, params CurveLoop[] holes)
             {
-                var flat = Loop(outline.Select(p => new XYZ(p.X, p.Y, 10)).ToArray());
-                var floor = Autodesk.Revit.DB.Floor.Create(doc, new List<CurveLoop> { flat }, Autodesk.Revit.DB.Floor.GetDefaultFloorType(doc, false), level.Id, true, null, 0);
+                var flat = Loop(outline.Select(p => new XYZ(p.X, p.Y, 0)).ToArray());
+                var floor = Autodesk.Revit.DB.Floor.Create(doc, new[] { flat }.Concat(holes).ToList(), Autodesk.Revit.DB.Floor.GetDefaultFloorType(doc, false), level.Id, true, null, 0);
                 var panel = AnalyticalPanel.Create(doc, flat);
                 panel.outerContour = Loop(outline);
                 association.AddAssociation(panel.Id, floor.Id);
                 return floor;
             }
-            Floor(Ft(0, 0, 10), Ft(10, 0, 10), Ft(10, 10, 10), Ft(0, 10, 10));
+            // Its hole drawn counterclockwise, as the outline.
+            Floor(new[] { Ft(0, 0, 0), Ft(10, 0, 0), Ft(10, 10, 0), Ft(0, 10, 0) }, Loop(Ft(4, 4, 0), Ft(6, 4, 0), Ft(6, 6, 0), Ft(4, 6, 0)));
             // One corner 1 ft above the plane of the other three.
-            Floor(Ft(20, 0, 10), Ft(30, 0, 10), Ft(30, 10, 11), Ft(20, 10, 10));
+            Floor(new[] { Ft(20, 0, 0), Ft(30, 0, 0), Ft(30, 10, 1), Ft(20, 10, 0) });
             var wall = Wall.Create(doc, Line.CreateBound(Ft(0, 20, 0), Ft(10, 20, 0)), doc.GetDefaultElementTypeId(ElementTypeGroup.WallType), level.Id, 10, 0, false, true);
             var wallPanel = AnalyticalPanel.Create(doc, Loop(Ft(0, 20, 0), Ft(10, 20, 0), Ft(10, 20, 10), Ft(0, 20, 10)));
             AnalyticalOpening.Create(doc, Loop(Ft(4, 20, 2), Ft(6, 20, 2), Ft(6, 20, 5), Ft(4, 20, 5)), wallPanel.Id);
@@ -245,7 +246,8 @@ namespace SeldeZa.Tests
             Assert.Equal(new[] { new[] { 4.0, 20, 2 }, new[] { 6.0, 20, 2 }, new[] { 6.0, 20, 5 }, new[] { 4.0, 20, 5 } },
                 ((string)wallPlate["holes"].Single()).Split(',').Select(At));
             Assert.Equal(200, (double)wallPlate["thickness"], 6);
-            Assert.Equal(4, ((string)plates[1]["nodes"]).Split(',').Length);
+            Assert.Equal(new[] { "0 0 0", "0 10 0", "10 0 0", "10 10 0" }, ((string)plates[1]["nodes"]).Split(',').Select(id => string.Join(" ", At(id))).OrderBy(p => p));
+            Assert.Equal(new[] { "4 4 0", "4 6 0", "6 4 0", "6 6 0" }, ((string)plates[1]["holes"].Single()).Split(',').Select(id => string.Join(" ", At(id))).OrderBy(p => p));
             Assert.Equal(300, (double)plates[1]["thickness"], 6);
         }
 

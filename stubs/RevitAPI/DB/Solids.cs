@@ -289,11 +289,15 @@ namespace Autodesk.Revit.DB
             var normal = profile[0].HasPlane() ? profile[0].GetPlane().Normal : XYZ.BasisZ;
             if (normal.DotProduct(extrusion) < 0) normal = normal.Negate();
             var up = Transform.CreateTranslation(extrusion);
+            // As Revit orients a face's edge loops: the outer one counterclockwise about the face's normal, holes clockwise.
+            var top = profile.Select((l, i) => l.IsCounterclockwise(normal) == (i == 0) ? l.ToList() : Reversed(l)).ToList();
             var faces = new List<PlanarFace>
             {
-                new PlanarFace(normal.Negate(), profile.Select(l => (IEnumerable<Curve>)l.ToList()), referenceOf?.Invoke("bottom")),
-                new PlanarFace(normal, profile.Select(l => l.Select(c => c.CreateTransformed(up))), referenceOf?.Invoke("top")),
+                new PlanarFace(normal.Negate(), top.Select(l => (IEnumerable<Curve>)Reversed(l)), referenceOf?.Invoke("bottom")),
+                new PlanarFace(normal, top.Select(l => l.Select(c => c.CreateTransformed(up))), referenceOf?.Invoke("top")),
             };
+            // The lower cap first, then the upper one.
+            if (extrusion.Z < 0) faces.Reverse();
             foreach (var loop in profile)
                 foreach (var curve in loop)
                 {
@@ -314,6 +318,8 @@ namespace Autodesk.Revit.DB
                 }
             return new Solid(faces, faces[0].Area * Math.Abs(extrusion.DotProduct(normal)));
         }
+
+        static List<Curve> Reversed(IEnumerable<Curve> loop) => loop.Reverse().Select(c => c.CreateReversed()).ToList();
 
         internal override IEnumerable<XYZ> Points() => faces.SelectMany(f => f.Points());
         internal override GeometryObject Transformed(Transform t) => new Solid(faces.Select(f => (PlanarFace)f.Transformed(t)), Volume);
