@@ -127,7 +127,7 @@ namespace SeldeZa.Tests
             {
                 var (ui, doc) = NewDocument(unitSystem);
                 var beam = Member(doc, Ft(0, 0, 0), Ft(10, 0, 0));
-                PointLoad.Create(doc, beam.Id, Ft(10, 0, 0), new XYZ(0, 0, Kn(-10)), XYZ.Zero, null);
+                PointLoad.Create(doc, beam.Id, Ft(10, 0, 0), new XYZ(0, 0, Kn(-10)), new XYZ(UnitUtils.ConvertToInternalUnits(3, UnitTypeId.KilonewtonMeters), 0, 0), null);
                 LineLoad.Create(doc, Ft(0, 0, 0), Ft(10, 0, 0), new XYZ(0, 0, UnitUtils.ConvertToInternalUnits(-2, UnitTypeId.KilonewtonsPerMeter)), null, null, null);
                 // A slab of steel S355: 7850 kg/m³, E 200000 MPa, yield 355 MPa.
                 var steel = (Material)doc.GetElement(Material.Create(doc, "Steel S355"));
@@ -155,6 +155,10 @@ namespace SeldeZa.Tests
                 var pointLoad = model["point_loads"]["1"];
                 Assert.Equal(2, (int)pointLoad["node"]);
                 Assert.Equal(metric ? -10 : -2.248089, (double)pointLoad["z_mag"], 5);
+                // 3 kN·m is 2.213 kip·ft.
+                var moment = model["moments"]["1"];
+                Assert.Equal(2, (int)moment["node"]);
+                Assert.Equal(metric ? 3 : 2.212686, (double)moment["x_mag"], 5);
                 // 2 kN/m is 0.137 kip/ft.
                 var lineLoad = model["distributed_loads"]["1"];
                 Assert.Equal(metric ? -2 : -0.137043, (double)lineLoad["z_mag_A"], 5);
@@ -170,7 +174,7 @@ namespace SeldeZa.Tests
         }
 
         [Fact]
-        public void SupportsTakeTheirRestraintCodeAndSpringsFromTheBoundaryConditions()
+        public void SupportsTakeTheirCodesFromBoundaryConditionsAndMembersTheirsFromReleasesAndNumbers()
         {
             var (ui, doc) = NewDocument(UnitSystem.Metric);
             var column = Member(doc, Ft(5, 5, 0), Ft(5, 5, 10));
@@ -178,6 +182,10 @@ namespace SeldeZa.Tests
             doc.Create.NewPointBoundaryConditions(start,
                 TranslationRotationValue.Fixed, 0, TranslationRotationValue.Fixed, 0, TranslationRotationValue.Fixed, 0,
                 TranslationRotationValue.Release, 0, TranslationRotationValue.Release, 0, TranslationRotationValue.Spring, 50);
+            // The column's top is pinned about y and z; it is member 5 of its model.
+            column.SetReleaseConditions(new ReleaseConditions(AnalyticalElementSelector.EndOrTop, false, false, false, false, true, true));
+            column.LookupParameter("Member Number").Set("5");
+            Member(doc, Ft(5, 5, 10), Ft(15, 5, 10));
 
             var model = Export(ui, "supports");
 
@@ -187,6 +195,10 @@ namespace SeldeZa.Tests
             Assert.Equal("FFFRRS", (string)support["restraint_code"]);
             Assert.Equal(50, (double)support["rz"]);
             Assert.Equal(0, (double)support["tx"]);
+            Assert.Equal(new[] { "2", "5" }, ((JObject)model["members"]).Properties().Select(p => p.Name).OrderBy(n => n));
+            Assert.Equal("FFFFFF", (string)model["members"]["5"]["fixity_A"]);
+            Assert.Equal("FFFFRR", (string)model["members"]["5"]["fixity_B"]);
+            Assert.Equal("FFFFFF", (string)model["members"]["2"]["fixity_B"]);
         }
 
         [Fact]
