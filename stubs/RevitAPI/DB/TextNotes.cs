@@ -1,0 +1,65 @@
+// Stand-in for Autodesk Revit's API (a CAD host, not rebuilt): text notes placed in a view, their types,
+// the document's default element types, and the plane of a sketch plane.
+using System;
+using System.Collections.Generic;
+using System.Linq;
+
+namespace Autodesk.Revit.DB
+{
+    public enum ElementTypeGroup { TextNoteType, WallType }
+
+    public partial class Document
+    {
+        static readonly Dictionary<ElementTypeGroup, Type> typeGroups = new Dictionary<ElementTypeGroup, Type>
+        {
+            { ElementTypeGroup.TextNoteType, typeof(TextNoteType) },
+            { ElementTypeGroup.WallType, typeof(WallType) },
+        };
+
+        /// <summary>The first type of the group in the document, as the template's default.</summary>
+        public ElementId GetDefaultElementTypeId(ElementTypeGroup defaultTypeId)
+            => AllElements.FirstOrDefault(typeGroups[defaultTypeId].IsInstanceOfType)?.Id ?? ElementId.InvalidElementId;
+    }
+
+    public class TextNoteType : ElementType { }
+
+    public class TextNoteOptions
+    {
+        public TextNoteOptions() { }
+        public TextNoteOptions(ElementId typeId) { TypeId = typeId; }
+        public ElementId TypeId { get; set; } = ElementId.InvalidElementId;
+    }
+
+    public partial class TextNote
+    {
+        public XYZ Coord { get; private set; }
+        public string Text { get; set; }
+        public double Width { get; set; }
+        public ElementId OwnerViewId { get; private set; }
+        public TextNoteType TextNoteType => Document.GetElement(typeId) as TextNoteType;
+        ElementId typeId;
+
+        public override ElementId GetTypeId() => typeId;
+
+        public static TextNote Create(Document document, ElementId viewId, XYZ position, double width, string text, TextNoteOptions options)
+        {
+            if (!document.IsModifiable)
+                throw new Exceptions.InvalidOperationException("Attempt to modify the model outside of transaction.");
+            if (!(document.GetElement(viewId) is View))
+                throw new Exceptions.ArgumentException("viewId is not a view of the document.");
+            if (!(document.GetElement(options.TypeId) is TextNoteType))
+                throw new Exceptions.ArgumentException("The type id in the options is not a text note type.");
+            var note = new TextNote { Coord = position, Width = width, Text = text, OwnerViewId = viewId, typeId = options.TypeId };
+            note.Category = Category.Of(BuiltInCategory.OST_TextNotes);
+            return document.AddElement(note);
+        }
+
+        internal override string Describe() => $"\"{Text}\" at {Coord} in view {OwnerViewId}, type {typeId}";
+    }
+
+    public partial class SketchPlane
+    {
+        internal Plane plane;
+        public Plane GetPlane() => plane;
+    }
+}

@@ -1,0 +1,51 @@
+// Stand-in for Autodesk Revit's API (a CAD host, not rebuilt): the document's active view and the
+// graphic overrides that a view keeps for single elements.
+using System.Collections.Generic;
+using System.Linq;
+
+namespace Autodesk.Revit.DB
+{
+    public class Color
+    {
+        public Color(byte red, byte green, byte blue) { Red = red; Green = green; Blue = blue; }
+        public byte Red { get; }
+        public byte Green { get; }
+        public byte Blue { get; }
+        public bool IsValid => true;
+        public override string ToString() => $"RGB {Red}-{Green}-{Blue}";
+    }
+
+    public class OverrideGraphicSettings
+    {
+        public Color ProjectionLineColor { get; private set; }
+        public OverrideGraphicSettings SetProjectionLineColor(Color color) { ProjectionLineColor = color; return this; }
+    }
+
+    public partial class View
+    {
+        readonly Dictionary<ElementId, OverrideGraphicSettings> overrides = new Dictionary<ElementId, OverrideGraphicSettings>();
+
+        public void SetElementOverrides(ElementId elementId, OverrideGraphicSettings overrideGraphicSettings)
+            => overrides[elementId] = overrideGraphicSettings;
+
+        public OverrideGraphicSettings GetElementOverrides(ElementId elementId)
+            => overrides.TryGetValue(elementId, out var o) ? o : new OverrideGraphicSettings();
+
+        internal override string Describe()
+            => overrides.Count == 0 ? null : "overrides: " + string.Join(", ", overrides.Select(kv => $"{kv.Key} line {kv.Value.ProjectionLineColor}"));
+    }
+
+    public partial class Document
+    {
+        /// <summary>The view shown to the user: the document's first view.</summary>
+        public View ActiveView => AllElements.OfType<View>().FirstOrDefault();
+    }
+}
+
+namespace Autodesk.Revit.UI
+{
+    public partial class UIDocument
+    {
+        public Autodesk.Revit.DB.View ActiveView => Document.ActiveView;
+    }
+}
