@@ -1,28 +1,7 @@
-// Stand-in for Autodesk Revit's API (a CAD host, not rebuilt): text notes placed in a view, their types,
-// the document's default element types, and the plane of a sketch plane.
-using System;
-using System.Collections.Generic;
-using System.Linq;
-
+// Stand-in for Autodesk Revit's API (a CAD host, not rebuilt): text notes placed in a view with a text
+// note type, and the plane of a sketch plane.
 namespace Autodesk.Revit.DB
 {
-    public enum ElementTypeGroup { TextNoteType, WallType }
-
-    public partial class Document
-    {
-        static readonly Dictionary<ElementTypeGroup, Type> typeGroups = new Dictionary<ElementTypeGroup, Type>
-        {
-            { ElementTypeGroup.TextNoteType, typeof(TextNoteType) },
-            { ElementTypeGroup.WallType, typeof(WallType) },
-        };
-
-        /// <summary>The first type of the group in the document, as the template's default.</summary>
-        public ElementId GetDefaultElementTypeId(ElementTypeGroup defaultTypeId)
-            => AllElements.FirstOrDefault(typeGroups[defaultTypeId].IsInstanceOfType)?.Id ?? ElementId.InvalidElementId;
-    }
-
-    public class TextNoteType : ElementType { }
-
     public class TextNoteOptions
     {
         public TextNoteOptions() { }
