@@ -154,7 +154,6 @@ namespace Autodesk.Revit.Creation
 
 namespace Autodesk.Revit.DB.Structure
 {
-    public enum StructuralType { NonStructural, Beam, Brace, Column, Footing, UnknownFraming }
     public enum AnalyticalStructuralRole { StructuralRoleUnset, StructuralRoleBeam, StructuralRoleColumn, StructuralRoleMember, StructuralRoleFloor, StructuralRoleWall, StructuralRolePanel }
     public enum AnalyzeAs { NotApplicable, Gravity, Lateral, GravityLateral, Hanger, Mat, NotForModel, SlabOneWay, SlabTwoWay, SlabOnGrade }
     public enum AnalyticalCurveSelector { WholeCurve, StartPoint, EndPoint }

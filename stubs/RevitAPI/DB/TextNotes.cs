@@ -1,5 +1,5 @@
 // Stand-in for Autodesk Revit's API (a CAD host, not rebuilt): text notes placed in a view with a text
-// note type, and the plane of a sketch plane.
+// note type.
 namespace Autodesk.Revit.DB
 {
     public class TextNoteOptions
@@ -34,11 +34,5 @@ namespace Autodesk.Revit.DB
         }
 
         internal override string Describe() => $"\"{Text}\" at {Coord} in view {OwnerViewId}, type {typeId}";
-    }
-
-    public partial class SketchPlane
-    {
-        internal Plane plane;
-        public Plane GetPlane() => plane;
     }
 }

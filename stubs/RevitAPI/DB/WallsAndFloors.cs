@@ -117,8 +117,10 @@ namespace Autodesk.Revit.DB
         /// <summary>A sketch plane on a level's (or reference plane's) plane.</summary>
         public static SketchPlane Create(Document document, ElementId planeId)
         {
-            var host = document.GetElement(planeId) ?? throw new Exceptions.ArgumentException("planeId is not an element.");
-            return document.AddElement(new SketchPlane { Name = host.Name, plane = host is Level level ? Plane.CreateByNormalAndOrigin(XYZ.BasisZ, new XYZ(0, 0, level.Elevation)) : null });
+            var host = document.GetElement(planeId);
+            var plane = host is Level level ? Plane.CreateByNormalAndOrigin(XYZ.BasisZ, new XYZ(0, 0, level.Elevation))
+                      : (host as ReferencePlane)?.GetPlane() ?? throw new Exceptions.ArgumentException("planeId is not a level or reference plane.");
+            return document.AddElement(new SketchPlane { Name = host.Name, plane = plane });
         }
     }
 }
