@@ -1,4 +1,4 @@
-using SeldeZaAPI.Models;
+using SkyCivAPI.Models;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using System;
