@@ -1,10 +1,15 @@
 using System;
+using System.Collections.Generic;
 using System.Data;
 using System.Diagnostics;
 using System.IO;
+using System.IO.Compression;
 using System.Linq;
 using System.Net.Sockets;
 using System.Threading;
+using System.Windows.Forms;
+using Autodesk.Revit.DB;
+using Autodesk.Revit.UI;
 using Newtonsoft.Json.Linq;
 using NorteTec.Services;
 using NorteTec.Util;
@@ -60,6 +65,105 @@ namespace SeldeZa.Tests
         readonly ApiServer server;
 
         public AnalysisTests(ApiServer server) { this.server = server; }
+
+        /// <summary>Two beams at 3 m fixed at node 1 (or not supported), a floor plate, node loads; as an S3D export (.zip).</summary>
+        static string FrameZip(string name, bool supported)
+        {
+            var model = JObject.Parse(@"{
+                settings: { units: { length: 'm', section_length: 'mm', force: 'kn', pressure: 'kpa' }, vertical_axis: 'Z' },
+                gridlines_and_elevations: [ { name: 'L3', elevation: 3, gridlines: [] } ],
+                nodes: { '1': { x: 0, y: 0, z: 3 }, '2': { x: 4, y: 0, z: 3 }, '3': { x: 4, y: 5, z: 3 }, '4': { x: 0, y: 5, z: 3 } },
+                members: { '1': { node_A: 1, node_B: 2, section_id: 1, rotation_angle: 0 }, '2': { node_A: 2, node_B: 3, section_id: 1, rotation_angle: 0 } },
+                sections: { '1': { name: 'R200x400', material_id: 1, area: 80000, Iy: 1.0667e9, Iz: 2.667e8, J: 7.3e8, aux: { polygons: [ {
+                    shape: 'rectangle', dimensions: { b: { value: 200 }, h: { value: 400 } },
+                    points_centroid_shifted: [ [ -100, -200, 'regular' ], [ 100, -200, 'regular' ], [ 100, 200, 'regular' ], [ -100, 200, 'regular' ] ] } ] } } },
+                materials: { '1': { name: 'Structural Steel', class: 'steel' } },
+                supports: { '1': { node: 1, restraint_code: 'FFFFFF' } },
+                plates: { '1': { nodes: '1,2,3,4', thickness: 200, material_id: 1, offset: 0 } },
+                point_loads: { '1': { type: 'n', node: 2, x_mag: 0, y_mag: 0, z_mag: -10 }, '2': { type: 'n', node: 3, x_mag: 0, y_mag: 0, z_mag: -5 } },
+                distributed_loads: { } }");
+            if (!supported) model["supports"] = new JObject();
+            var folder = Path.Combine(Path.GetTempPath(), "analysis-" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(folder);
+            var zip = Path.Combine(folder, name + ".zip");
+            using (var archive = ZipFile.Open(zip, ZipArchiveMode.Create))
+            using (var writer = new StreamWriter(archive.CreateEntry(name + ".json").Open()))
+                writer.Write(model.ToString());
+            return zip;
+        }
+
+        /// <summary>Runs the action; the forms it shows are read and closed, as a user closes them.</summary>
+        static List<string> ClosingForms(Action action)
+        {
+            var shown = new List<string>();
+            using (var timer = new System.Windows.Forms.Timer { Interval = 100 })
+            {
+                timer.Tick += (sender, e) =>
+                {
+                    foreach (Form form in Application.OpenForms.Cast<Form>().ToList())
+                    {
+                        shown.Add(form.GetType().Name + ": " + string.Join(" | ", form.Controls.Cast<Control>().Select(c => c.Text)));
+                        form.Close();
+                    }
+                };
+                timer.Start();
+                action();
+            }
+            return shown;
+        }
+
+        static (bool succeeded, UIApplication app, List<string> forms) ImportAndAnalyse(string zip)
+        {
+            var app = RevitHost.Program.Start();
+            Assert.True(RevitHost.Program.Run(app, "RevitCommandImport", new Dictionary<string, string> { ["zip"] = zip }));
+            bool succeeded = false;
+            var forms = ClosingForms(() => succeeded = RevitHost.Program.Run(app, "RevitCommandAnalysis", new Dictionary<string, string>()));
+            return (succeeded, app, forms);
+        }
+
+        static List<TextNote> Tags(Document doc) => new FilteredElementCollector(doc).OfClass(typeof(TextNote)).Cast<TextNote>().ToList();
+
+        [Fact]
+        public void AnalysisCommandWritesTheResultsBesideTheDocumentAndTagsNodesAndMembers()
+        {
+            var zip = FrameZip("frame", true);
+
+            var (succeeded, app, forms) = ImportAndAnalyse(zip);
+
+            Assert.True(succeeded);
+            Assert.Empty(forms);
+            Assert.All(app.GetRibbonPanels().Single().GetItems(), item => Assert.True(item.Enabled));
+            var results = JObject.Parse(File.ReadAllText(Path.Combine(Path.GetDirectoryName(zip), "frame", "frame_results.json")));
+            // node 2 moves by its 10 kN load times its 4 m from the support (the stand-in's plain rule)
+            JToken nodeLoads = results.Values().Single(c => (string)c["name"] == "LG");
+            Assert.Equal(-40, (double)nodeLoads["member_displacements"]["displacement_z"]["1"]["100.0"], 2);
+
+            Document doc = app.ActiveUIDocument.Document;
+            List<TextNote> tags = Tags(doc);
+            Assert.All(tags, t => Assert.Equal(doc.ActiveView.Id, t.OwnerViewId));
+            Assert.Equal(255 << 16, tags[0].TextNoteType.get_Parameter(BuiltInParameter.LINE_COLOR).AsInteger());
+            const double m = 1 / 0.3048;
+            // the four nodes where they are, by their ids; the two members at their middles
+            Assert.Equal(4 + 2, tags.Count);
+            Assert.Contains(tags, t => t.Coord.IsAlmostEqualTo(new XYZ(4 * m, 5 * m, 3 * m)));
+            Assert.Contains(tags, t => t.Coord.IsAlmostEqualTo(new XYZ(2 * m, 0, 3 * m)));
+            Assert.Contains(tags, t => t.Coord.IsAlmostEqualTo(new XYZ(4 * m, 2.5 * m, 3 * m)));
+        }
+
+        [Fact]
+        public void AFailedSolveShowsItsMessageInTheAnalysisErrorForm()
+        {
+            var zip = FrameZip("unstable", false);
+
+            var (succeeded, app, forms) = ImportAndAnalyse(zip);
+
+            Assert.False(succeeded);
+            string form = Assert.Single(forms);
+            Assert.StartsWith("S3DAnalysisErrorForm: Analysis has failed due to below errors | The model is unstable: it has no supports", form);
+            Assert.False(File.Exists(Path.Combine(Path.GetDirectoryName(zip), "unstable", "unstable_results.json")));
+            Assert.Empty(Tags(app.ActiveUIDocument.Document));
+            Assert.All(app.GetRibbonPanels().Single().GetItems(), item => Assert.True(item.Enabled));
+        }
 
         [Fact]
         public void ARequestWithoutCredentialsIsRefused()

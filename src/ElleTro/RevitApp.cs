@@ -17,6 +17,7 @@ namespace ElleTro
             panel.AddItem(new PushButtonData("RevitCommandImport", "Import S3D model", assemblyPath, "ElleTro.RevitCommandImport"));
             panel.AddItem(new PushButtonData("ConvertIFC", "Convert IFC", assemblyPath, "ElleTro.RevitCommandConvertIFC"));
             panel.AddItem(new PushButtonData("RevitCommandExport", "Export to S3D", assemblyPath, "ElleTro.RevitCommandExport"));
+            panel.AddItem(new PushButtonData("RevitCommandAnalysis", "Analyse on S3D", assemblyPath, "ElleTro.RevitCommandAnalysis"));
             return Result.Succeeded;
         }
 

@@ -1,10 +1,8 @@
 using Autodesk.Revit.DB;
 using Newtonsoft.Json.Linq;
 using SkyCivAPI.Models;
-using NorteTec.Controls;
 using NorteTec.Models;
 using ElleTro;
-using ElleTro.UI;
 using System;
 using System.Collections.Generic;
 using System.Data;
@@ -665,7 +663,7 @@ namespace NorteTec.Util
             {
                 analysisUnit = BaseUtil.GetConversionUnit("Meters", "to");
             }
-            var curveLoops = face.GetEdgesAsCurveLoops();
+            var curveLoops = face != null ? face.GetEdgesAsCurveLoops() : new List<CurveLoop>();
             List<XYZ> plateNodesXYZs = new List<XYZ>();
             List<Node> allMemberNodesSkyCiv = new List<Node>();
             int newNodeCounterId = 1;

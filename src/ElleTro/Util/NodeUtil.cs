@@ -207,7 +207,7 @@ namespace NorteTec.Util
             if (RevitCommandExport.unit_system == null || RevitCommandExport.unit_system == "METRIC")
             {
                 //RETURNS UNITS IN METRES
-                unit_factor = BaseUtil.GetConversionUnit("Meters", "from");
+                unit_factor = BaseUtil.GetConversionUnit("Meters", "to");
             }
 
             double nodeX, nodeY, nodeZ = 0.0;

@@ -117,6 +117,23 @@ namespace NorteTec.Util
             return row;
         }
 
+        // writes the values at the four nodes of each meshed plate for the named result into a column
+        public static int GetPlatePropertyValues(string[,] dataArray, int row, JProperty jProperty, string propertyName, int column)
+        {
+            if (jProperty.Name.Equals(propertyName))
+            {
+                foreach (JProperty property in jProperty.Values())
+                {
+                    for (int node = 0; node < 4; node++)
+                    {
+                        dataArray[row, column] = GetStringFormattedValue(property.Value[node]);
+                        row++;
+                    }
+                }
+            }
+            return row;
+        }
+
         // member number -> "nodeA####nodeB"
         public static Dictionary<string, string> GetMemberNodeMapping(JObject inputJsonObject)
         {

@@ -40,7 +40,7 @@ namespace NorteTec.Services
                 UnMeshPlates(doc, meshedPlateNodes, parentPlateNodes, new ElementId(BuiltInCategory.OST_Materials));
             }
 
-            Dictionary<string, List<string>> meshedPlateNodeId = PlateDisplayUtil.GetMeshedPlateNodes(inputJsonModelObj, modifiedNodeDict);
+            List<string> meshedPlateNodeId = PlateDisplayUtil.GetMeshedPlateNodes(inputJsonModelObj, modifiedNodeDict);
 
             foreach (KeyValuePair<string, XYZ> parentNode in parentPlateNodes)
             {
