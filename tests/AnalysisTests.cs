@@ -188,7 +188,7 @@ namespace SeldeZa.Tests
             point_loads: { '1': { type: 'n', node: 3, x_mag: 0, y_mag: -10, z_mag: 0, load_group: 'LG' } } }");
 
         [Fact]
-        public void TheNodalDisplacementTableListsBothEndsOfEachMemberFromTheResults()
+        public void NodalDisplacementsFromTheResults_TableListsBothEndsOfEachMember_NodeUtilMapsThemToNodes()
         {
             var client = new SkyCivLocalClient(server.Url);
             var request = client.GenerateAnalysisRequestObject(new APIInputData { UserName = "u", Key = "k", JsonModel = BeamModel().ToString(), AnalysisType = "linear" });
@@ -202,6 +202,12 @@ namespace SeldeZa.Tests
             // node 3 moves by its load times its distance from the support: -10 * 8 in Y
             var rows = table.Rows.Cast<DataRow>().Select(r => $"{r[0]} {r[1]} {r[2]} {r[3]} {r[4]} {r[5]}").ToList();
             Assert.Equal(new[] { "LG 1 1 0 0 0", "LG 1 2 0 0 0", "LG 2 2 0 0 0", "LG 2 3 0 -80 0" }, rows);
+
+            // the same displacements by node position (Revit's feet: the model is metric)
+            ElleTro.RevitCommandExport.unit_system = "METRIC";
+            Dictionary<XYZ, double> byNode = NodeUtil.GetNodalDisplacements("Y Displacements", results, model);
+            Assert.Equal(3, byNode.Count);
+            Assert.Equal(-80, byNode.Single(kv => kv.Key.IsAlmostEqualTo(new XYZ(8 / 0.3048, 0, 0))).Value);
         }
     }
 }
