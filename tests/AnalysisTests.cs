@@ -66,20 +66,20 @@ namespace SeldeZa.Tests
 
         public AnalysisTests(ApiServer server) { this.server = server; }
 
-        /// <summary>Two beams at 3 m fixed at node 1 (or not supported), a floor plate, node loads; as an S3D export (.zip).</summary>
+        /// <summary>Two beams at 3 m fixed at node 1 (or not supported), two floor plates side by side, node loads; as an S3D export (.zip).</summary>
         static string FrameZip(string name, bool supported)
         {
             var model = JObject.Parse(@"{
                 settings: { units: { length: 'm', section_length: 'mm', force: 'kn', pressure: 'kpa' }, vertical_axis: 'Z' },
                 gridlines_and_elevations: [ { name: 'L3', elevation: 3, gridlines: [] } ],
-                nodes: { '1': { x: 0, y: 0, z: 3 }, '2': { x: 4, y: 0, z: 3 }, '3': { x: 4, y: 5, z: 3 }, '4': { x: 0, y: 5, z: 3 } },
+                nodes: { '1': { x: 0, y: 0, z: 3 }, '2': { x: 4, y: 0, z: 3 }, '3': { x: 4, y: 5, z: 3 }, '4': { x: 0, y: 5, z: 3 }, '5': { x: 4, y: 10, z: 3 }, '6': { x: 0, y: 10, z: 3 } },
                 members: { '1': { node_A: 1, node_B: 2, section_id: 1, rotation_angle: 0 }, '2': { node_A: 2, node_B: 3, section_id: 1, rotation_angle: 0 } },
                 sections: { '1': { name: 'R200x400', material_id: 1, area: 80000, Iy: 1.0667e9, Iz: 2.667e8, J: 7.3e8, aux: { polygons: [ {
                     shape: 'rectangle', dimensions: { b: { value: 200 }, h: { value: 400 } },
                     points_centroid_shifted: [ [ -100, -200, 'regular' ], [ 100, -200, 'regular' ], [ 100, 200, 'regular' ], [ -100, 200, 'regular' ] ] } ] } } },
                 materials: { '1': { name: 'Structural Steel', class: 'steel' } },
                 supports: { '1': { node: 1, restraint_code: 'FFFFFF' } },
-                plates: { '1': { nodes: '1,2,3,4', thickness: 200, material_id: 1, offset: 0 } },
+                plates: { '1': { nodes: '1,2,3,4', thickness: 200, material_id: 1, offset: 0 }, '2': { nodes: '4,3,5,6', thickness: 200, material_id: 1, offset: 0 } },
                 point_loads: { '1': { type: 'n', node: 2, x_mag: 0, y_mag: 0, z_mag: -10 }, '2': { type: 'n', node: 3, x_mag: 0, y_mag: 0, z_mag: -5 } },
                 distributed_loads: { } }");
             if (!supported) model["supports"] = new JObject();
@@ -143,8 +143,8 @@ namespace SeldeZa.Tests
             Assert.All(tags, t => Assert.Equal(doc.ActiveView.Id, t.OwnerViewId));
             Assert.Equal(255 << 16, tags[0].TextNoteType.get_Parameter(BuiltInParameter.LINE_COLOR).AsInteger());
             const double m = 1 / 0.3048;
-            // the four nodes where they are, by their ids; the two members at their middles
-            Assert.Equal(4 + 2, tags.Count);
+            // the six nodes where they are, by their ids (two plates share nodes 3 and 4); the two members at their middles
+            Assert.Equal(6 + 2, tags.Count);
             Assert.Contains(tags, t => t.Coord.IsAlmostEqualTo(new XYZ(4 * m, 5 * m, 3 * m)));
             Assert.Contains(tags, t => t.Coord.IsAlmostEqualTo(new XYZ(2 * m, 0, 3 * m)));
             Assert.Contains(tags, t => t.Coord.IsAlmostEqualTo(new XYZ(4 * m, 2.5 * m, 3 * m)));

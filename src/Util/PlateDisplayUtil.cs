@@ -131,13 +131,13 @@ namespace NorteTec.Util
                 plateNodeD = pNodes.Split(',')[3];
                 string plN = jL.ToObject<JProperty>().Name;
                 modifiedNodeDict.TryGetValue(plateNodeA ?? "", out plateNodeANewXYZ);
-                parentPlateNodeDict.Add(plateNodeA, plateNodeANewXYZ);
+                parentPlateNodeDict[plateNodeA] = plateNodeANewXYZ;
                 modifiedNodeDict.TryGetValue(plateNodeB ?? "", out plateNodeBNewXYZ);
-                parentPlateNodeDict.Add(plateNodeB, plateNodeBNewXYZ);
+                parentPlateNodeDict[plateNodeB] = plateNodeBNewXYZ;
                 modifiedNodeDict.TryGetValue(plateNodeC ?? "", out plateNodeCNewXYZ);
-                parentPlateNodeDict.Add(plateNodeC, plateNodeCNewXYZ);
+                parentPlateNodeDict[plateNodeC] = plateNodeCNewXYZ;
                 modifiedNodeDict.TryGetValue(plateNodeD ?? "", out plateNodeDNewXYZ);
-                parentPlateNodeDict.Add(plateNodeD, plateNodeDNewXYZ);
+                parentPlateNodeDict[plateNodeD] = plateNodeDNewXYZ;
             }
             return parentPlateNodeDict;
         }
