@@ -124,7 +124,7 @@ namespace SeldeZa.Tests
         static List<TextNote> Tags(Document doc) => new FilteredElementCollector(doc).OfClass(typeof(TextNote)).Cast<TextNote>().ToList();
 
         [Fact]
-        public void AnalysisCommandWritesTheResultsBesideTheDocumentAndTagsNodesAndMembers()
+        public void AnalysisCommandWritesTheResultsBesideTheDocumentTagsNodesAndMembersAndDrawsTheMesh()
         {
             var zip = FrameZip("frame", true);
 
@@ -148,6 +148,14 @@ namespace SeldeZa.Tests
             Assert.Contains(tags, t => t.Coord.IsAlmostEqualTo(new XYZ(4 * m, 5 * m, 3 * m)));
             Assert.Contains(tags, t => t.Coord.IsAlmostEqualTo(new XYZ(2 * m, 0, 3 * m)));
             Assert.Contains(tags, t => t.Coord.IsAlmostEqualTo(new XYZ(4 * m, 2.5 * m, 3 * m)));
+
+            // the meshed plates (one mesh element each) as one tessellated direct shape, its lines cyan in the view
+            DirectShape mesh = new FilteredElementCollector(doc).OfClass(typeof(DirectShape)).Cast<DirectShape>().Single();
+            Mesh triangles = (Mesh)mesh.get_Geometry(new Options()).Single();
+            Assert.Equal(2 * 2, triangles.NumTriangles);
+            Assert.Contains(triangles.Vertices, v => v.DistanceTo(new XYZ(0, 10 * m, 3 * m)) < 1e-3);
+            Color lines = doc.ActiveView.GetElementOverrides(mesh.Id).ProjectionLineColor;
+            Assert.Equal((0, 255, 255), (lines.Red, lines.Green, lines.Blue));
         }
 
         [Fact]

@@ -738,7 +738,7 @@ namespace NorteTec.Util
             {
                 string parentPltStr = j.ToObject<JProperty>().Value["parent_plate"].ToString();
                 if (parentPltStr != "" && parentPltStr != null) parentPlate = int.Parse(parentPltStr);
-                if (parentPlate == keyToAdd)
+                if (face == null || parentPlate == keyToAdd)
                 {
                     List<XYZ> xyzForPlateArr = new List<XYZ>(4);
                     string plateName = j.ToObject<JProperty>().Name;

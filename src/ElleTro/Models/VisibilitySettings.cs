@@ -9,7 +9,7 @@ namespace ElleTro.Models
     /// </summary>
     public class VisibilitySettings
     {
-        public static List<string> VisibilityList { get; set; } = new List<string> { "Nodes", "Members" };
+        public static List<string> VisibilityList { get; set; } = new List<string> { "Nodes", "Members", "Meshed Plates" };
 
         public static List<ElementId> MeshElementIdList { get; set; } = new List<ElementId>();
     }
