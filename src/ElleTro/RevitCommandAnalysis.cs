@@ -37,13 +37,12 @@ namespace ElleTro
                 RevitCommandExport.unit_system = doc.DisplayUnitSystem == DisplayUnit.METRIC ? "METRIC" : "IMPERIAL";
                 SkyCivModelObject model = RevitCommandExport.BuildModel(doc);
 
-                JObject settings = JObject.FromObject(DraneNiaService.getJson(@"settings.json"));
+                JObject settings = (JObject)DraneNiaService.getJson(@"settings.json");
                 var client = new SkyCivLocalClient((string)settings["api_url"]);
                 var inputData = new APIInputData
                 {
                     UserName = (string)settings["username"],
                     Key = (string)settings["key"],
-                    Source = "revit",
                     SessionId = SessionContext.lastSessionId,
                     ModelObject = model,
                     AnalysisType = "linear",
