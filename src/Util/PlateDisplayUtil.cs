@@ -1,10 +1,8 @@
 using Autodesk.Revit.DB;
 using Newtonsoft.Json.Linq;
 using SkyCivAPI.Models;
-using NorteTec.Controls;
 using NorteTec.Models;
 using ElleTro;
-using ElleTro.UI;
 using System;
 using System.Collections.Generic;
 using System.Data;
@@ -133,13 +131,13 @@ namespace NorteTec.Util
                 plateNodeD = pNodes.Split(',')[3];
                 string plN = jL.ToObject<JProperty>().Name;
                 modifiedNodeDict.TryGetValue(plateNodeA ?? "", out plateNodeANewXYZ);
-                parentPlateNodeDict.Add(plateNodeA, plateNodeANewXYZ);
+                parentPlateNodeDict[plateNodeA] = plateNodeANewXYZ;
                 modifiedNodeDict.TryGetValue(plateNodeB ?? "", out plateNodeBNewXYZ);
-                parentPlateNodeDict.Add(plateNodeB, plateNodeBNewXYZ);
+                parentPlateNodeDict[plateNodeB] = plateNodeBNewXYZ;
                 modifiedNodeDict.TryGetValue(plateNodeC ?? "", out plateNodeCNewXYZ);
-                parentPlateNodeDict.Add(plateNodeC, plateNodeCNewXYZ);
+                parentPlateNodeDict[plateNodeC] = plateNodeCNewXYZ;
                 modifiedNodeDict.TryGetValue(plateNodeD ?? "", out plateNodeDNewXYZ);
-                parentPlateNodeDict.Add(plateNodeD, plateNodeDNewXYZ);
+                parentPlateNodeDict[plateNodeD] = plateNodeDNewXYZ;
             }
             return parentPlateNodeDict;
         }
@@ -665,7 +663,7 @@ namespace NorteTec.Util
             {
                 analysisUnit = BaseUtil.GetConversionUnit("Meters", "to");
             }
-            var curveLoops = face.GetEdgesAsCurveLoops();
+            var curveLoops = face != null ? face.GetEdgesAsCurveLoops() : new List<CurveLoop>();
             List<XYZ> plateNodesXYZs = new List<XYZ>();
             List<Node> allMemberNodesSkyCiv = new List<Node>();
             int newNodeCounterId = 1;
@@ -740,7 +738,7 @@ namespace NorteTec.Util
             {
                 string parentPltStr = j.ToObject<JProperty>().Value["parent_plate"].ToString();
                 if (parentPltStr != "" && parentPltStr != null) parentPlate = int.Parse(parentPltStr);
-                if (parentPlate == keyToAdd)
+                if (face == null || parentPlate == keyToAdd)
                 {
                     List<XYZ> xyzForPlateArr = new List<XYZ>(4);
                     string plateName = j.ToObject<JProperty>().Name;
