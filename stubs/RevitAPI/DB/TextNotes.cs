@@ -35,10 +35,4 @@ namespace Autodesk.Revit.DB
 
         internal override string Describe() => $"\"{Text}\" at {Coord} in view {OwnerViewId}, type {typeId}";
     }
-
-    public partial class SketchPlane
-    {
-        internal Plane plane;
-        public Plane GetPlane() => plane;
-    }
 }
