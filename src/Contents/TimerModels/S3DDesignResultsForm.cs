@@ -101,6 +101,7 @@ namespace NorteTec.Forms
                 Dock = DockStyle.None,
                 DataSource = GetRatiosDataTable(),
                 AutoSizeColumnsMode = DataGridViewAutoSizeColumnsMode.DisplayedCells,
+                AllowUserToAddRows = false,
                 Location = new Point(16, 50),
                 Size = new Size(1500, 600)
             };
@@ -118,7 +119,6 @@ namespace NorteTec.Forms
             DataGridViewLinkColumn reportLinkColumn = new DataGridViewLinkColumn();
             reportLinkColumn.DataPropertyName = "Report";
             reportLinkColumn.HeaderText = "Report";
-            reportLinkColumn.Text = "Click Here";
             reportLinkColumn.Width = 260;
             reportLinkColumn.DisplayIndex = 10;
             reportLinkColumn.UseColumnTextForLinkValue = false;

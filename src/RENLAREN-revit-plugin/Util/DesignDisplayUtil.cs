@@ -1,13 +1,10 @@
 using Autodesk.Revit.DB;
-using Autodesk.Revit.DB.DirectContext3D;
 using Autodesk.Revit.UI;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using NorteTec.Constant;
-using NorteTec.Enums;
 using NorteTec.Models;
 using NorteTec.Util;
-using NorteTec.Utils;
 using System;
 using System.Collections.Generic;
 using System.Linq;
