@@ -18,6 +18,7 @@ namespace ElleTro
             panel.AddItem(new PushButtonData("ConvertIFC", "Convert IFC", assemblyPath, "ElleTro.RevitCommandConvertIFC"));
             panel.AddItem(new PushButtonData("RevitCommandExport", "Export to S3D", assemblyPath, "ElleTro.RevitCommandExport"));
             panel.AddItem(new PushButtonData("RevitCommandAnalysis", "Analyse on S3D", assemblyPath, "ElleTro.RevitCommandAnalysis"));
+            panel.AddItem(new PushButtonData("RevitCommandDesign", "Design check", assemblyPath, "ElleTro.RevitCommandDesign"));
             return Result.Succeeded;
         }
 
