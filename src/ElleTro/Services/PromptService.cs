@@ -1,3 +1,4 @@
+using System;
 using System.Diagnostics;
 
 namespace ElleTro.Services
@@ -10,7 +11,15 @@ namespace ElleTro.Services
         /// <param name="link">Link to be opened</param>
         public static void OpenTheLink(string link)
         {
-            Process.Start(new ProcessStartInfo(link) { UseShellExecute = true });
+            if (Environment.OSVersion.Platform == PlatformID.Unix)
+            {
+                // on Linux the desktop's opener hands the link to the browser
+                Process.Start("xdg-open", "\"" + link + "\"");
+            }
+            else
+            {
+                Process.Start(new ProcessStartInfo(link) { UseShellExecute = true });
+            }
         }
     }
 }
