@@ -121,7 +121,8 @@ namespace Autodesk.Revit.DB
         public string AsString() => value as string;
         public ElementId AsElementId() => value as ElementId ?? ElementId.InvalidElementId;
         public string AsValueString() => Element.ValueString(this) ?? AsStoredValueString();
-        string AsStoredValueString() => value is double d ? d.ToString("0.###", System.Globalization.CultureInfo.InvariantCulture) : value?.ToString();
+        // A length shows in the document's length unit, as Revit formats it.
+        string AsStoredValueString() => value is double d ? (GetUnitTypeId() is ForgeTypeId unit ? UnitUtils.ConvertFromInternalUnits(d, unit) : d).ToString("0.###", System.Globalization.CultureInfo.InvariantCulture) : value?.ToString();
     }
 
     public class ParameterSet : List<Parameter>
