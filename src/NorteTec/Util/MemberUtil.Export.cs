@@ -20,14 +20,10 @@ namespace NorteTec.Util
             var intermediate = new List<KeyValuePair<double, int>>();
             foreach (Member member in members)
             {
-                Node nodeA = nodes.FirstOrDefault(n => n.Index == member.NodeA);
-                Node nodeB = nodes.FirstOrDefault(n => n.Index == member.NodeB);
-                if (nodeA == null || nodeB == null)
+                if (!TryGetEnds(member, nodes, out XYZ a, out XYZ b))
                 {
                     continue;
                 }
-                XYZ a = new XYZ(nodeA.X, nodeA.Y, nodeA.Z);
-                XYZ b = new XYZ(nodeB.X, nodeB.Y, nodeB.Z);
                 if (IsOnSegment(a, start, end) && IsOnSegment(b, start, end))
                 {
                     intermediate.Add(new KeyValuePair<double, int>(Math.Min(a.DistanceTo(start), b.DistanceTo(start)), member.Index));
@@ -46,20 +42,25 @@ namespace NorteTec.Util
             XYZ end = ToModelUnits(endPoint);
             foreach (Member member in members)
             {
-                Node nodeA = nodes.FirstOrDefault(n => n.Index == member.NodeA);
-                Node nodeB = nodes.FirstOrDefault(n => n.Index == member.NodeB);
-                if (nodeA == null || nodeB == null)
+                if (!TryGetEnds(member, nodes, out XYZ a, out XYZ b))
                 {
                     continue;
                 }
-                XYZ a = new XYZ(nodeA.X, nodeA.Y, nodeA.Z);
-                XYZ b = new XYZ(nodeB.X, nodeB.Y, nodeB.Z);
                 if (IsOnSegment(start, a, b) && IsOnSegment(end, a, b))
                 {
                     return member.Index;
                 }
             }
             return -1;
+        }
+
+        private static bool TryGetEnds(Member member, List<Node> nodes, out XYZ a, out XYZ b)
+        {
+            Node nodeA = nodes.FirstOrDefault(n => n.Index == member.NodeA);
+            Node nodeB = nodes.FirstOrDefault(n => n.Index == member.NodeB);
+            a = nodeA == null ? null : new XYZ(nodeA.X, nodeA.Y, nodeA.Z);
+            b = nodeB == null ? null : new XYZ(nodeB.X, nodeB.Y, nodeB.Z);
+            return a != null && b != null;
         }
 
         // The nodes hold metres in a metric export, feet in an imperial one (as NodeUtil.findID converts).

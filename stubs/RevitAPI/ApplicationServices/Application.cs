@@ -12,8 +12,6 @@ namespace Autodesk.Revit.ApplicationServices
         /// <summary>Documents saved in this session, by full path, for LoadFamily and OpenDocumentFile.</summary>
         internal readonly Dictionary<string, Document> savedDocuments = new Dictionary<string, Document>();
 
-        public string VersionNumber => "2024";
-        public string VersionName => "Autodesk Revit 2024 (stand-in)";
         public DocumentSet Documents => new DocumentSet(documents);
 
         /// <summary>A new project document, seeded as a project template would seed it.</summary>

@@ -17,7 +17,6 @@ namespace Autodesk.Revit.DB
         public ElementId(BuiltInCategory category) { Value = (long)category; }
         public ElementId(BuiltInParameter parameter) { Value = (long)parameter; }
         public long Value { get; }
-        public int IntegerValue => (int)Value;
         public int CompareTo(ElementId other) => Value.CompareTo(other.Value);
         public override bool Equals(object obj) => obj is ElementId o && o.Value == Value;
         public override int GetHashCode() => Value.GetHashCode();
@@ -102,8 +101,6 @@ namespace Autodesk.Revit.DB
             foreach (var id in transaction.added) elements.Remove(id);
         }
 
-        public void Regenerate() { }
-
         public bool Close() => Close(false);
         public bool Close(bool saveModified) { Application?.documents.Remove(this); return true; }
 
@@ -167,7 +164,6 @@ namespace Autodesk.Revit.DB
 
         public TransactionStatus GetStatus() => status;
         public bool HasStarted() => status == TransactionStatus.Started;
-        public bool HasEnded() => status == TransactionStatus.Committed || status == TransactionStatus.RolledBack;
 
         public TransactionStatus Start()
         {
@@ -215,19 +211,12 @@ namespace Autodesk.Revit.DB
         public FilteredElementCollector(Document document, ElementId viewId) : this(document) { }
 
         public FilteredElementCollector OfClass(Type type) { query = query.Where(type.IsInstanceOfType); return this; }
-        public FilteredElementCollector OfCategory(BuiltInCategory category)
-        {
-            query = query.Where(e => e.Category != null && e.Category.Id.Value == (long)category);
-            return this;
-        }
         public FilteredElementCollector WherePasses(ElementFilter filter) { query = query.Where(filter.Passes); return this; }
-        public FilteredElementCollector WhereElementIsElementType() { query = query.Where(e => e is ElementType); return this; }
         public FilteredElementCollector WhereElementIsNotElementType() { query = query.Where(e => !(e is ElementType)); return this; }
 
         public IList<Element> ToElements() => query.ToList();
         public ICollection<ElementId> ToElementIds() => query.Select(e => e.Id).ToList();
         public Element FirstElement() => query.FirstOrDefault();
-        public ElementId FirstElementId() => query.FirstOrDefault()?.Id ?? ElementId.InvalidElementId;
         public int GetElementCount() => query.Count();
 
         public IEnumerator<Element> GetEnumerator() => query.GetEnumerator();

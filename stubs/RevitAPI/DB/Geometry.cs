@@ -33,15 +33,9 @@ namespace Autodesk.Revit.DB
         public double GetLength() => Math.Sqrt(DotProduct(this));
         public XYZ Normalize() { var l = GetLength(); return l < Tolerance ? this : Divide(l); }
         public bool IsZeroLength() => GetLength() < Tolerance;
-        public bool IsUnitLength() => Math.Abs(GetLength() - 1) < Tolerance;
         public double DistanceTo(XYZ o) => Subtract(o).GetLength();
         public bool IsAlmostEqualTo(XYZ o) => IsAlmostEqualTo(o, 1e-6);
         public bool IsAlmostEqualTo(XYZ o, double tolerance) => DistanceTo(o) <= tolerance;
-        public double AngleTo(XYZ o)
-        {
-            var c = DotProduct(o) / (GetLength() * o.GetLength());
-            return Math.Acos(Math.Max(-1, Math.Min(1, c)));
-        }
 
         public static XYZ operator +(XYZ a, XYZ b) => a.Add(b);
         public static XYZ operator -(XYZ a, XYZ b) => a.Subtract(b);
@@ -60,7 +54,6 @@ namespace Autodesk.Revit.DB
 
         public static Transform Identity => new Transform { Origin = XYZ.Zero, BasisX = XYZ.BasisX, BasisY = XYZ.BasisY, BasisZ = XYZ.BasisZ };
         public static Transform CreateTranslation(XYZ vector) { var t = Identity; t.Origin = vector; return t; }
-        public static Transform CreateRotation(XYZ axis, double angle) => CreateRotationAtPoint(axis, angle, XYZ.Zero);
         public static Transform CreateRotationAtPoint(XYZ axis, double angle, XYZ origin)
         {
             var u = axis.Normalize();
@@ -74,7 +67,6 @@ namespace Autodesk.Revit.DB
         public XYZ BasisX { get; set; }
         public XYZ BasisY { get; set; }
         public XYZ BasisZ { get; set; }
-        public bool IsIdentity => Origin.IsZeroLength() && BasisX.IsAlmostEqualTo(XYZ.BasisX) && BasisY.IsAlmostEqualTo(XYZ.BasisY) && BasisZ.IsAlmostEqualTo(XYZ.BasisZ);
 
         public XYZ OfVector(XYZ v) => BasisX * v.X + BasisY * v.Y + BasisZ * v.Z;
         public XYZ OfPoint(XYZ p) => Origin + OfVector(p);
@@ -93,11 +85,6 @@ namespace Autodesk.Revit.DB
                 return t;
             }
         }
-    }
-
-    public abstract partial class GeometryObject
-    {
-        public ElementId GraphicsStyleId { get; internal set; } = ElementId.InvalidElementId;
     }
 
     public abstract partial class Curve : GeometryObject
@@ -197,12 +184,6 @@ namespace Autodesk.Revit.DB
         public static Plane CreateByOriginAndBasis(XYZ origin, XYZ basisX, XYZ basisY)
             => new Plane { Origin = origin, XVec = basisX.Normalize(), YVec = basisY.Normalize(), Normal = basisX.CrossProduct(basisY).Normalize() };
 
-        public static Plane CreateByThreePoints(XYZ p1, XYZ p2, XYZ p3)
-        {
-            var x = (p2 - p1).Normalize();
-            var n = x.CrossProduct(p3 - p1).Normalize();
-            return new Plane { Origin = p1, XVec = x, Normal = n, YVec = n.CrossProduct(x) };
-        }
     }
 
     public class CurveLoop : IEnumerable<Curve>
@@ -214,7 +195,6 @@ namespace Autodesk.Revit.DB
 
         public void Append(Curve curve) => curves.Add(curve);
         public int NumberOfCurves() => curves.Count;
-        public double GetExactLength() => curves.Sum(c => c.Length);
         public bool IsOpen() => curves.Count == 0 || !curves.Last().GetEndPoint(1).IsAlmostEqualTo(curves[0].GetEndPoint(0));
         public CurveLoopIterator GetCurveLoopIterator() => new CurveLoopIterator(curves);
 

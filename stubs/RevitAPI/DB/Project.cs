@@ -170,10 +170,8 @@ namespace Autodesk.Revit.DB
         }
 
         public IList<CompoundStructureLayer> GetLayers() => layers.Select(l => new CompoundStructureLayer(l.Width, l.Function, l.MaterialId)).ToList();
-        public int LayerCount => layers.Count;
         public int GetFirstCoreLayerIndex() => firstCore;
         public int GetLastCoreLayerIndex() => lastCore;
-        public double GetLayerWidth(int layerIdx) => layers[layerIdx].Width;
         public void SetLayerWidth(int layerIdx, double width)
         {
             if (layerIdx < 0 || layerIdx >= layers.Count) throw new Exceptions.ArgumentOutOfRangeException("layerIdx");

@@ -22,12 +22,8 @@ namespace Autodesk.Revit.DB
     public class Options
     {
         public bool ComputeReferences { get; set; }
-        public bool IncludeNonVisibleObjects { get; set; }
-        public ViewDetailLevel DetailLevel { get; set; }
         public View View { get; set; }
     }
-
-    public enum ViewDetailLevel { Undefined, Coarse, Medium, Fine }
 
     public class BoundingBoxXYZ
     {
@@ -87,7 +83,6 @@ namespace Autodesk.Revit.DB
         internal GeometryInstance(GeometryElement symbolGeometry, Transform transform) { this.symbolGeometry = symbolGeometry; Transform = transform; }
 
         public Transform Transform { get; }
-        public GeometryElement GetSymbolGeometry() => symbolGeometry;
         public GeometryElement GetInstanceGeometry() => symbolGeometry.GetTransformed(Transform);
 
         internal override IEnumerable<XYZ> Points() => GetInstanceGeometry().Points();
@@ -272,7 +267,6 @@ namespace Autodesk.Revit.DB
         public FaceArray Faces => new FaceArray(faces);
         public EdgeArray Edges => new EdgeArray(faces.SelectMany(f => f.EdgeLoops.SelectMany(l => l)));
         public double Volume { get; }
-        public double SurfaceArea => faces.Sum(f => f.Area);
         public XYZ ComputeCentroid()
         {
             var pts = Points().ToList();

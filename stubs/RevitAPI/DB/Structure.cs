@@ -49,6 +49,5 @@ namespace Autodesk.Revit.DB.Structure
         public ElementId GetAssociatedElementId(ElementId elementId)
             => pairs.TryGetValue(elementId, out var other) && document.GetElement(other) != null ? other : ElementId.InvalidElementId;
 
-        public bool HasAssociation(ElementId elementId) => GetAssociatedElementId(elementId) != ElementId.InvalidElementId;
     }
 }

@@ -194,7 +194,6 @@ namespace Autodesk.Revit.DB.Structure
         public ElementId MaterialId { get; set; } = ElementId.InvalidElementId;
 
         public override Curve GetCurve() => curve;
-        public void SetCurve(Curve curve) { this.curve = curve; }
 
         /// <summary>An analytical member along a curve; the project's parameter "Member Number" comes with it.</summary>
         public static AnalyticalMember Create(Document document, Curve curve)
