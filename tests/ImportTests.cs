@@ -129,6 +129,25 @@ namespace SeldeZa.Tests
             Assert.Equal(-3 * 999.997, lineLoad.ForceVector1.Z, 6);
         }
 
+        [Fact]
+        public void AMemberPointLoadStandsOnItsMemberAtItsPosition()
+        {
+            var model = Model("Z", true,
+                new JObject { ["1"] = Node(0, 0, 3), ["2"] = Node(4, 0, 3), ["3"] = Node(8, 0, 3) },
+                new JObject { ["1"] = Member(1, 2), ["2"] = Member(2, 3) }, 3);
+            model["point_loads"] = new JObject { ["1"] = new JObject { ["type"] = "m", ["E"] = 2, ["pos"] = 25, ["x_mag"] = 0, ["y_mag"] = 0, ["z_mag"] = -12 } };
+
+            var (result, message, app) = Import(Zip(model.ToString()));
+
+            Assert.True(result == Result.Succeeded, message);
+            var doc = app.ActiveUIDocument.Document;
+            var load = All<PointLoad>(doc).Single();
+            Assert.True(load.Point.IsAlmostEqualTo(new XYZ(5 / Foot, 0, 3 / Foot)));
+            Assert.Equal(-12 * 3280.83, load.ForceVector.Z, 1);
+            var beam = All<FamilyInstance>(doc)[1];
+            Assert.Equal(beam.Id, load.HostElementId);
+        }
+
         [Theory]
         [InlineData("Z")]
         [InlineData("Y")]

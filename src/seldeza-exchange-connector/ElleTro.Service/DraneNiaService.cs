@@ -39,9 +39,9 @@ namespace NorteTec.Services
                     {
                         // This point load is applied on a member.
                         double memberEId2 = (double)plateLoad.First["E"].Value;
-                        dynamic member = members[Convert.ToInt32(memberEId2)];
-                        dynamic nodeStart = nodes[Convert.ToInt32(member["0"].Value)];
-                        dynamic nodeEnd = nodes[Convert.ToInt32(member["1"].Value)];
+                        dynamic member = members[Convert.ToString(memberEId2)];
+                        dynamic nodeStart = nodes[Convert.ToString(member["node_A"].Value)];
+                        dynamic nodeEnd = nodes[Convert.ToString(member["node_B"].Value)];
                         XYZ start = SeldeZaNodeHandler.ConvertNode(nodeStart, vertical_axis);
                         XYZ end = SeldeZaNodeHandler.ConvertNode(nodeEnd, vertical_axis);
                         dynamic pos = plateLoad.First["pos"].Value;
