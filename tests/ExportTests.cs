@@ -72,23 +72,28 @@ namespace SeldeZa.Tests
 
         static string Point(JToken node) => string.Join(" ", Xyz(node).Select(c => Math.Round(c, 3).ToString(System.Globalization.CultureInfo.InvariantCulture)));
 
-        [Fact]
-        public void AnImportedModelExportsWithItsNodesMembersSupportsPlatesAndLoads()
+        /// <summary>Runs the import command on the model (zipped in a new folder), then the export command; the model it wrote.</summary>
+        static JObject ImportAndExport(string source)
         {
             var folder = Path.Combine(Path.GetTempPath(), "export-round-trip-" + Guid.NewGuid().ToString("N"));
             Directory.CreateDirectory(folder);
             var zip = Path.Combine(folder, "portal.zip");
             using (var archive = ZipFile.Open(zip, ZipArchiveMode.Create))
             using (var writer = new StreamWriter(archive.CreateEntry("portal.json").Open()))
-                writer.Write(PortalFrame.Replace('\'', '\"'));
+                writer.Write(source.Replace('\'', '\"'));
             var json = Path.Combine(folder, "exported.json");
             var ui = RevitHost.Program.Start();
 
             Assert.True(RevitHost.Program.Run(ui, "RevitCommandImport", new Dictionary<string, string> { ["zip"] = zip }));
             Assert.True(RevitHost.Program.Run(ui, "RevitCommandExport", new Dictionary<string, string> { ["json"] = json }));
+            return JObject.Parse(File.ReadAllText(json));
+        }
 
+        [Fact]
+        public void AnImportedModelExportsWithItsNodesMembersSupportsPlatesAndLoads()
+        {
             var source = JObject.Parse(PortalFrame);
-            var model = JObject.Parse(File.ReadAllText(json));
+            var model = ImportAndExport(PortalFrame);
             IEnumerable<JToken> Values(JObject m, string part) => ((JObject)m[part]).Properties().Select(p => p.Value);
             string At(JObject m, JToken id) => Point(m["nodes"][(string)id]);
             string Ends(JObject m, JToken member) => At(m, member["node_A"]) + " - " + At(m, member["node_B"]);
@@ -170,6 +175,31 @@ namespace SeldeZa.Tests
                 Assert.Equal(metric ? 355 : 51.488, (double)material["yield_strength"], 3);
                 Assert.Equal(0.3, (double)material["poissons_ratio"], 9);
                 Assert.Equal(metric ? 300 : 11.811, (double)model["plates"]["1"]["thickness"], 2);
+
+                // An I column (W12x40 in inches) and a slab with a pressure, imported in these units and exported again:
+                // the section in the model's section units, the pressure as the units it is written with name it.
+                double h = metric ? 300 : 11.9, b = metric ? 150 : 8, area = metric ? 7550 : 11.7;
+                var columnModel = JObject.Parse(PortalFrame);
+                columnModel["settings"]["units"] = metric ? columnModel["settings"]["units"] : JObject.Parse("{ 'length': 'ft', 'section_length': 'in', 'force': 'kip', 'pressure': 'ksf' }");
+                columnModel["members"] = JObject.Parse("{ '1': { 'node_A': 1, 'node_B': 2, 'section_id': 1, 'rotation_angle': 0 } }");
+                var section = JObject.Parse("{ 'name': 'W12x40', 'material_id': 1, 'aux': { 'centroid_point': { 'x': 0, 'y': 0 }, 'polygons': [ { 'shape': 'ibeam', "
+                    + "'dimensions': { 'TFt': { 'value': 0.515 }, 'BFt': { 'value': 0.515 }, 'Wt': { 'value': 0.295 } } } ] } }");
+                section["area"] = area;
+                var polygon = section["aux"]["polygons"][0];
+                foreach (var (key, value) in new[] { ("h", h), ("TFw", b), ("BFw", b) }) polygon["dimensions"][key] = new JObject { ["value"] = value };
+                polygon["points_centroid_shifted"] = new JArray(new JArray(-b / 2, -h / 2, "regular"), new JArray(b / 2, h / 2, "regular"));
+                columnModel["sections"] = new JObject { ["1"] = section };
+                columnModel["pressures"]["1"]["z_mag"] = metric ? -3.5 : -0.1;
+                columnModel["distributed_loads"] = new JObject();
+                var exported = ImportAndExport(columnModel.ToString());
+
+                var dimensions = exported["sections"]["1"]["aux"]["polygons"][0]["dimensions"];
+                Assert.Equal(h, (double)dimensions["h"]["value"], 6);
+                Assert.Equal(b, (double)dimensions["TFw"]["value"], 6);
+                Assert.Equal(0.515, (double)dimensions["TFt"]["value"], 6);
+                Assert.Equal(area, (double)exported["sections"]["1"]["area"], 6);
+                Assert.Equal(metric ? "MPa" : "ksf", (string)exported["settings"]["units"]["pressure"]);
+                Assert.Equal(metric ? -0.0035 : -0.1, (double)exported["pressures"]["1"]["z_mag"], 6);
             }
         }
 

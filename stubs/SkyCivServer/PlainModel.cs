@@ -5,7 +5,7 @@
 //   point_loads on a node act at the node; point_loads on a member ("m...") and distributed_loads act
 //   on the member, shared between its ends by where they sit (a distributed load acts at the middle of
 //   its stretch; its total is (mag_A + mag_B)/2 * L * (position_B - position_A)/100);
-//   pressures act on the plate (pressure * plate area, "local" axes turned to global);
+//   pressures act on the plate (pressure in the model's pressure unit * plate area, "local" axes turned to global);
 //   self_weight: (x, y, z) * material density * section area (plate thickness) * length (area) * g.
 //   Moments and other load kinds are not read. The model's own units are kept; stresses and the
 //   design ratios are worked in N and mm.
@@ -87,7 +87,7 @@ namespace SkyCivServer
         public List<MemberInfo> Members = new List<MemberInfo>();
         public List<PlateInfo> Plates = new List<PlateInfo>();
         public List<string> Supports = new List<string>();
-        readonly double lengthMm, sectionMm, forceN, strengthMPa, densityKgM3;
+        readonly double lengthMm, sectionMm, forceN, strengthMPa, densityKgM3, pressureMPa;
         readonly List<Case> cases = new List<Case>();
 
         public PlainModel(JObject model)
@@ -100,6 +100,7 @@ namespace SkyCivServer
             sectionMm = Factor("section_length", Unit("section_length", "mm", "in"), new Dictionary<string, double> { ["m"] = 1000, ["mm"] = 1, ["cm"] = 10, ["ft"] = 304.8, ["in"] = 25.4 });
             forceN = Factor("force", Unit("force", "kN", "kip"), new Dictionary<string, double> { ["n"] = 1, ["kn"] = 1000, ["kip"] = 4448.222, ["lb"] = 4.448222, ["lbf"] = 4.448222 });
             strengthMPa = Factor("material_strength", Unit("material_strength", "MPa", "ksi"), new Dictionary<string, double> { ["mpa"] = 1, ["kpa"] = 0.001, ["gpa"] = 1000, ["ksi"] = 6.894757, ["psi"] = 0.006894757 });
+            pressureMPa = Factor("pressure", Unit("pressure", "kPa", "ksf"), new Dictionary<string, double> { ["mpa"] = 1, ["kpa"] = 0.001, ["pa"] = 1e-6, ["ksf"] = 0.04788026, ["psf"] = 4.788026e-5, ["ksi"] = 6.894757, ["psi"] = 0.006894757 });
             densityKgM3 = Factor("density", Unit("density", "kg/m3", "lb/ft3"), new Dictionary<string, double> { ["kg/m3"] = 1, ["lb/ft3"] = 16.01846, ["kn/m3"] = 1000 / G });
             string vertical = ((string)model["settings"]?["vertical_axis"] ?? "Y").ToUpperInvariant();
             V up = vertical == "Z" ? new V(0, 0, 1) : vertical == "X" ? new V(1, 0, 0) : new V(0, 1, 0);
@@ -221,7 +222,7 @@ namespace SkyCivServer
                 if (pl == null) continue;
                 V q = Mag(p.Value);
                 if (((string)p.Value["axes"] ?? "global").ToLowerInvariant() == "local") q = pl.Ex * q.X + pl.Ey * q.Y + pl.Ez * q.Z;
-                Loads.Add(to.Plate, pl.Id, q * pl.Area);
+                Loads.Add(to.Plate, pl.Id, q * (pl.Area * pressureMPa * lengthMm * lengthMm / forceN));
             }
             foreach (var p in Props("self_weight"))
             {

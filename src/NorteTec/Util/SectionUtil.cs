@@ -26,6 +26,21 @@ namespace NorteTec.Util
                     numVal = BaseUtil.GetConversionUnit(UnitsEnum.MILLIMETERSTOTHEFOURTHPOWER, "to");
                 }
             }
+            else
+            {
+                if (unit == "section_length")
+                {
+                    numVal = BaseUtil.GetConversionUnit(UnitsEnum.INCHES, "to");
+                }
+                if (unit == "area")
+                {
+                    numVal = BaseUtil.GetConversionUnit(UnitsEnum.SQUAREINCHES, "to");
+                }
+                if (unit == "moment_of_inertia")
+                {
+                    numVal = BaseUtil.GetConversionUnit(UnitsEnum.INCHESTOTHEFOURTHPOWER, "to");
+                }
+            }
             return value * numVal;
         }
         // reads the value from the section object

@@ -50,7 +50,7 @@ namespace SkyCivAPI.Models
                 Density = "kg/m3";
                 Force = "kN";
                 Moment = "kN-m";
-                Pressure = "kPa";
+                Pressure = "MPa";
                 Mass = "kg";
                 Translation = "mm";
                 Stress = "MPa";
