@@ -93,6 +93,24 @@ namespace SeldeZa.Tests
             Assert.Empty(new FilteredElementCollector(uiApplication.ActiveUIDocument.Document).OfClass(typeof(TextNote)));
         }
 
+        [Fact]
+        public void ACheckWithNoDesignCodePickedIsRefusedAndShownInTheErrorForm()
+        {
+            var uiApplication = Imported(TwoBeams(true));
+            string shown = null;
+            bool asked = false, succeeded;
+            // The user closes S3DDesignInputForm without picking a design code (and closes the results, were they shown).
+            using (WhenShown<S3DDesignInputForm>(f => asked = true))
+            using (WhenShown<S3DDesignErrorForm>(f => shown = f.Controls.OfType<LinkLabel>().Single().Text))
+            using (WhenShown<S3DDesignResultsForm>(f => { }))
+                succeeded = RevitHost.Program.Run(uiApplication, "RevitCommandDesign", new Dictionary<string, string> { ["property"] = "" });
+
+            Assert.True(asked);
+            Assert.False(succeeded);
+            Assert.StartsWith("No design code", shown);
+            Assert.Empty(new FilteredElementCollector(uiApplication.ActiveUIDocument.Document).OfClass(typeof(TextNote)));
+        }
+
         class Tolerance : IEqualityComparer<double>
         {
             public bool Equals(double a, double b) => Math.Abs(a - b) < 1e-6;

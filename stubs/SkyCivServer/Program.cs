@@ -7,7 +7,8 @@
 // "functions": [{"function", "arguments"}]} with {"response": {...last function...},
 // "functions": [{"function", "status", "msg", "data", "session_id"?}, ...]}. Status 0 is success;
 // the first function that fails (status 1, msg) ends the request, as on the real server.
-// Any non-empty username and key are accepted; a request without them is refused.
+// Any non-empty username and key are accepted; a request without them is refused, as is a design check
+// without a design code.
 //
 // It does NO analysis. S3D.model.solve and S3D.design.member.check derive their values plainly from
 // the model they were sent, so each value can be traced to its node, member or plate
@@ -177,6 +178,9 @@ namespace SkyCivServer
                     if (!session.Solved) return Result(1, "No results: call S3D.model.solve first.");
                     return Result(0, "Analysis report ready (plain text).", baseUrl + "/reports/" + session.Id + "/analysis");
                 case "S3D.design.member.check":
+                    string code = (string)arguments["design_code"];
+                    if (string.IsNullOrEmpty(code))
+                        return Result(1, "No design code: S3D.design.member.check needs arguments.design_code (such as AISC_360-16_LRFD).");
                     if (arguments["s3d_model"] != null)
                     {
                         JObject set = SetModel(session, arguments["s3d_model"]);
@@ -185,7 +189,6 @@ namespace SkyCivServer
                     if (session.Model == null) return Result(1, "No model: pass s3d_model or call S3D.model.set first.");
                     string cannot = session.Plain.Unstable();
                     if (cannot != null) return Result(1, cannot);
-                    string code = (string)arguments["design_code"] ?? "";
                     JObject design = session.Plain.Design(code, baseUrl + "/reports/" + session.Id + "/design/", session.Reports, out string designMsg);
                     return design == null ? Result(1, designMsg) : Result(0, designMsg, design);
                 default:
