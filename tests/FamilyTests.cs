@@ -120,6 +120,33 @@ namespace SeldeZa.Tests
             Assert.Equal(2, new FilteredElementCollector(model.FamilyDoc).OfClass(typeof(Dimension)).Cast<Dimension>().Count(d => d.Value == null));
         }
 
+        // The solid lies between the Left/Right and Front/Back reference planes, with the centre planes at its middle;
+        // making the family again over its saved file succeeds.
+        [Theory]
+        [InlineData("rectangle")]
+        [InlineData("channel")]
+        [InlineData("angle")]
+        [InlineData("tbeam")]
+        public void ColumnFamilyPlanesBoundItsSolidAndItCanBeMadeAgain(string shape)
+        {
+            var (app, doc) = Project();
+            var section = (JObject)Shapes().Select(s => s[0]).Single(s => (string)((JObject)s)["aux"]["polygons"][0]["shape"] == shape);
+            var model = Model(app, doc, section, "metric");
+
+            var (_, family) = MakeColumnFamily(model);
+
+            var symbol = (FamilySymbol)doc.GetElement(family.GetFamilySymbolIds().Single());
+            var box = BoundingBoxXYZ.Of(symbol.symbolGeometry.OfType<Solid>().Single().Edges.SelectMany(e => e.Tessellate()));
+            XYZ Plane(string name) => new FilteredElementCollector(model.FamilyDoc).OfClass(typeof(ReferencePlane)).Cast<ReferencePlane>().Single(p => p.Name == name).BubbleEnd;
+            Assert.Equal(box.Min.X, Plane("Left").X, 9);
+            Assert.Equal(box.Max.X, Plane("Right").X, 9);
+            Assert.Equal((box.Min.X + box.Max.X) / 2, Plane("Center (Left/Right)").X, 9);
+            Assert.Equal(box.Min.Y, Plane("Front").Y, 9);
+            Assert.Equal(box.Max.Y, Plane("Back").Y, 9);
+            Assert.Equal((box.Min.Y + box.Max.Y) / 2, Plane("Center (Front/Back)").Y, 9);
+            Assert.Equal("Success", new CreateFamilyService().CreateFamily(Model(app, doc, section, "metric")));
+        }
+
         [Fact]
         public void ImportMakesAColumnFamilyForEachSectionShape()
         {

@@ -59,7 +59,7 @@ namespace CreateRevitFamilies.RvtFamily.Type
             AddDimensions();
 
             t.Commit();
-            _fDoc.SaveAs(familyPath);
+            _fDoc.SaveAs(familyPath, new SaveAsOptions { OverwriteExistingFile = true });
             return Autodesk.Revit.UI.Result.Succeeded;
         }
 
@@ -167,13 +167,10 @@ namespace CreateRevitFamilies.RvtFamily.Type
             var viewid = extrusion.OwnerViewId;
             var view = _fDoc.GetElement(viewid) as View;
 
-            double y_min = extrusion.get_BoundingBox(view).Min.Y;
+            double y_min = extrusion.get_BoundingBox(view).Min.Y - (findElement(typeof(ReferencePlane), "Front") as ReferencePlane).BubbleEnd.Y;
 
 
-            if (UnitSystem.ToLower() == "metric")
-            {
-                y_min = Math.Round(y_min / ConversionFactor, 2);
-            }
+            y_min = Math.Round(y_min / ConversionFactor, 2);
 
             double y_max = extrusion.get_BoundingBox(view).Max.Y;
 

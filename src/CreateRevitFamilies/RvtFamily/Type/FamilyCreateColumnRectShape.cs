@@ -100,7 +100,7 @@ namespace CreateRevitFamilies.RvtFamily.Type
             trans.Commit();
 
             //  saving the file ---------------------
-            _fDoc.SaveAs(saveFilePath);
+            _fDoc.SaveAs(saveFilePath, new SaveAsOptions { OverwriteExistingFile = true });
 
 
 
@@ -146,8 +146,8 @@ namespace CreateRevitFamilies.RvtFamily.Type
 
             var refPlaneCenterFB = findElement(typeof(ReferencePlane), "Center (Front/Back)") as ReferencePlane;
             //
-            var oldXYZ = new XYZ(refPlaneCenterFB.BubbleEnd.X, (maxY - minY)/2, refPlaneCenterFB.BubbleEnd.Z);
-            var oldXYZ2 = new XYZ(refPlaneCenterFB.FreeEnd.X, (maxY - minY) / 2, refPlaneCenterFB.FreeEnd.Z);
+            var oldXYZ = new XYZ(refPlaneCenterFB.BubbleEnd.X, (minY + maxY)/2, refPlaneCenterFB.BubbleEnd.Z);
+            var oldXYZ2 = new XYZ(refPlaneCenterFB.FreeEnd.X, (minY + maxY) / 2, refPlaneCenterFB.FreeEnd.Z);
 
             _fDoc.Delete(refPlaneCenterFB.Id);
 
@@ -155,8 +155,8 @@ namespace CreateRevitFamilies.RvtFamily.Type
             refPlaneCenterFB.Name = "Center (Front/Back)";
 
             var refPlaneCenterLR = findElement(typeof(ReferencePlane), "Center (Left/Right)") as ReferencePlane;
-            oldXYZ = new XYZ((maxX - minX)/2, refPlaneCenterLR.BubbleEnd.Y, refPlaneCenterLR.BubbleEnd.Z);
-            oldXYZ2 = new XYZ((maxX - minX) / 2, refPlaneCenterLR.FreeEnd.Y, refPlaneCenterLR.FreeEnd.Z);
+            oldXYZ = new XYZ((minX + maxX)/2, refPlaneCenterLR.BubbleEnd.Y, refPlaneCenterLR.BubbleEnd.Z);
+            oldXYZ2 = new XYZ((minX + maxX) / 2, refPlaneCenterLR.FreeEnd.Y, refPlaneCenterLR.FreeEnd.Z);
 
             _fDoc.Delete(refPlaneCenterLR.Id);
 
@@ -227,19 +227,16 @@ namespace CreateRevitFamilies.RvtFamily.Type
 
 
 
-            // Mover a la posición de origen
+            // Mover al plano de referencia Front
             // Calcular los límites
             ElementId elementId = box.OwnerViewId;
             View view_ = (View)_fDoc.GetElement(elementId);
 
 
             // Para desplazar basado en el eje Y
-            double llslhrSketch = box.get_BoundingBox(view_).Min.Y;
+            double llslhrSketch = box.get_BoundingBox(view_).Min.Y - (findElement(typeof(ReferencePlane), "Front") as ReferencePlane).BubbleEnd.Y;
 
-            if (UnitSystem.ToLower() == "metric")
-            {
-                llslhrSketch = Math.Round(llslhrSketch / ConversionFactor, 2);
-            }
+            llslhrSketch = Math.Round(llslhrSketch / ConversionFactor, 2);
 
 
             XYZ translation = new XYZ(0, -ConvertValue(llslhrSketch), 0);

@@ -56,7 +56,7 @@ namespace CreateRevitFamilies.RvtFamily.Type
             AddParameters(section);
             AddDimensions();
             transaction.Commit();
-            _fDoc.SaveAs(rfaFilePath);
+            _fDoc.SaveAs(rfaFilePath, new SaveAsOptions { OverwriteExistingFile = true });
             return Autodesk.Revit.UI.Result.Succeeded;
         }
 
@@ -86,16 +86,16 @@ namespace CreateRevitFamilies.RvtFamily.Type
 
             //RP-Center (Front/Back)
             ReferencePlane refPlane = findElement(typeof(ReferencePlane), "Center (Front/Back)") as ReferencePlane;
-            XYZ bubble = new XYZ(refPlane.BubbleEnd.X, (topY - bottomY) / 2, refPlane.BubbleEnd.Z);
-            XYZ free = new XYZ(refPlane.FreeEnd.X, (topY - bottomY) / 2, refPlane.FreeEnd.Z);
+            XYZ bubble = new XYZ(refPlane.BubbleEnd.X, (bottomY + topY) / 2, refPlane.BubbleEnd.Z);
+            XYZ free = new XYZ(refPlane.FreeEnd.X, (bottomY + topY) / 2, refPlane.FreeEnd.Z);
             _fDoc.Delete(refPlane.Id);
             refPlane = _fDoc.FamilyCreate.NewReferencePlane(bubble, free, XYZ.BasisZ, view);
             refPlane.Name = "Center (Front/Back)";
 
             //RP-Center (Left/Right)
             ReferencePlane refPlane2 = findElement(typeof(ReferencePlane), "Center (Left/Right)") as ReferencePlane;
-            XYZ bubble2 = new XYZ((rightX - leftX) / 2, refPlane2.BubbleEnd.Y, refPlane2.BubbleEnd.Z);
-            XYZ free2 = new XYZ((rightX - leftX) / 2, refPlane2.FreeEnd.Y, refPlane2.FreeEnd.Z);
+            XYZ bubble2 = new XYZ((leftX + rightX) / 2, refPlane2.BubbleEnd.Y, refPlane2.BubbleEnd.Z);
+            XYZ free2 = new XYZ((leftX + rightX) / 2, refPlane2.FreeEnd.Y, refPlane2.FreeEnd.Z);
             _fDoc.Delete(refPlane2.Id);
             refPlane2 = _fDoc.FamilyCreate.NewReferencePlane(bubble2, free2, XYZ.BasisZ, view);
             refPlane2.Name = "Center (Left/Right)";
@@ -154,11 +154,8 @@ namespace CreateRevitFamilies.RvtFamily.Type
             Extrusion pBox = _fDoc.FamilyCreate.NewExtrusion(isSolid, arr, gSketch, height);
             var ownerViewId = pBox.OwnerViewId;
             var elemView = _fDoc.GetElement(ownerViewId) as View;
-            var minY = pBox.get_BoundingBox(elemView).Min[1];
-            if (UnitSystem.ToLower() == "metric")
-            {
-                minY = Math.Round(minY / ConversionFactor, 2);
-            }
+            var minY = pBox.get_BoundingBox(elemView).Min[1] - (findElement(typeof(ReferencePlane), "Front") as ReferencePlane).BubbleEnd.Y;
+            minY = Math.Round(minY / ConversionFactor, 2);
             XYZ translate = new XYZ(0, -ConvertValue(minY, 0), 0);
             ElementTransformUtils.MoveElement(_fDoc, pBox.Id, translate);
             return pBox;

@@ -69,7 +69,7 @@ namespace CreateRevitFamilies.RvtFamily.Type
             //// Add dimentions
             AddDimensions();
             transaction.Commit();
-            _fDoc.SaveAs(path);
+            _fDoc.SaveAs(path, new SaveAsOptions { OverwriteExistingFile = true });
             return Result.Succeeded;
         }
         private void AddReferencePlanes(dynamic section)
@@ -96,15 +96,15 @@ namespace CreateRevitFamilies.RvtFamily.Type
             View view = findElement(typeof(ViewPlan), "Lower Ref. Level") as View;
             // Left-to-right centerline
             refPlane = findElement(typeof(ReferencePlane), "Center (Front/Back)") as ReferencePlane;
-            var l_start = new XYZ(refPlane.BubbleEnd.X, (maxY - minY) / 2, refPlane.BubbleEnd.Z);
-            var l_end = new XYZ(refPlane.FreeEnd.X, (maxY - minY) / 2, refPlane.FreeEnd.Z);
+            var l_start = new XYZ(refPlane.BubbleEnd.X, (minY + maxY) / 2, refPlane.BubbleEnd.Z);
+            var l_end = new XYZ(refPlane.FreeEnd.X, (minY + maxY) / 2, refPlane.FreeEnd.Z);
             _fDoc.Delete(refPlane.Id);
             refPlane = _fDoc.FamilyCreate.NewReferencePlane(l_start, l_end, XYZ.BasisZ, view);
             refPlane.Name = "Center (Front/Back)";
             // Front-to-back centerline
             refPlane = findElement(typeof(ReferencePlane), "Center (Left/Right)") as ReferencePlane;
-            var f_start = new XYZ((maxX - minX) / 2, refPlane.BubbleEnd.Y, refPlane.BubbleEnd.Z);
-            var f_end = new XYZ((maxX - minX) / 2, refPlane.FreeEnd.Y, refPlane.FreeEnd.Z);
+            var f_start = new XYZ((minX + maxX) / 2, refPlane.BubbleEnd.Y, refPlane.BubbleEnd.Z);
+            var f_end = new XYZ((minX + maxX) / 2, refPlane.FreeEnd.Y, refPlane.FreeEnd.Z);
             _fDoc.Delete(refPlane.Id);
             refPlane = _fDoc.FamilyCreate.NewReferencePlane(f_start, f_end, XYZ.BasisZ, view);
             refPlane.Name = "Center (Left/Right)";
@@ -160,12 +160,9 @@ namespace CreateRevitFamilies.RvtFamily.Type
             Extrusion pBox = _fDoc.FamilyCreate.NewExtrusion(bRefDirIsReversed, profile, sketch, depth);
             ElementId ownerViewId = pBox.OwnerViewId;
             View ownerView = (View)_fDoc.GetElement(ownerViewId);
-            // Get Y-dimension
-            double bb = pBox.get_BoundingBox(ownerView).Min.Y;
-            if (UnitSystem.ToLower() == "metric")
-            {
-                bb = (Math.Round((bb / ConversionFactor), 2));
-            }
+            // Get Y-distance from the Front plane
+            double bb = pBox.get_BoundingBox(ownerView).Min.Y - (findElement(typeof(ReferencePlane), "Front") as ReferencePlane).BubbleEnd.Y;
+            bb = (Math.Round((bb / ConversionFactor), 2));
             var centroid_point = section["aux"]["centroid_point"];
             XYZ move_part = new XYZ(0, -ConvertValue(bb, 0), 0);
             ElementTransformUtils.MoveElement(_fDoc, pBox.Id, move_part);
