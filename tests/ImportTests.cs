@@ -46,15 +46,18 @@ namespace SeldeZa.Tests
             };
         }
 
-        /// <summary>Writes the model as a .zip in a new folder; returns the zip's absolute path.</summary>
-        static string Zip(string json, string name = "model")
+        /// <summary>Writes the model as a .zip in a new folder (inside the zip, under <paramref name="subfolder"/> when given); returns the zip's absolute path.</summary>
+        static string Zip(string json, string name = "model", string subfolder = null)
         {
             var folder = Path.Combine(Path.GetTempPath(), "import-" + Guid.NewGuid().ToString("N"));
             Directory.CreateDirectory(folder);
             var zip = Path.Combine(folder, name + ".zip");
             using (var archive = ZipFile.Open(zip, ZipArchiveMode.Create))
-            using (var writer = new StreamWriter(archive.CreateEntry(name + ".json").Open()))
-                writer.Write(json);
+            {
+                if (subfolder != null) archive.CreateEntry(subfolder + "/");
+                using (var writer = new StreamWriter(archive.CreateEntry((subfolder == null ? "" : subfolder + "/") + name + ".json").Open()))
+                    writer.Write(json);
+            }
             return zip;
         }
 
@@ -85,7 +88,11 @@ namespace SeldeZa.Tests
                 ["1"] = new JObject { ["type"] = "n", ["node"] = 2, ["x_mag"] = 1, ["y_mag"] = 0, ["z_mag"] = -10 },
                 ["2"] = new JObject { ["type"] = "n", ["node"] = 3, ["x_mag"] = 0, ["y_mag"] = 0, ["z_mag"] = -5 },
             };
-            model["distributed_loads"] = new JObject { ["1"] = new JObject { ["member"] = 1, ["x_mag_A"] = 0, ["y_mag_A"] = 0, ["z_mag_A"] = -3, ["x_mag_B"] = 0, ["y_mag_B"] = 0, ["z_mag_B"] = -3, ["position_A"] = 0, ["position_B"] = 100 } };
+            model["distributed_loads"] = new JObject
+            {
+                ["1"] = new JObject { ["member"] = 1, ["x_mag_A"] = 0, ["y_mag_A"] = 0, ["z_mag_A"] = -3, ["x_mag_B"] = 0, ["y_mag_B"] = 0, ["z_mag_B"] = -3, ["position_A"] = 0, ["position_B"] = 100 },
+                ["2"] = new JObject { ["member"] = 2, ["x_mag_A"] = 0, ["y_mag_A"] = 0, ["z_mag_A"] = 0, ["x_mag_B"] = 0, ["y_mag_B"] = 0, ["z_mag_B"] = -4, ["position_A"] = 0, ["position_B"] = 100 },
+            };
             var zip = Zip(model.ToString(), "frame");
 
             var (result, message, app) = Import(zip);
@@ -110,6 +117,7 @@ namespace SeldeZa.Tests
             Assert.Equal("Structural Steel", doc.GetElement(beams[0].StructuralMaterialId).Name);
             var manager = AnalyticalToPhysicalAssociationManager.GetAnalyticalToPhysicalAssociationManager(doc);
             Assert.All(All<AnalyticalMember>(doc), m => Assert.Contains(manager.GetAssociatedElementId(m.Id), beams.Select(b => b.Id)));
+            Assert.Equal(new[] { "1", "2" }, All<AnalyticalMember>(doc).Select(m => m.LookupParameter("Member Number").AsString()));
 
             var support = All<BoundaryConditions>(doc).Single();
             Assert.True(support.Point.IsAlmostEqualTo(new XYZ(0, 0, 3 / Foot)));
@@ -123,10 +131,15 @@ namespace SeldeZa.Tests
             var pointLoads = All<PointLoad>(doc);
             Assert.Equal(new[] { -10 * 3280.83, -5 * 3280.83 }, pointLoads.Select(p => p.ForceVector.Z));
             Assert.True(pointLoads[0].Point.IsAlmostEqualTo(new XYZ(4 / Foot, 0, 3 / Foot)));
+            // Node loads stand on their nodes, on no member.
+            Assert.All(pointLoads, p => Assert.False(p.IsHosted));
 
-            var lineLoad = All<LineLoad>(doc).Single();
-            Assert.Equal(beams[0].Id, lineLoad.HostElementId);
-            Assert.Equal(-3 * 999.997, lineLoad.ForceVector1.Z, 6);
+            // A uniform line load on member 1, one rising from nothing to its end on member 2; neither carries a moment.
+            var lineLoads = All<LineLoad>(doc);
+            Assert.Equal(new[] { beams[0].Id, beams[1].Id }, lineLoads.Select(l => l.HostElementId));
+            Assert.Equal(-3 * 999.997, lineLoads[0].ForceVector1.Z, 6);
+            Assert.Equal(-4 * 999.997, lineLoads[1].ForceVector2.Z, 6);
+            Assert.All(lineLoads, l => Assert.True(l.MomentVector1.IsZeroLength()));
         }
 
         [Fact]
@@ -171,6 +184,38 @@ namespace SeldeZa.Tests
             // The column's top is the level at the height of its end along the vertical axis.
             var top = (Level)doc.GetElement(column.get_Parameter(BuiltInParameter.FAMILY_TOP_LEVEL_PARAM).AsElementId());
             Assert.Equal(vertical.GetLength(), top.Elevation, 6);
+        }
+
+        [Fact]
+        public void EachColumnStandsOnItsBaseLevelAndAFailingMemberSkipsOnlyItself()
+        {
+            // Levels at 0 and 4 m; column 1 rises to 4 m, column 2 to 3 m (no level there); column 3 has a solid circular section, which no column family is made of.
+            var model = Model("Z", true,
+                new JObject { ["1"] = Node(0, 0, 0), ["2"] = Node(0, 0, 4), ["3"] = Node(5, 0, 0), ["4"] = Node(5, 0, 3), ["5"] = Node(9, 0, 0), ["6"] = Node(9, 0, 4) },
+                new JObject { ["1"] = Member(1, 2), ["2"] = Member(3, 4), ["3"] = Member(5, 6), ["4"] = Member(2, 6) }, 0, 4);
+            model["members"]["3"]["section_id"] = 2;
+            model["sections"]["2"] = new JObject { ["name"] = "C300", ["material_id"] = 1, ["aux"] = new JObject { ["polygons"] = new JArray(new JObject { ["shape"] = "circle" }) } };
+
+            var (result, message, app) = Import(Zip(model.ToString()));
+
+            Assert.True(result == Result.Succeeded, message);
+            var doc = app.ActiveUIDocument.Document;
+            var baseLevel = All<Level>(doc).Single(l => l.Elevation == 0);
+            var columns = All<FamilyInstance>(doc).Where(f => f.StructuralType == StructuralType.Column).ToList();
+            Assert.Equal(2, columns.Count);
+            Assert.All(columns, c => Assert.Equal(baseLevel.Id, c.LevelId));
+            Assert.Single(All<FamilyInstance>(doc), f => f.StructuralType == StructuralType.Beam);
+        }
+
+        [Fact]
+        public void AModelInAFolderOfTheZipImports()
+        {
+            var model = Model("Z", true, new JObject { ["1"] = Node(0, 0, 3), ["2"] = Node(4, 0, 3) }, new JObject { ["1"] = Member(1, 2) }, 3);
+
+            var (result, message, app) = Import(Zip(model.ToString(), "frame", "frame"));
+
+            Assert.True(result == Result.Succeeded, message);
+            Assert.Single(All<FamilyInstance>(app.ActiveUIDocument.Document));
         }
 
         [Theory]

@@ -22,8 +22,6 @@ public partial class DraneNiaService {
             XYZ P1;
             XYZ P2;
 
-            int t_i = 0;
-            
             for (int i=0; i < analytical_members.Count; i++) { 
                 AnalyticalMember structuralMember = analytical_members[i];
                 if (structuralMember.GetCurve() != null) {
@@ -64,7 +62,7 @@ public partial class DraneNiaService {
                         }));
                     }
 
-                    int node1_i = 0, node2_i = 0, j = 0;
+                    int node1_i = 0, node2_i = 0, j = 1;
                     foreach (dynamic node in nodes) {
                         if (node != null) {
                             if (GetNodeValue(structuralNode1, 0) == GetNodeValue(node, 0) && GetNodeValue(structuralNode1, 1) == GetNodeValue(node, 1) && GetNodeValue(structuralNode1, 2) == GetNodeValue(node, 2)) {
@@ -112,7 +110,7 @@ public partial class DraneNiaService {
                         }));
                     }
 
-                    j = 0;
+                    j = 1;
                     foreach (dynamic node in nodes) {
                         if (node != null) {
                             if (GetNodeValue(structuralNode2, 0) == GetNodeValue(node, 0) && GetNodeValue(structuralNode2, 1) == GetNodeValue(node, 1) && GetNodeValue(structuralNode2, 2) == GetNodeValue(node, 2)) {
@@ -123,8 +121,7 @@ public partial class DraneNiaService {
                         j++;
                     }
 
-                    int member_i = 0;
-                    int membersCount = (members as JObject).Count;
+                    int member_i = 1;
 
                     foreach (dynamic member in members) {
                         if (member != null && members[member_i.ToString()] != null) {
@@ -134,10 +131,6 @@ public partial class DraneNiaService {
                                     break;
                                 }
 
-                                if (t_i != 0) {
-                                    memberNumberParam.Set((membersCount * t_i + member_i).ToString());
-                                    break;
-                                }
                                 memberNumberParam.Set(member_i.ToString());
                                 break;
                             }
@@ -145,8 +138,6 @@ public partial class DraneNiaService {
                         member_i++;
                     }
                 }
-
-                t_i++;
             }
             t.Commit();
         }

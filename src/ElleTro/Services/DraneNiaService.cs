@@ -43,7 +43,7 @@ namespace NorteTec.Services
                     load_vector_A = new XYZ(load_data["x_mag_A"].Value * line_load_conv_factor, load_data["y_mag_A"].Value * line_load_conv_factor, load_data["z_mag_A"].Value * line_load_conv_factor);
                     XYZ load_vector_B = new XYZ(load_data["x_mag_B"].Value * line_load_conv_factor, load_data["y_mag_B"].Value * line_load_conv_factor, load_data["z_mag_B"].Value * line_load_conv_factor);
 
-                    if (load_vector_A.X != 0 || load_vector_A.Y != 0 || load_vector_A.Z != 0)
+                    if (load_vector_A.X != 0 || load_vector_A.Y != 0 || load_vector_A.Z != 0 || load_vector_B.X != 0 || load_vector_B.Y != 0 || load_vector_B.Z != 0)
                     {
                         Level load_level = null;
                         load_level = LevelUtil.GetMatchingLevel(allLevels, elementLevelDict, position_B_xyz.Z);
@@ -56,7 +56,7 @@ namespace NorteTec.Services
                             SketchPlane.Create(doc, load_level.Id);
                             ElementId targetObj;
                             member_ids.TryGetValue(Convert.ToInt32(member_number), out targetObj);
-                            LineLoad new_load = LineLoad.Create(doc, targetObj, load_vector_A, load_vector_B, null);
+                            LineLoad new_load = LineLoad.Create(doc, targetObj, load_vector_A, new XYZ(0, 0, 0), null);
                             new_load.get_Parameter(BuiltInParameter.LOAD_IS_REACTION).Set(0);
                             {
                                 new_load.get_Parameter(BuiltInParameter.LOAD_LINEAR_FORCE_FX2).Set(load_vector_B.X);
@@ -66,6 +66,7 @@ namespace NorteTec.Services
                         }
                         catch (Exception ex)
                         {
+                            Console.WriteLine(ex);
                             if (tran.HasStarted())
                             {
                                 tran.RollBack();

@@ -25,15 +25,19 @@ namespace NorteTec.Services
                     string destinationPath = Path.GetFullPath(Path.Combine(folderPath, entry.FullName));
                     if (entry.FullName.EndsWith(".json", StringComparison.OrdinalIgnoreCase))
                     {
-                        filePath = entry.Name;
+                        filePath = entry.FullName;
                     }
                     if (entry.FullName.EndsWith(".rvt", StringComparison.OrdinalIgnoreCase))
                     {
-                        revitPath = entry.Name;
+                        revitPath = entry.FullName;
                     }
                     if (destinationPath.StartsWith(folderPath, StringComparison.Ordinal))
                     {
-                        entry.ExtractToFile(destinationPath);
+                        Directory.CreateDirectory(Path.GetDirectoryName(destinationPath));
+                        if (entry.Name != "")
+                        {
+                            entry.ExtractToFile(destinationPath);
+                        }
                     }
                 }
             }

@@ -111,7 +111,7 @@ namespace NorteTec.Services
                         finally
                         {
                             // Wrap this into finally just in case the Revit API returns an error.
-                            if (trans.HasStarted()) trans.Commit();
+                            if (trans.GetStatus() == TransactionStatus.Started) trans.Commit();
                         }
                     }
                 }

@@ -81,7 +81,7 @@ namespace NorteTec.Services
                         }
                         finally
                         {
-                            if (tm.HasStarted())
+                            if (tm.GetStatus() == TransactionStatus.Started)
                             {
                                 tm.Commit();
                             }
@@ -107,9 +107,8 @@ namespace NorteTec.Services
                             tn.Start();
                             SketchPlane skTn = SketchPlane.Create(doc, level.Id);
 
-                            member_ids.TryGetValue(Convert.ToInt32(nodeEId2), out var eTn);
                             PointLoad.Create(doc,
-                              eTn,
+                              ElementId.InvalidElementId,
                               pos,
                               direction,
                               new XYZ(0, 0, 0),
@@ -125,7 +124,7 @@ namespace NorteTec.Services
                         }
                         finally
                         {
-                            if (tn.HasStarted())
+                            if (tn.GetStatus() == TransactionStatus.Started)
                             {
                                 tn.Commit();
                             }

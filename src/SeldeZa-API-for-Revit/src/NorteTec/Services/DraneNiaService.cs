@@ -95,46 +95,46 @@ namespace NorteTec.Services
                                         Transaction transaction = null;
                                         transaction = new Transaction(doc, "Processing Family");
                                         _ = transaction.Start();
-                                        var key = Path.GetDirectoryName(famModel.RevitDoc.PathName) + @"\" + famModel.FamilyName + ".rfa";
-
-                                        Family fam;
-                                        if (!families.ContainsKey(key))
+                                        try
                                         {
-                                            var (processed, newFamily) = SectionToFamilyUtil.MakeFamily(famModel);
-                                            fam = newFamily;
-                                            families.Add(key, fam);
-                                        }
-                                        else
-                                        {
-                                            families.TryGetValue(key, out fam);
-                                        }
+                                            var key = Path.GetDirectoryName(famModel.RevitDoc.PathName) + @"\" + famModel.FamilyName + ".rfa";
 
-                                        // Use already exisiting family
-
-                                        var arbFam = famModel.FamilyName;
-                                        FamilySymbol fs = null;
-                                        Family f = FindElementByName(doc, typeof(Family), arbFam) as Family;
-                                        if (f != null)
-                                        {
-                                            foreach (ElementId s in f.GetFamilySymbolIds())
+                                            Family fam;
+                                            if (!families.ContainsKey(key))
                                             {
-                                                fs = (FamilySymbol)doc.GetElement(s);
-                                                if (fs != null && fs.Category != null)
+                                                var (processed, newFamily) = SectionToFamilyUtil.MakeFamily(famModel);
+                                                fam = newFamily;
+                                                families.Add(key, fam);
+                                            }
+                                            else
+                                            {
+                                                families.TryGetValue(key, out fam);
+                                            }
+
+                                            // Use already exisiting family
+
+                                            var arbFam = famModel.FamilyName;
+                                            FamilySymbol fs = null;
+                                            Family f = FindElementByName(doc, typeof(Family), arbFam) as Family;
+                                            if (f != null)
+                                            {
+                                                foreach (ElementId s in f.GetFamilySymbolIds())
                                                 {
-                                                    if (fs.Category.Name.ToLower().Contains(planarCheck.ToLower()))
+                                                    fs = (FamilySymbol)doc.GetElement(s);
+                                                    if (fs != null && fs.Category != null)
                                                     {
-                                                        break;
+                                                        if (fs.Category.Name.ToLower().Contains(planarCheck.ToLower()))
+                                                        {
+                                                            break;
+                                                        }
                                                     }
                                                 }
                                             }
-                                        }
-                                        var familyName = arbFam;
-                                        StructuralSection structuralSection = new SectionUtil().CreateStructuralSection(sectionData, skyciv_unit_system);
-                                        XYZ start = SeldeZaNodeHandler.ConvertNode(nodes[Convert.ToString(member.node_A.Value)], planeToProjectOn);
-                                        XYZ end = SeldeZaNodeHandler.ConvertNode(nodes[Convert.ToString(member.node_B.Value)], planeToProjectOn);
+                                            var familyName = arbFam;
+                                            StructuralSection structuralSection = new SectionUtil().CreateStructuralSection(sectionData, skyciv_unit_system);
+                                            XYZ start = SeldeZaNodeHandler.ConvertNode(nodes[Convert.ToString(member.node_A.Value)], planeToProjectOn);
+                                            XYZ end = SeldeZaNodeHandler.ConvertNode(nodes[Convert.ToString(member.node_B.Value)], planeToProjectOn);
 
-                                        try
-                                        {
                                             Line memberLine = Line.CreateBound(start, end);
                                             int material_id = int.Parse(sectionData["material_id"].ToString());
                                             var matIter = ((IEnumerable<dynamic>)structure_obj.materials)
@@ -233,7 +233,7 @@ namespace NorteTec.Services
                                             FamilyInstance fi = null;
                                             if (structuralType == StructuralType.Column)
                                             {
-                                                fi = doc.Create.NewFamilyInstance(start, fs, hLevel, structuralType);
+                                                fi = doc.Create.NewFamilyInstance(start, fs, vLevel, structuralType);
 
                                                 fi.Category.Material = revitMaterial;
 
@@ -244,7 +244,7 @@ namespace NorteTec.Services
                                                     _ = analyticalModel_offsetBaseParam.Set(vLevel.Id);
                                                 }
                                                 Parameter analyticalModel_offsetTopParam = fi.get_Parameter(BuiltInParameter.FAMILY_TOP_LEVEL_PARAM);
-                                                if (analyticalModel_offsetTopParam is not null)
+                                                if (analyticalModel_offsetTopParam is not null && hLevel is not null)
                                                 {
                                                     _ = analyticalModel_offsetTopParam.Set(hLevel.Id);
 
@@ -295,8 +295,9 @@ namespace NorteTec.Services
                         }
                     }
                 }
-                catch (Exception)
+                catch (Exception e)
                 {
+                    Console.WriteLine(e);
                 }
                 count++;
                 memberCounter++;
