@@ -10,6 +10,7 @@ using System.Threading;
 using System.Windows.Forms;
 using Autodesk.Revit.DB;
 using Autodesk.Revit.UI;
+using ElleTro.Models;
 using Newtonsoft.Json.Linq;
 using NorteTec.Services;
 using NorteTec.Util;
@@ -67,7 +68,7 @@ namespace SeldeZa.Tests
         public AnalysisTests(ApiServer server) { this.server = server; }
 
         /// <summary>Two beams at 3 m fixed at node 1 (or not supported), two floor plates side by side, node loads; as an S3D export (.zip).</summary>
-        static string FrameZip(string name, bool supported)
+        static string FrameZip(string name, bool supported, string secondPlate = "4,3,5,6")
         {
             var model = JObject.Parse(@"{
                 settings: { units: { length: 'm', section_length: 'mm', force: 'kn', pressure: 'kpa' }, vertical_axis: 'Z' },
@@ -83,6 +84,7 @@ namespace SeldeZa.Tests
                 point_loads: { '1': { type: 'n', node: 2, x_mag: 0, y_mag: 0, z_mag: -10 }, '2': { type: 'n', node: 3, x_mag: 0, y_mag: 0, z_mag: -5 } },
                 distributed_loads: { } }");
             if (!supported) model["supports"] = new JObject();
+            model["plates"]["2"]["nodes"] = secondPlate;
             var folder = Path.Combine(Path.GetTempPath(), "analysis-" + Guid.NewGuid().ToString("N"));
             Directory.CreateDirectory(folder);
             var zip = Path.Combine(folder, name + ".zip");
@@ -158,6 +160,41 @@ namespace SeldeZa.Tests
             Assert.Equal((0, 255, 255), (lines.Red, lines.Green, lines.Blue));
         }
 
+        static Mesh Drawn(Document doc) => (Mesh)new FilteredElementCollector(doc).OfClass(typeof(DirectShape)).Cast<DirectShape>().Single().get_Geometry(new Options()).Single();
+
+        [Fact]
+        public void PlatesShownMeshedThenUnmeshedReplaceTheShapeDrawnBefore_ATriangularPlateAmongThem()
+        {
+            var zip = FrameZip("triangle", true, "4,3,5");
+            List<string> shown = VisibilitySettings.VisibilityList;
+            VisibilitySettings.MeshElementIdList.Clear();
+            try
+            {
+                var (succeeded, app, _) = ImportAndAnalyse(zip);
+
+                Assert.True(succeeded);
+                Document doc = app.ActiveUIDocument.Document;
+                // the square's mesh element as two triangles, the triangle's as one
+                Mesh mesh = Drawn(doc);
+                Assert.Equal(3, mesh.NumTriangles);
+                Assert.DoesNotContain(null, mesh.Vertices);
+
+                // unmeshed, twice: one shape in place of the mesh, a face for each plate (none reaching across both)
+                VisibilitySettings.VisibilityList = new List<string> { "Nodes", "Members" };
+                bool again = false;
+                ClosingForms(() => again = RevitHost.Program.Run(app, "RevitCommandAnalysis", new Dictionary<string, string>())
+                    && RevitHost.Program.Run(app, "RevitCommandAnalysis", new Dictionary<string, string>()));
+                Assert.True(again);
+                mesh = Drawn(doc);
+                Assert.Equal(3, mesh.NumTriangles);
+                Assert.All(Enumerable.Range(0, 3), t => Assert.InRange(mesh.Vertices.Skip(3 * t).Take(3).Max(v => v.Y) - mesh.Vertices.Skip(3 * t).Take(3).Min(v => v.Y), 0, 5 / 0.3048 + 1e-3));
+            }
+            finally
+            {
+                VisibilitySettings.VisibilityList = shown;
+            }
+        }
+
         [Fact]
         public void AFailedSolveShowsItsMessageInTheAnalysisErrorForm()
         {
@@ -216,6 +253,45 @@ namespace SeldeZa.Tests
             Dictionary<XYZ, double> byNode = NodeUtil.GetNodalDisplacements("Y Displacements", results, model);
             Assert.Equal(3, byNode.Count);
             Assert.Equal(-80, byNode.Single(kv => kv.Key.IsAlmostEqualTo(new XYZ(8 / 0.3048, 0, 0))).Value);
+        }
+
+        [Fact]
+        public void PlateResultTablesHoldEveryPlateOfEachLoadCase()
+        {
+            var client = new SkyCivLocalClient(server.Url);
+            (JObject results, JObject model) Solve(JObject json)
+            {
+                var request = client.GenerateAnalysisRequestObject(new APIInputData { UserName = "u", Key = "k", JsonModel = json.ToString(), AnalysisType = "linear", PlatesIncluded = true });
+                SkyCivAPIResponse response = client.PostForAnalysis(request, 1).Result;
+                return (JObject.Parse(response.ResponseData), (JObject)response.RespJsonObject["functions"].First(f => (string)f["function"] == "S3D.model.get")["data"]);
+            }
+            // twelve plates in a row, fixed at node 1; the stand-in meshes each plate as one element
+            var strip = JObject.Parse(@"{ settings: { units: { length: 'm', section_length: 'mm', force: 'kN' }, vertical_axis: 'Z' },
+                nodes: { '1': { x: 0, y: 0, z: 0 }, '2': { x: 0, y: 1, z: 0 } }, plates: { }, materials: { '1': { name: 'Concrete', class: 'concrete' } },
+                supports: { '1': { node: 1, restraint_code: 'FFFFFF' } } }");
+            for (int i = 1; i <= 12; i++)
+            {
+                strip["nodes"][(2 * i + 1).ToString()] = new JObject { ["x"] = i, ["y"] = 0, ["z"] = 0 };
+                strip["nodes"][(2 * i + 2).ToString()] = new JObject { ["x"] = i, ["y"] = 1, ["z"] = 0 };
+                strip["plates"][i.ToString()] = new JObject { ["nodes"] = $"{2 * i - 1},{2 * i + 1},{2 * i + 2},{2 * i}", ["thickness"] = 200, ["material_id"] = 1 };
+            }
+            var (results, model) = Solve(strip);
+            Dictionary<string, string> plates = PlateDisplayUtil.GetParentChildPlateMapping(model);
+            Assert.Equal(12, plates.Count);
+
+            // per load case its name row, then a Min and a Max row per plate; four node rows per meshed plate
+            int cases = results.Count;
+            Assert.Equal(cases * 25, PlateDisplayUtil.GetPrincStressVonMisesDataTable(null, plates, results).Rows.Count);
+            Assert.Equal(cases * 25, PlateDisplayUtil.GetBendingShearStressDataTable(null, plates, results).Rows.Count);
+            Assert.Equal(cases * 25, PlateDisplayUtil.GetMembShearForceDataTable(null, plates, results).Rows.Count);
+            Assert.Equal(cases * 25, PlateDisplayUtil.GetPlateGlobalMomentsDataTable(null, plates, results).Rows.Count);
+            Assert.Equal(cases * 48, PlateDisplayUtil.GetPlateDisplacementDataTable(null, plates, results).Rows.Count);
+            Assert.Equal(cases * 48, PlateDisplayUtil.GetPlateForcesDataTable(null, results).Rows.Count);
+            Assert.Equal(cases * 48, PlateDisplayUtil.GetPlateNodalMomentsDataTable(null, results).Rows.Count);
+
+            // a model without plates has no plate table
+            var (beamResults, beam) = Solve(BeamModel());
+            Assert.Null(PlateDisplayUtil.GetPrincStressVonMisesDataTable(null, PlateDisplayUtil.GetParentChildPlateMapping(beam), beamResults));
         }
     }
 }

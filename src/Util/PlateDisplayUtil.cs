@@ -43,7 +43,7 @@ namespace NorteTec.Util
             DataTable plateStrengthMinMaxTable = null;
             JToken[] analysisResultArray = analysisResuObject.Values().ToArray();
             List<string> parentPlateKeys = parentChildPltDict.Values.Distinct().ToList();
-            string[,] plateStrengthMinMax2D = new string[(columnNames.Length + 2) * parentPlateKeys.Count * analysisResultArray.Length, columnNames.Length];
+            string[,] plateStrengthMinMax2D = new string[(1 + 2 * parentPlateKeys.Count) * analysisResultArray.Length, columnNames.Length];
             int firstDCounterForMajorPrincipalTop = 0;
             int firstDCounterForMajorPrincipalBottom = 0;
             int firstDCounterForMinorPrincipalTop = 0;
@@ -128,7 +128,7 @@ namespace NorteTec.Util
                 plateNodeA = pNodes.Split(',')[0];
                 plateNodeB = pNodes.Split(',')[1];
                 plateNodeC = pNodes.Split(',')[2];
-                plateNodeD = pNodes.Split(',')[3];
+                plateNodeD = pNodes.Split(',').ElementAtOrDefault(3) ?? plateNodeC;
                 string plN = jL.ToObject<JProperty>().Name;
                 modifiedNodeDict.TryGetValue(plateNodeA ?? "", out plateNodeANewXYZ);
                 parentPlateNodeDict[plateNodeA] = plateNodeANewXYZ;
@@ -228,7 +228,7 @@ namespace NorteTec.Util
             columnTypes.Add("Default", "System.Double");
             DataTable plateStrengthMinMaxTable = null;
             JToken[] analysisResultArray = analysisResuObject.Values().ToArray();
-            string[,] plateStrengthMinMax2D = new string[(columnNames.Length + 2) * 2 * analysisResultArray.Length, columnNames.Length];
+            string[,] plateStrengthMinMax2D = new string[(1 + 2 * parentChildPltDict.Values.Distinct().Count()) * analysisResultArray.Length, columnNames.Length];
             int firstDCounterForStressXXTop = 0;
             int firstDCounterForStressXXBottom = 0;
             int firstDCounterForStressXXYTop = 0;
@@ -320,7 +320,7 @@ namespace NorteTec.Util
             columnTypes.Add("Default", "System.Double");
             DataTable plateShearForceMinMaxTable = null;
             JToken[] analysisResultArray = analysisResuObject.Values().ToArray();
-            string[,] plateShearForceMinMax2D = new string[(columnNames.Length + 2) * 2 * analysisResultArray.Length, columnNames.Length];
+            string[,] plateShearForceMinMax2D = new string[(1 + 2 * parentChildPltDict.Values.Distinct().Count()) * analysisResultArray.Length, columnNames.Length];
             int firstDCounterForForceX = 0;
             int firstDCounterForForceY = 0;
             int firstDCounterForForceXY = 0;
@@ -395,7 +395,7 @@ namespace NorteTec.Util
             columnTypes.Add("Default", "System.Double");
             DataTable plateDisplacementDataTable = null;
             JToken[] analysisResultArray = analysisResuObject.Values().ToArray();
-            string[,] plateReactionMinMax2D = new string[columnNames.Length * 4 * analysisResultArray.Length, columnNames.Length];
+            string[,] plateReactionMinMax2D = new string[4 * analysisResultArray.Sum(result => result["plate_displacements"]["displacement_x"].Count()), columnNames.Length];
             int firstDCounterForNodeTrans = 0, firstDCounterForForceGroupY = 0,
                 firstDCounterForForceGroupZ = 0, firstDCounterForForceGroupSum = 0;
             bool hasResults = false;
@@ -462,7 +462,7 @@ namespace NorteTec.Util
             columnTypes.Add("Default", "System.Double");
             DataTable plateForcesDataTable = null;
             JToken[] analysisResultArray = analysisResuObject.Values().ToArray();
-            string[,] plateReactionMinMax2D = new string[columnNames.Length * 4 * analysisResultArray.Length, columnNames.Length];
+            string[,] plateReactionMinMax2D = new string[4 * analysisResultArray.Sum(result => result["plate_forces"]["force_x"].Count()), columnNames.Length];
             int firstDCounterForForceGroupX = 0, firstDCounterForForceGroupY = 0, firstDCounterForForceGroupXY = 0,
                 firstDCounterForForceGroupYZ = 0, firstDCounterForForceGroupXZ = 0;
             bool hasResults = false;
@@ -530,7 +530,7 @@ namespace NorteTec.Util
             columnTypes.Add("Default", "System.Double");
             DataTable plateNodalMomentsDataTable = null;
             JToken[] analysisResultArray = analysisResuObject.Values().ToArray();
-            string[,] plateReactionMinMax2D = new string[columnNames.Length * 4 * analysisResultArray.Length, columnNames.Length];
+            string[,] plateReactionMinMax2D = new string[4 * analysisResultArray.Sum(result => result["plate_forces"]["moment_x"].Count()), columnNames.Length];
             int firstDCounterForForceGroupMX = 0, firstDCounterForForceGroupMY = 0, firstDCounterForForceGroupMXY = 0;
             bool hasResults = false;
             string analysisResultName;
@@ -594,7 +594,7 @@ namespace NorteTec.Util
             columnTypes.Add("Default", "System.Double");
             DataTable plateGlobalForcesMinMaxDataTable = null;
             JToken[] analysisResultArray = analysisResuObject.Values().ToArray();
-            string[,] plateGlobalForcesMinMax2D = new string[(columnNames.Length + 2) * 2 * analysisResultArray.Length, columnNames.Length];
+            string[,] plateGlobalForcesMinMax2D = new string[(1 + 2 * parentChildPltDict.Values.Distinct().Count()) * analysisResultArray.Length, columnNames.Length];
             int firstDCounterForGlobalForcesMX = 0, firstDCounterForGlobalForcesMY = 0, firstDCounterForGlobalForcesMXY = 0;
             bool hasResults = false;
             string analysisResultName;
@@ -705,7 +705,7 @@ namespace NorteTec.Util
                     plateNodeA = pNodes.Split(',')[0];
                     plateNodeB = pNodes.Split(',')[1];
                     plateNodeC = pNodes.Split(',')[2];
-                    plateNodeD = pNodes.Split(',')[3];
+                    plateNodeD = pNodes.Split(',').ElementAtOrDefault(3) ?? plateNodeC;
                     JToken plateNodeARevit = analysisResultList.Find(x => x.ToObject<JProperty>().Name == plateNodeA);
                     JToken plateNodeBRevit = analysisResultList.Find(x => x.ToObject<JProperty>().Name == plateNodeB);
                     JToken plateNodeCRevit = analysisResultList.Find(x => x.ToObject<JProperty>().Name == plateNodeC);
@@ -753,7 +753,7 @@ namespace NorteTec.Util
                     xyzForPlateArr.Add(nd3);
                     int.TryParse(j.ToObject<JProperty>().Value["node_D"].ToString(), out idOfNode4);
                     modifiedNodeDict.TryGetValue(idOfNode4.ToString() ?? "", out XYZ nd4);
-                    xyzForPlateArr.Add(nd4);
+                    if (nd4 != null) xyzForPlateArr.Add(nd4);
                     meshedPlateList3D.Add(plateName, xyzForPlateArr);
                 }
             }

@@ -5,7 +5,7 @@ namespace ElleTro.Models
 {
     /// <summary>
     /// What the analysis results show in the Revit view ("Nodes", "Members", "Meshed Plates"),
-    /// and the direct shapes made for the meshed plates, kept to remove them later.
+    /// and the direct shapes made for the plates (meshed or not), kept to remove them later.
     /// </summary>
     public class VisibilitySettings
     {

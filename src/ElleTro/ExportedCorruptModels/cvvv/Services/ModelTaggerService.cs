@@ -37,7 +37,9 @@ namespace NorteTec.Services
             }
             else if (parentPlateNodes.Count > 0)
             {
-                UnMeshPlates(doc, meshedPlateNodes, parentPlateNodes, new ElementId(BuiltInCategory.OST_Materials));
+                Dictionary<string, List<XYZ>> parentPlates = inputJsonModelObj["plates"].Children<JProperty>()
+                    .ToDictionary(plate => plate.Name, plate => plate.Value["nodes"].ToString().Split(',').Select(node => modifiedNodeDict[node]).ToList());
+                UnMeshPlates(doc, meshedPlateNodes, parentPlates, new ElementId(BuiltInCategory.OST_Materials));
             }
 
             List<string> meshedPlateNodeId = PlateDisplayUtil.GetMeshedPlateNodes(inputJsonModelObj, modifiedNodeDict);
@@ -127,12 +129,12 @@ namespace NorteTec.Services
             }
         }
 
-        private void UnMeshPlates(Document doc, Dictionary<string, List<XYZ>> meshedPlateDict, Dictionary<string, XYZ> parentPlateDict, ElementId materialId)
+        private void UnMeshPlates(Document doc, Dictionary<string, List<XYZ>> meshedPlateDict, Dictionary<string, List<XYZ>> parentPlateDict, ElementId materialId)
         {
             using (Transaction tran = new Transaction(doc, "Create tessellated direct shape"))
             {
                 tran.Start();
-                if (VisibilitySettings.MeshElementIdList != null && VisibilitySettings.MeshElementIdList.Count > 0)
+                if (VisibilitySettings.MeshElementIdList != null)
                 {
                     foreach (ElementId elementId in VisibilitySettings.MeshElementIdList)
                     {
@@ -142,16 +144,19 @@ namespace NorteTec.Services
                             doc.Delete(elementId);
                         }
                     }
+                    VisibilitySettings.MeshElementIdList.Clear();
 
                     // Create Tessellated shape
                     TessellatedShapeBuilder tsb = new TessellatedShapeBuilder();
                     tsb.OpenConnectedFaceSet(true);
 
-                    List<XYZ> xyzList = parentPlateDict.Values.ToList();
                     if (parentPlateDict.Count > 0)
                     {
-                        TessellatedFace te = new TessellatedFace(xyzList, materialId); // XYZ - Node Coordinates
-                        tsb.AddFace(te);
+                        foreach (List<XYZ> xyzList in parentPlateDict.Values)
+                        {
+                            TessellatedFace te = new TessellatedFace(xyzList, materialId); // XYZ - Node Coordinates
+                            tsb.AddFace(te);
+                        }
 
                         tsb.CloseConnectedFaceSet();
                         tsb.Build();
@@ -166,6 +171,7 @@ namespace NorteTec.Services
                         ogs.SetProjectionLineColor(newColor);
 
                         ds.SetShape(result.GetGeometricalObjects());
+                        VisibilitySettings.MeshElementIdList.Add(ds.Id);
                         doc.ActiveView.SetElementOverrides(ds.Id, ogs);
                     }
                 }
