@@ -61,18 +61,20 @@ namespace SeldeZa.Tests
             // one row a member, the short beam passing, the slender one failing
             Assert.Equal(new[] { "Pass", "Fail" }, shown.OrderBy(r => double.Parse(r[7])).Select(r => r[9]));
             var doc = uiApplication.ActiveUIDocument.Document;
-            var tags = new FilteredElementCollector(doc).OfClass(typeof(TextNote)).Cast<TextNote>()
-                .Where(t => t.TextNoteType.Name == "SeldeZaDesignNote").OrderBy(t => t.Coord.X).ToList();
-            // each member's largest ratio at its middle: 1 m and 8 m along X, 3 m up
+            List<TextNote> Tags() => new FilteredElementCollector(doc).OfClass(typeof(TextNote)).Cast<TextNote>()
+                .Where(t => t.TextNoteType.Name.StartsWith("SeldeZaDesignNote")).OrderBy(t => t.Coord.X).ToList();
+            var tags = Tags();
+            // each member's ratio for the property picked at its middle: 1 m and 8 m along X, 3 m up
             Assert.Equal(new[] { 1 / 0.3048, 8 / 0.3048 }, tags.Select(t => Math.Round(t.Coord.X, 6)), new Tolerance());
             Assert.All(tags, t => Assert.Equal(3 / 0.3048, t.Coord.Z, 6));
-            var largest = shown.OrderBy(r => double.Parse(r[7])).Select(r => r.Skip(1).Take(8).Max(v => double.Parse(v)).ToString()).ToArray();
-            Assert.Equal(largest, tags.Select(t => t.Text));
+            var combined = shown.OrderBy(r => double.Parse(r[7])).Select(r => r[6]).ToArray();
+            Assert.Equal(combined, tags.Select(t => t.Text));
 
-            // a second check replaces the tags rather than adding to them
+            // a second check replaces the tags rather than adding to them; a ratio of 1 or more is red, a smaller one blue
             using (WhenShown<S3DDesignResultsForm>(f => { }))
-                RevitHost.Program.Run(uiApplication, "RevitCommandDesign", Journal);
+                RevitHost.Program.Run(uiApplication, "RevitCommandDesign", new Dictionary<string, string> { ["code"] = "AISC_360-16_LRFD", ["property"] = "Slenderness" });
             Assert.Equal(2, new FilteredElementCollector(doc).OfClass(typeof(TextNote)).Count());
+            Assert.Equal(new[] { 255 << 16, 255 }, Tags().Select(t => t.TextNoteType.get_Parameter(BuiltInParameter.LINE_COLOR).AsInteger()));
         }
 
         [Fact]
@@ -187,6 +189,12 @@ namespace SeldeZa.Tests
             Assert.Equal("http://127.0.0.1:9/r/2", reports["2"]);
             Assert.Equal(1.65, maxRatios["2"]);
             Assert.Equal(1.0, maxRatios["3"]);
+
+            // a code that checks axial tension and compression apart: the larger of the two counts
+            JObject split = Results();
+            split["summary"] = JObject.Parse("{ 'axial_tension': { '1': 1.2, '2': 0.1, '3': 0.1 }, 'axial_compression': { '1': 0.3, '2': 0.1, '3': 0.1 } }");
+            DesignDisplayUtil.GetRatioList(split, out columns, out rows, out reports, out maxRatios);
+            Assert.Equal(1.2, maxRatios["1"]);
         }
 
         [Fact]

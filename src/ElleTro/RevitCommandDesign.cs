@@ -82,7 +82,7 @@ namespace ElleTro
                 }
                 if (!string.IsNullOrEmpty(property))
                 {
-                    DesignVisualizationMembers visualMembers = DesignDisplayUtil.GetVisualResults(designResuObject, inputJsonModelObj);
+                    DesignVisualizationMembers visualMembers = DesignDisplayUtil.GetVisualResults(designResuObject, inputJsonModelObj, property);
                     ModelTaggerService modelTaggerService = new ModelTaggerService();
                     modelTaggerService.UnTagMembers(doc, uiDoc, inputJsonModelObj, visualMembers.MemberPropertyDict);
                     modelTaggerService.TagMembers(doc, uiDoc, inputJsonModelObj, visualMembers.MemberPropertyDict);

@@ -291,9 +291,9 @@ namespace NorteTec.Util
             double endPtX = endPt.X;
             double endPtY = endPt.Y;
             double endPtZ = endPt.Z;
-            sdwireX = IsEqual(startPtX, endPtX) ? startPtX : (startPtX + endPtX) / (100 / percentage);
-            sdwireY = IsEqual(startPtY, endPtY) ? startPtY : (startPtY + endPtY) / (100 / percentage);
-            sdwireZ = IsEqual(startPtZ, endPtZ) ? startPtZ : (startPtZ + endPtZ) / (100 / percentage);
+            sdwireX = IsEqual(startPtX, endPtX) ? startPtX : startPtX + (endPtX - startPtX) * percentage / 100d;
+            sdwireY = IsEqual(startPtY, endPtY) ? startPtY : startPtY + (endPtY - startPtY) * percentage / 100d;
+            sdwireZ = IsEqual(startPtZ, endPtZ) ? startPtZ : startPtZ + (endPtZ - startPtZ) * percentage / 100d;
             return new XYZ(sdwireX, sdwireY, sdwireZ);
         }
 

@@ -14,7 +14,7 @@ namespace NorteTec.Util
 {
     public class DesignDisplayUtil : S3DResultDisplayUtil
     {
-        public static DesignVisualizationMembers GetVisualResults(JObject designResultObject, JObject inputJsonModelObj)
+        public static DesignVisualizationMembers GetVisualResults(JObject designResultObject, JObject inputJsonModelObj, string property)
         {
             DesignVisualizationMembers designVisualMembers = new DesignVisualizationMembers();
 
@@ -35,13 +35,14 @@ namespace NorteTec.Util
             Dictionary<string, double> maxDict = new Dictionary<string, double>();
             List<string> columnNameList = null;
             GetRatioList(designResultObject, out columnNameList, out ratioList, out reportDict, out maxDict);
+            int propertyColumn = columnNameList.IndexOf(property);
 
             foreach (var item in maxDict)
             {
                 var memberName = "";
                 var ratio = 0.0;
                 memberName = item.Key;
-                ratio = item.Value;
+                ratio = propertyColumn < 0 ? 0.0 : GetDoubleFormattedValue(ratioList.Find(row => row[0] == memberName)[propertyColumn]);
                 if (memberNodeDict.ContainsKey(memberName))
                 {
                     memberNodeDict.TryGetValue(memberName, out memberId);
@@ -213,7 +214,7 @@ namespace NorteTec.Util
                             {
                                 status = "Fail";
                             }
-                            arr[k] = GetDoubleFormattedValue(axialTensionJsonList[0][key]);
+                            arr[++k] = GetDoubleFormattedValue(axialTensionJsonList[0][key]);
                             arrayRow[++i] = GetStringFormattedValue(axialTensionJsonList[0][key].ToString());
                         }
                         if (axialCompJsonList != null && axialCompJsonList.Count > 0)
@@ -223,7 +224,7 @@ namespace NorteTec.Util
                             {
                                 status = "Fail";
                             }
-                            arr[k] = GetDoubleFormattedValue(axialCompJsonList[0][key]);
+                            arr[++k] = GetDoubleFormattedValue(axialCompJsonList[0][key]);
                             arrayRow[++i] = GetStringFormattedValue(axialCompJsonList[0][key].ToString());
                         }
                         if (momentZJsonList != null && momentZJsonList.Count > 0)

@@ -84,7 +84,16 @@ namespace Autodesk.Revit.DB
 
     public partial class View3D : View { }
 
-    public partial class TextNoteType : ElementType { }
+    public partial class TextNoteType : ElementType
+    {
+        /// <summary>A new text note type under a name not yet in use; its parameters start unset.</summary>
+        public ElementType Duplicate(string name)
+        {
+            if (new FilteredElementCollector(Document).OfClass(typeof(TextNoteType)).Any(t => t.Name == name))
+                throw new Exceptions.ArgumentException("The name is already in use for a text note type: " + name);
+            return Document.AddElement(new TextNoteType { Name = name });
+        }
+    }
 
     public class Color
     {

@@ -284,6 +284,10 @@ namespace NorteTec.Services
                     textOptions.TypeId = doc.GetDefaultElementTypeId(ElementTypeGroup.TextNoteType);
 
                     tran.Start();
+                    string noteTypeName = memberValue >= 1 ? "SeldeZaDesignNote Red" : "SeldeZaDesignNote Blue";
+                    Element noteType = new FilteredElementCollector(doc).OfClass(typeof(TextNoteType)).FirstOrDefault(type => type.Name == noteTypeName)
+                        ?? ((TextNoteType)doc.GetElement(textOptions.TypeId)).Duplicate(noteTypeName);
+                    textOptions.TypeId = noteType.Id;
                     TextNote textnote = TextNote.Create(doc, uiDoc.ActiveView.Id, member.Value, textWidth, Math.Round(memberValue, 3).ToString(), textOptions);
                     if (memberValue >= 1)
                     {
@@ -293,7 +297,6 @@ namespace NorteTec.Services
                     {
                         textnote.TextNoteType.get_Parameter(BuiltInParameter.LINE_COLOR).Set(bluecolor);
                     }
-                    textnote.TextNoteType.Name = "SeldeZaDesignNote";
                     textnote.TextNoteType.get_Parameter(BuiltInParameter.TEXT_SIZE).Set(0.00328084);
                     textnote.TextNoteType.get_Parameter(BuiltInParameter.LINE_PEN).Set(0.0328084);
                     textnote.TextNoteType.get_Parameter(BuiltInParameter.TEXT_STYLE_TABS).Set("Bold");
@@ -325,7 +328,7 @@ namespace NorteTec.Services
                 {
                     TextNote collectedElem = doc.GetElement(elementId) as TextNote;
                     if (collectedElem.TextNoteType.Name != null
-                        && "SeldeZaDesignNote".Equals(collectedElem.TextNoteType.Name))
+                        && collectedElem.TextNoteType.Name.StartsWith("SeldeZaDesignNote"))
                     {
                         XYZ position = collectedElem.Coord;
                         var locationElement = listOfPosition.Any(posiValu => posiValu.X == position.X && posiValu.Y == position.Y && posiValu.Z == position.Z);
@@ -356,7 +359,7 @@ namespace NorteTec.Services
                 {
                     TextNote collectedElem = doc.GetElement(elementId) as TextNote;
                     if (collectedElem.TextNoteType.Name != null
-                        && "SeldeZaDesignNote".Equals(collectedElem.TextNoteType.Name))
+                        && collectedElem.TextNoteType.Name.StartsWith("SeldeZaDesignNote"))
                     {
                         doc.Delete(elementId);
                     }
