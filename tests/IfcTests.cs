@@ -49,8 +49,8 @@ namespace SeldeZa.Tests
             }
             var before = doc.AllElements.ToList();
             var log = Path.Combine("D:", "jsmith", "IfcTest.txt");
-            Directory.CreateDirectory(Path.GetDirectoryName(log));
-            File.Delete(log);
+            // the log's folder is made when missing
+            if (Directory.Exists(Path.GetDirectoryName(log))) Directory.Delete(Path.GetDirectoryName(log), true);
             var uiApplication = RevitHost.Program.Start();
             uiApplication.Activate(doc);
 

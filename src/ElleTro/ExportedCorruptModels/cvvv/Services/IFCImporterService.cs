@@ -17,6 +17,7 @@ namespace NorteTec.Services
             String title = doc.Title;
 
             string logFileName = @"D:\jsmith\" + title + ".txt";
+            System.IO.Directory.CreateDirectory(System.IO.Path.GetDirectoryName(logFileName));
             foreach (Element elem in elementsSelected)
             {
                 if (null != CreateEdgeShape(
