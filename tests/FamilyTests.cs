@@ -11,6 +11,8 @@ using CreateRevitFamilies.Models;
 using CreateRevitFamilies.RvtFamily;
 using CreateRevitFamilies.RvtFamily.Type;
 using Newtonsoft.Json.Linq;
+using NorteTec.Services;
+using NorteTec.Util;
 using Xunit;
 
 namespace SeldeZa.Tests
@@ -62,6 +64,8 @@ namespace SeldeZa.Tests
                 Shifted(100, 150, new[] { 0.0, 0 }, new[] { 200.0, 0 }, new[] { 200.0, 300 }, new[] { 0.0, 300 })),
                 200 * 300 - 180 * 280.0, 200, 300, "b h t tb" };
         }
+
+        static JObject Shape(string name) => Shapes().Select(s => (JObject)s[0]).Single(s => (string)s["name"] == name);
 
         static (Application, Document) Project()
         {
@@ -118,6 +122,70 @@ namespace SeldeZa.Tests
             Assert.NotEmpty(labelled);
             Assert.All(labelled, d => Assert.Equal(symbol.LookupParameter(d.FamilyLabel.Definition.Name).AsDouble(), d.Value.Value, 6));
             Assert.Equal(2, new FilteredElementCollector(model.FamilyDoc).OfClass(typeof(Dimension)).Cast<Dimension>().Count(d => d.Value == null));
+        }
+
+        [Theory]
+        [InlineData("I400")]
+        [InlineData("RHS200x300")]
+        public void CentreReferencePlanesLieMidwayBetweenTheSides(string name)
+        {
+            var (app, doc) = Project();
+            var model = Model(app, doc, Shape(name), "metric");
+
+            MakeColumnFamily(model);
+
+            ReferencePlane Plane(string planeName) => new FilteredElementCollector(model.FamilyDoc).OfClass(typeof(ReferencePlane)).Cast<ReferencePlane>().Single(p => p.Name == planeName);
+            Assert.Equal((Plane("Front").BubbleEnd.Y + Plane("Back").BubbleEnd.Y) / 2, Plane("Center (Front/Back)").BubbleEnd.Y, 9);
+            Assert.Equal((Plane("Left").BubbleEnd.X + Plane("Right").BubbleEnd.X) / 2, Plane("Center (Left/Right)").BubbleEnd.X, 9);
+        }
+
+        [Theory]
+        [InlineData("I400")]
+        [InlineData("RHS200x300")]
+        public void AnImperialSectionsSolidLiesWhereTheMetricOneDoes(string name)
+        {
+            BoundingBoxXYZ Box(string unitSystem)
+            {
+                var (app, doc) = Project();
+                var model = Model(app, doc, Shape(name), unitSystem);
+                MakeColumnFamily(model);
+                return new FilteredElementCollector(model.FamilyDoc).OfClass(typeof(Extrusion)).Single().get_BoundingBox(null);
+            }
+
+            Assert.Equal(Box("metric").Min.Y * 25.4, Box("imperial").Min.Y, 9);
+        }
+
+        [Theory]
+        [InlineData("CHS200x10")]
+        [InlineData("RHS200x300")]
+        public void CreateFamilyOverwritesTheFamilyFileOfAnEarlierProjectInTheFolder(string name)
+        {
+            var (app, doc) = Project();
+            MakeColumnFamily(Model(app, doc, Shape(name), "metric"));
+            var other = app.NewProjectDocument(ElleTro.RevitApp.REVIT_FILE_TEMPLATE);
+            other.SaveAs(Path.Combine(Path.GetDirectoryName(doc.PathName), "other.rvt"));
+
+            var (status, family) = MakeColumnFamily(Model(app, other, Shape(name), "metric"));
+
+            Assert.Equal("Success", status);
+            Assert.NotNull(family);
+        }
+
+        [Fact]
+        public void MakeFamilyGivesTheBeamFamilyOfAHollowCircleWithItsHole()
+        {
+            var (app, doc) = Project();
+            DraneNiaService.unit_system = "METRIC";
+            DraneNiaService.extractPathInst = Path.GetDirectoryName(doc.PathName) + Path.DirectorySeparatorChar;
+            var model = Model(app, doc, Shape("CHS200x10"), "metric");
+            model.StructuralType = StructuralType.Beam;
+
+            var (_, family) = SectionToFamilyUtil.MakeFamily(model);
+
+            // One solid: the 200 mm circle with a 180 mm hole (a 10 mm wall), swept along the beam.
+            var solid = ((FamilySymbol)doc.GetElement(family.GetFamilySymbolIds().Single())).symbolGeometry.OfType<Solid>().Single();
+            var box = BoundingBoxXYZ.Of(solid.Edges.SelectMany(e => e.Tessellate()));
+            Assert.InRange(solid.Volume / (box.Max.X - box.Min.X) / (Math.PI / 4 * (200 * 200 - 180 * 180) / 304.8 / 304.8), 0.99, 1 + 1e-9);
         }
 
         [Fact]

@@ -32,7 +32,7 @@ namespace NorteTec.Util
             }
             else
             {
-                 MakeFamily(familyCreationModel.RevitDoc, familyCreationModel.FamilyDoc, familyCreationModel.Section, familyCreationModel.StructuralType.ToString());
+                 (status, family) = ((string, Family))MakeFamily(familyCreationModel.RevitDoc, familyCreationModel.FamilyDoc, familyCreationModel.Section, familyCreationModel.StructuralType.ToString());
 
             }
 
@@ -159,31 +159,28 @@ namespace NorteTec.Util
             polygon.Append(arcEast);
             polygon.Append(arcWest);
 
-            
-            // create sweep
-            CreateSweep(doc, polygon);
-
+            CurveArray polygon_interior = null;
             if (section_points["polygons"][0]["shape"] == "hollow circle")
             {
                 // create profile for interior circle
-                CurveArray polygon_interior = new CurveArray();
+                polygon_interior = new CurveArray();
 
                 double diameter_interior = conv_factor * section_points["polygons"][0]["dimensions"]["t"]["value"].Value;
 
-                end_easty = new XYZ((diameter - diameter_interior) / 2, 0, 0);
-                end_westy = new XYZ((-(diameter - diameter_interior) / 2), 0, 0);
-                end_northy = new XYZ(0, (diameter - diameter_interior) / 2, 0);
-                end_southy = new XYZ(0, (-(diameter - diameter_interior) / 2), 0);
+                end_easty = new XYZ((diameter - 2 * diameter_interior) / 2, 0, 0);
+                end_westy = new XYZ((-(diameter - 2 * diameter_interior) / 2), 0, 0);
+                end_northy = new XYZ(0, (diameter - 2 * diameter_interior) / 2, 0);
+                end_southy = new XYZ(0, (-(diameter - 2 * diameter_interior) / 2), 0);
 
                 // Create Arcs for the extrusion
                 Autodesk.Revit.DB.Arc arcEast_interior = Autodesk.Revit.DB.Arc.Create(end_westy, end_easty, end_northy);
                 Autodesk.Revit.DB.Arc arcWest_interior = Autodesk.Revit.DB.Arc.Create(end_easty, end_westy, end_southy);
                 polygon_interior.Append(arcEast_interior);
                 polygon_interior.Append(arcWest_interior);
-
-                // create sweep
-                CreateSweep(doc, polygon_interior);
             }
+
+            // create sweep (a hollow circle's interior circle is its hole)
+            CreateSweep(doc, polygon, polygon_interior);
 
             return;
         }
@@ -348,7 +345,7 @@ namespace NorteTec.Util
             return creationInterface.NewExtrusion(true, curveArrArray, sketch, length);
         }
 
-        public static Sweep CreateSweep(Autodesk.Revit.DB.Document doc, CurveArray polygon)
+        public static Sweep CreateSweep(Autodesk.Revit.DB.Document doc, CurveArray polygon, CurveArray hole = null)
         {
             FamilyItemFactory creationInterface = doc.FamilyCreate;
 
@@ -367,6 +364,7 @@ namespace NorteTec.Util
             // Start Sweep Profile
             CurveArrArray curveArrArray = new CurveArrArray();
             curveArrArray.Append(polygon);
+            if (hole != null) curveArrArray.Append(hole);
             SweepProfile profile = doc.Application.Create.NewCurveLoopsProfile(curveArrArray);
 
             CurveArray sweepPath = new CurveArray();

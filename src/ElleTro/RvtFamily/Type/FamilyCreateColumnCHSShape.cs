@@ -57,7 +57,7 @@ namespace CreateRevitFamilies.RvtFamily.Type
             AddParameters(section);
             AddDimensions();
             t.Commit();
-            _fDoc.SaveAs(filepath);
+            _fDoc.SaveAs(filepath, new SaveAsOptions { OverwriteExistingFile = true });
             return Result.Succeeded;
         }
 
@@ -355,7 +355,7 @@ namespace CreateRevitFamilies.RvtFamily.Type
                 {
                     foreach (Face iteratorFace in ((Autodesk.Revit.DB.Solid)geomObject).Faces)
                     {
-                        var testFace = (PlanarFace)iteratorFace;
+                        var testFace = iteratorFace as PlanarFace;
                         if (testFace != null)
                         {
                             if (testFace.FaceNormal.IsAlmostEqualTo(normal))
@@ -384,7 +384,7 @@ namespace CreateRevitFamilies.RvtFamily.Type
                 {
                     foreach (Face iteratorFace in ((Autodesk.Revit.DB.Solid)geomObject).Faces)
                     {
-                        var testFace = (PlanarFace)iteratorFace;
+                        var testFace = iteratorFace as PlanarFace;
                         if (testFace != null)
                         {
                             if (testFace.FaceNormal.IsAlmostEqualTo(normal))

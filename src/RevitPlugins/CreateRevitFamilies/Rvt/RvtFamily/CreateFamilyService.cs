@@ -20,7 +20,6 @@ namespace CreateRevitFamilies.RvtFamily
 
         public string CreateFamily(FamilyCreationModel familyCreationModel)
         {
-            Document doc = familyCreationModel.RevitDoc;
             StructuralType structuralType = familyCreationModel.StructuralType;
             dynamic section = familyCreationModel.Section;
             string unitSystem = familyCreationModel.UnitSystem;
@@ -88,11 +87,11 @@ namespace CreateRevitFamilies.RvtFamily
 
                                 if (structuralType == StructuralType.Column)
                                 {
-                                    familyObj.FamilyCategory = Category.GetCategory(doc, new ElementId(BuiltInCategory.OST_StructuralColumns));
+                                    familyObj.FamilyCategory = Category.GetCategory(m_familyDocument, new ElementId(BuiltInCategory.OST_StructuralColumns));
                                 }
                                 else
                                 {
-                                    familyObj.FamilyCategory = Category.GetCategory(doc, new ElementId(BuiltInCategory.OST_StructuralFraming));
+                                    familyObj.FamilyCategory = Category.GetCategory(m_familyDocument, new ElementId(BuiltInCategory.OST_StructuralFraming));
                                 }
 
                                 

@@ -65,7 +65,7 @@ namespace CreateRevitFamilies.RvtFamily.Type
             AddParameters(section);
             AddDimensions();
             t.Commit();
-            familyDoc.SaveAs(famFilePath);
+            familyDoc.SaveAs(famFilePath, new SaveAsOptions { OverwriteExistingFile = true });
             return Result.Succeeded;
         }
 
@@ -104,15 +104,15 @@ namespace CreateRevitFamilies.RvtFamily.Type
             double xmax = pts.Select(p => p.X).Max();
 
             ReferencePlane centerFB = findElement(typeof(Autodesk.Revit.DB.ReferencePlane), "Center (Front/Back)") as Autodesk.Revit.DB.ReferencePlane;
-            XYZ fbNewStart = new XYZ(centerFB.BubbleEnd.X, (ymax - ymin) / 2, centerFB.BubbleEnd.Z);
-            XYZ fbNewEnd = new XYZ(centerFB.FreeEnd.X, (ymax - ymin) / 2, centerFB.FreeEnd.Z);
+            XYZ fbNewStart = new XYZ(centerFB.BubbleEnd.X, (ymax + ymin) / 2, centerFB.BubbleEnd.Z);
+            XYZ fbNewEnd = new XYZ(centerFB.FreeEnd.X, (ymax + ymin) / 2, centerFB.FreeEnd.Z);
             _fDoc.Delete(centerFB.Id);
             centerFB = _fDoc.FamilyCreate.NewReferencePlane(fbNewStart, fbNewEnd, XYZ.BasisZ, refPlanLower);
             centerFB.Name = "Center (Front/Back)";
 
             ReferencePlane centerLR = findElement(typeof(Autodesk.Revit.DB.ReferencePlane), "Center (Left/Right)") as Autodesk.Revit.DB.ReferencePlane;
-            XYZ lrNewStart = new XYZ((xmax - xmin) / 2, centerLR.BubbleEnd.Y, centerLR.BubbleEnd.Z);
-            XYZ lrNewEnd = new XYZ((xmax - xmin) / 2, centerLR.FreeEnd.Y, centerLR.FreeEnd.Z);
+            XYZ lrNewStart = new XYZ((xmax + xmin) / 2, centerLR.BubbleEnd.Y, centerLR.BubbleEnd.Z);
+            XYZ lrNewEnd = new XYZ((xmax + xmin) / 2, centerLR.FreeEnd.Y, centerLR.FreeEnd.Z);
             _fDoc.Delete(centerLR.Id);
             centerLR = _fDoc.FamilyCreate.NewReferencePlane(lrNewStart, lrNewEnd, XYZ.BasisZ, refPlanLower);
             centerLR.Name = "Center (Left/Right)";
@@ -156,8 +156,7 @@ namespace CreateRevitFamilies.RvtFamily.Type
             ElementId viewIdOfDesiredView = pExtrusion.OwnerViewId;
             View viewOfThisExtrusion = (View)_fDoc.GetElement(viewIdOfDesiredView);
             double maxYpostSolidCreation = pExtrusion.get_BoundingBox(viewOfThisExtrusion).Min.Y;
-            if (UnitSystem.ToLower() == "metric")
-                maxYpostSolidCreation = Math.Round(maxYpostSolidCreation / ConversionFactor, 2);
+            maxYpostSolidCreation = Math.Round(maxYpostSolidCreation / ConversionFactor, 2);
             section.aux["centroid_point"]["x"] = 0;
             XYZ vectorToMoveBy2 = new XYZ(0.0, -ConvertValue(maxYpostSolidCreation, 0), 0);
             ElementTransformUtils.MoveElement(_fDoc, pExtrusion.Id, vectorToMoveBy2);

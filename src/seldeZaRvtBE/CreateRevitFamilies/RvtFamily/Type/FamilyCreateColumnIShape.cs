@@ -78,6 +78,7 @@ namespace CreateRevitFamilies.RvtFamily.Type
                 Console.WriteLine("Problem in FamilyCreateColumnIShape ");
 
                 Console.WriteLine(e.StackTrace + "::" + e.Message);
+                throw;
             }
 
             return Autodesk.Revit.UI.Result.Succeeded;
@@ -117,16 +118,16 @@ namespace CreateRevitFamilies.RvtFamily.Type
             ReferencePlane plane;
             // Center (Front/Back
             plane = findElement(typeof(Autodesk.Revit.DB.ReferencePlane), "Center (Front/Back)") as ReferencePlane;
-            p1 = new XYZ(plane.BubbleEnd.X, (yMax - yMin) / 2, plane.BubbleEnd.Z);
-            p2 = new XYZ(plane.FreeEnd.X, (yMax - yMin) / 2, plane.FreeEnd.Z);
+            p1 = new XYZ(plane.BubbleEnd.X, (yMax + yMin) / 2, plane.BubbleEnd.Z);
+            p2 = new XYZ(plane.FreeEnd.X, (yMax + yMin) / 2, plane.FreeEnd.Z);
             _fDoc.Delete(plane.Id);
             plane = _fDoc.FamilyCreate.NewReferencePlane(p1, p2, XYZ.BasisZ, refLevel);
             plane.Name = "Center (Front/Back)";
 
             // Center (Left/Right)
             plane = findElement(typeof(Autodesk.Revit.DB.ReferencePlane), "Center (Left/Right)") as ReferencePlane;
-            p1 = new XYZ((xMax - xMin) / 2, plane.BubbleEnd.Y, plane.BubbleEnd.Z);
-            p2 = new XYZ((xMax - xMin) / 2, plane.FreeEnd.Y, plane.FreeEnd.Z);
+            p1 = new XYZ((xMax + xMin) / 2, plane.BubbleEnd.Y, plane.BubbleEnd.Z);
+            p2 = new XYZ((xMax + xMin) / 2, plane.FreeEnd.Y, plane.FreeEnd.Z);
             _fDoc.Delete(plane.Id);
             plane = _fDoc.FamilyCreate.NewReferencePlane(p1, p2, XYZ.BasisZ, refLevel);
             plane.Name = "Center (Left/Right)";
@@ -202,10 +203,7 @@ namespace CreateRevitFamilies.RvtFamily.Type
 
             //Offset ratio
             double depthOffsetRatio = solid.get_BoundingBox(view).Min.Y;
-            if (UnitSystem.ToLower() == "metric")
-            {
-                depthOffsetRatio = Math.Round((depthOffsetRatio / ConversionFactor),2);
-            }
+            depthOffsetRatio = Math.Round((depthOffsetRatio / ConversionFactor),2);
 
             var centroid = section["aux"]["centroid_point"];
 
