@@ -11,6 +11,8 @@ using CreateRevitFamilies.Models;
 using CreateRevitFamilies.RvtFamily;
 using CreateRevitFamilies.RvtFamily.Type;
 using Newtonsoft.Json.Linq;
+using NorteTec.Services;
+using NorteTec.Util;
 using Xunit;
 
 namespace SeldeZa.Tests
@@ -62,6 +64,8 @@ namespace SeldeZa.Tests
                 Shifted(100, 150, new[] { 0.0, 0 }, new[] { 200.0, 0 }, new[] { 200.0, 300 }, new[] { 0.0, 300 })),
                 200 * 300 - 180 * 280.0, 200, 300, "b h t tb" };
         }
+
+        static JObject Shape(string name) => Shapes().Select(s => (JObject)s[0]).Single(s => (string)s["name"] == name);
 
         static (Application, Document) Project()
         {
@@ -123,21 +127,24 @@ namespace SeldeZa.Tests
         // The solid lies between the Left/Right and Front/Back reference planes, with the centre planes at its middle;
         // making the family again over its saved file succeeds.
         [Theory]
-        [InlineData("rectangle")]
-        [InlineData("channel")]
-        [InlineData("angle")]
-        [InlineData("tbeam")]
-        public void ColumnFamilyPlanesBoundItsSolidAndItCanBeMadeAgain(string shape)
+        [InlineData("R300x500")]
+        [InlineData("C300")]
+        [InlineData("L150x100")]
+        [InlineData("T200")]
+        [InlineData("I400")]
+        [InlineData("RHS200x300")]
+        [InlineData("CHS200x10")]
+        public void ColumnFamilyPlanesBoundItsSolidAndItCanBeMadeAgain(string name)
         {
             var (app, doc) = Project();
-            var section = (JObject)Shapes().Select(s => s[0]).Single(s => (string)((JObject)s)["aux"]["polygons"][0]["shape"] == shape);
+            var section = Shape(name);
             var model = Model(app, doc, section, "metric");
 
             var (_, family) = MakeColumnFamily(model);
 
             var symbol = (FamilySymbol)doc.GetElement(family.GetFamilySymbolIds().Single());
             var box = BoundingBoxXYZ.Of(symbol.symbolGeometry.OfType<Solid>().Single().Edges.SelectMany(e => e.Tessellate()));
-            XYZ Plane(string name) => new FilteredElementCollector(model.FamilyDoc).OfClass(typeof(ReferencePlane)).Cast<ReferencePlane>().Single(p => p.Name == name).BubbleEnd;
+            XYZ Plane(string planeName) => new FilteredElementCollector(model.FamilyDoc).OfClass(typeof(ReferencePlane)).Cast<ReferencePlane>().Single(p => p.Name == planeName).BubbleEnd;
             Assert.Equal(box.Min.X, Plane("Left").X, 9);
             Assert.Equal(box.Max.X, Plane("Right").X, 9);
             Assert.Equal((box.Min.X + box.Max.X) / 2, Plane("Center (Left/Right)").X, 9);
@@ -145,6 +152,44 @@ namespace SeldeZa.Tests
             Assert.Equal(box.Max.Y, Plane("Back").Y, 9);
             Assert.Equal((box.Min.Y + box.Max.Y) / 2, Plane("Center (Front/Back)").Y, 9);
             Assert.Equal("Success", new CreateFamilyService().CreateFamily(Model(app, doc, section, "metric")));
+        }
+
+        [Theory]
+        [InlineData("R300x500")]
+        [InlineData("C300")]
+        [InlineData("L150x100")]
+        [InlineData("T200")]
+        [InlineData("I400")]
+        [InlineData("RHS200x300")]
+        [InlineData("CHS200x10")]
+        public void AnImperialSectionsSolidLiesWhereTheMetricOneDoes(string name)
+        {
+            BoundingBoxXYZ Box(string unitSystem)
+            {
+                var (app, doc) = Project();
+                var model = Model(app, doc, Shape(name), unitSystem);
+                MakeColumnFamily(model);
+                return new FilteredElementCollector(model.FamilyDoc).OfClass(typeof(Extrusion)).Single().get_BoundingBox(null);
+            }
+
+            Assert.Equal(Box("metric").Min.Y * 25.4, Box("imperial").Min.Y, 9);
+        }
+
+        [Fact]
+        public void MakeFamilyGivesTheBeamFamilyOfAHollowCircleWithItsHole()
+        {
+            var (app, doc) = Project();
+            DraneNiaService.unit_system = "METRIC";
+            DraneNiaService.extractPathInst = Path.GetDirectoryName(doc.PathName) + Path.DirectorySeparatorChar;
+            var model = Model(app, doc, Shape("CHS200x10"), "metric");
+            model.StructuralType = StructuralType.Beam;
+
+            var (_, family) = SectionToFamilyUtil.MakeFamily(model);
+
+            // One solid: the 200 mm circle with a 180 mm hole (a 10 mm wall), swept along the beam.
+            var solid = ((FamilySymbol)doc.GetElement(family.GetFamilySymbolIds().Single())).symbolGeometry.OfType<Solid>().Single();
+            var box = BoundingBoxXYZ.Of(solid.Edges.SelectMany(e => e.Tessellate()));
+            Assert.InRange(solid.Volume / (box.Max.X - box.Min.X) / (Math.PI / 4 * (200 * 200 - 180 * 180) / 304.8 / 304.8), 0.99, 1 + 1e-9);
         }
 
         [Fact]

@@ -57,7 +57,7 @@ namespace CreateRevitFamilies.RvtFamily.Type
             AddParameters(section);
             AddDimensions();
             t.Commit();
-            _fDoc.SaveAs(filepath);
+            _fDoc.SaveAs(filepath, new SaveAsOptions { OverwriteExistingFile = true });
             return Result.Succeeded;
         }
 
@@ -141,7 +141,7 @@ namespace CreateRevitFamilies.RvtFamily.Type
             var centroid_point = section.aux["centroid_point"];
             var ownerViewToDimension = _fDoc.GetElement(pBox.OwnerViewId) as View;
 
-            double dimY = pBox.get_BoundingBox(ownerViewToDimension).Min.Y;
+            double dimY = pBox.get_BoundingBox(ownerViewToDimension).Min.Y - (findElement(typeof(ReferencePlane), "Front") as ReferencePlane).BubbleEnd.Y;
             if (UnitSystem.ToLower() == "metric")
             {
                 dimY = Math.Round(dimY * ConversionFactor, 2);
@@ -355,7 +355,7 @@ namespace CreateRevitFamilies.RvtFamily.Type
                 {
                     foreach (Face iteratorFace in ((Autodesk.Revit.DB.Solid)geomObject).Faces)
                     {
-                        var testFace = (PlanarFace)iteratorFace;
+                        var testFace = iteratorFace as PlanarFace;
                         if (testFace != null)
                         {
                             if (testFace.FaceNormal.IsAlmostEqualTo(normal))
@@ -384,7 +384,7 @@ namespace CreateRevitFamilies.RvtFamily.Type
                 {
                     foreach (Face iteratorFace in ((Autodesk.Revit.DB.Solid)geomObject).Faces)
                     {
-                        var testFace = (PlanarFace)iteratorFace;
+                        var testFace = iteratorFace as PlanarFace;
                         if (testFace != null)
                         {
                             if (testFace.FaceNormal.IsAlmostEqualTo(normal))
