@@ -80,6 +80,7 @@ namespace SeldeZa.Tests
             var model = Model("Z", true,
                 new JObject { ["1"] = Node(0, 0, 3), ["2"] = Node(4, 0, 3), ["3"] = Node(4, 5, 3), ["4"] = Node(0, 5, 3) },
                 new JObject { ["1"] = Member(1, 2), ["2"] = Member(2, 3) }, 3);
+            model["sections"]["1"]["name"] = "R200x400/2"; // not a file name: the beam family's file takes "_" for "/"
             model["supports"] = new JObject { ["1"] = new JObject { ["node"] = 1, ["restraint_code"] = "FFFRRR" } };
             model["plates"] = new JObject { ["1"] = new JObject { ["nodes"] = "1,2,3,4", ["thickness"] = 200, ["material_id"] = 1, ["offset"] = 0 } };
             model["pressures"] = new JObject { ["1"] = new JObject { ["plate_id"] = 1, ["x_mag"] = 0, ["y_mag"] = 0, ["z_mag"] = -2 } };
@@ -113,7 +114,7 @@ namespace SeldeZa.Tests
             var first = ((LocationCurve)beams[0].Location).Curve;
             Assert.True(first.GetEndPoint(0).IsAlmostEqualTo(new XYZ(0, 0, 3 / Foot)));
             Assert.True(first.GetEndPoint(1).IsAlmostEqualTo(new XYZ(4 / Foot, 0, 3 / Foot)));
-            Assert.Equal("R200x400_Beam", beams[0].Symbol.FamilyName);
+            Assert.Equal("R200x400_2_Beam", beams[0].Symbol.FamilyName);
             Assert.Equal("Structural Steel", doc.GetElement(beams[0].StructuralMaterialId).Name);
             var manager = AnalyticalToPhysicalAssociationManager.GetAnalyticalToPhysicalAssociationManager(doc);
             Assert.All(All<AnalyticalMember>(doc), m => Assert.Contains(manager.GetAssociatedElementId(m.Id), beams.Select(b => b.Id)));

@@ -51,6 +51,8 @@ namespace NorteTec.Util
             List<string> family_database = new List<string>();
 
             string familyName = section["name"] + "_" + structuralType;
+            // sanitize file name
+            familyName = Regex.Replace(familyName, @"(?!\.\w+$)[\W_]", "_");
             string familyPath = @DraneNiaService.extractPathInst + familyName + ".rfa";
             Family f = null;
             if (!File.Exists(familyPath))
@@ -58,9 +60,6 @@ namespace NorteTec.Util
                 fdoc = doc.Application.NewFamilyDocument(RevitApp.FAMILY_BEAM_TEMPLATE);
                 // Transaction to add Extrusion to the Family Document
                 Transaction tr = new Transaction(fdoc, "Create Sectional Family");
-
-                // sanitize file name
-                familyName = Regex.Replace(familyName, @"(?!\.\w+$)[\W_]", "_");
 
 
                 // CHECK IF FAMILY HAS ALREADY BEEN MADE

@@ -115,7 +115,7 @@ namespace NorteTec.Services
 
                                             var arbFam = famModel.FamilyName;
                                             FamilySymbol fs = null;
-                                            Family f = FindElementByName(doc, typeof(Family), arbFam) as Family;
+                                            Family f = fam ?? FindElementByName(doc, typeof(Family), arbFam) as Family;
                                             if (f != null)
                                             {
                                                 foreach (ElementId s in f.GetFamilySymbolIds())
