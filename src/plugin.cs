@@ -58,16 +58,14 @@ namespace NorteTec.Util
             }
             var members = structure["members"];
             var ufm = new List<int>();
-            int index = 0;
             foreach (var member in members)
             {
 
                 if (member == null)
                 {
-                    index++;
                     continue;
                 }
-                ufm.Add(++index);
+                ufm.Add(int.Parse(((JProperty)member).Name));
             }
             
             var ids = new List<int>();

@@ -47,14 +47,19 @@ namespace SeldeZa.Tests
         }
 
         /// <summary>Writes the model as a .zip in a new folder; returns the zip's absolute path.</summary>
-        static string Zip(string json, string name = "model")
+        static string Zip(string json, string name = "model", string revitFile = null)
         {
             var folder = Path.Combine(Path.GetTempPath(), "import-" + Guid.NewGuid().ToString("N"));
             Directory.CreateDirectory(folder);
             var zip = Path.Combine(folder, name + ".zip");
             using (var archive = ZipFile.Open(zip, ZipArchiveMode.Create))
-            using (var writer = new StreamWriter(archive.CreateEntry(name + ".json").Open()))
-                writer.Write(json);
+            {
+                using (var writer = new StreamWriter(archive.CreateEntry(name + ".json").Open()))
+                    writer.Write(json);
+                if (revitFile != null)
+                    using (var writer = new StreamWriter(archive.CreateEntry(revitFile).Open()))
+                        writer.Write("Revit project");
+            }
             return zip;
         }
 
@@ -157,11 +162,15 @@ namespace SeldeZa.Tests
             var model = Model(axis, true,
                 new JObject { ["1"] = Node(0, 0, 0), ["2"] = Node(0, 3, 0), ["3"] = Node(0, 0, 3) },
                 new JObject { ["1"] = Member(1, 2), ["2"] = Member(1, 3) }, 0, 3);
+            model["gridlines_and_elevations"][1]["gridlines"] = new JArray(new JObject { ["grid_id"] = "A", ["start_x"] = 0, ["start_z"] = -1, ["end_x"] = 0, ["end_z"] = 6 });
 
             var (result, message, app) = Import(Zip(model.ToString()));
 
             Assert.True(result == Result.Succeeded, message);
             var doc = app.ActiveUIDocument.Document;
+            // The grid lies in plan.
+            var grid = All<Grid>(doc).Single().Curve;
+            Assert.Equal(new[] { 0.0, 0.0 }, new[] { grid.GetEndPoint(0).Z, grid.GetEndPoint(1).Z });
             var column = All<FamilyInstance>(doc).Single(f => f.StructuralType == StructuralType.Column);
             var beam = All<FamilyInstance>(doc).Single(f => f.StructuralType == StructuralType.Beam);
             var vertical = axis == "Z" ? new XYZ(0, 0, 3 / Foot) : new XYZ(0, 3 / Foot, 0);
@@ -220,14 +229,77 @@ namespace SeldeZa.Tests
             var doc = app.ActiveUIDocument.Document;
             var wall = All<Wall>(doc).Single();
             Assert.Equal(0.25 / Foot, wall.WallType.Width, 6);
+            Assert.Equal(0, wall.get_BoundingBox(null).Min.Z, 6);
             Assert.True(((LocationCurve)wall.Location).Curve.GetEndPoint(1).IsAlmostEqualTo(new XYZ(4 / Foot, 0, 0)));
             var floors = All<Floor>(doc);
             Assert.Equal(2, floors.Count);
+            Assert.Equal(0.2 / Foot, floors[0].FloorType.GetCompoundStructure().GetWidth(), 6);
+            Assert.Equal(0.15 / Foot, floors[1].FloorType.GetCompoundStructure().GetWidth(), 6);
             var floorTop = floors[0].get_BoundingBox(null).Max.Z;
             Assert.Equal(3 / Foot, floorTop, 6);
             var slabTop = floors[1].get_BoundingBox(null).Max.Z;
             Assert.Equal(2 / Foot, slabTop, 6);
             Assert.Equal(2, All<AnalyticalPanel>(doc).Count);
+        }
+
+        [Fact]
+        public void PlatesOffTheAxesByRoundingOrSlopingDownwardsKeepTheirKind()
+        {
+            // A wall and a floor (with a pressure) leaning by 1e-7 rad, a slab rising along -X and one below zero.
+            var model = Model("Z", true,
+                new JObject
+                {
+                    ["1"] = Node(0, 0, 0), ["2"] = Node(4, 0, 0), ["3"] = Node(4, 0.0000003, 3), ["4"] = Node(0, 0.0000003, 3),
+                    ["5"] = Node(0, 5, 3), ["6"] = Node(4, 5, 3), ["7"] = Node(4, 9, 2.9999996), ["8"] = Node(0, 9, 2.9999996),
+                    ["9"] = Node(4, 10, 0), ["10"] = Node(4, 13, 0), ["11"] = Node(0, 13, 2), ["12"] = Node(0, 10, 2),
+                    ["13"] = Node(0, 15, -2), ["14"] = Node(4, 15, -2), ["15"] = Node(4, 18, 0), ["16"] = Node(0, 18, 0),
+                },
+                new JObject { ["1"] = Member(5, 6) }, 0, 3);
+            model["plates"] = new JObject
+            {
+                ["1"] = new JObject { ["nodes"] = "1,2,3,4", ["thickness"] = 200, ["material_id"] = 1, ["offset"] = 0 },
+                ["2"] = new JObject { ["nodes"] = "5,6,7,8", ["thickness"] = 200, ["material_id"] = 1, ["offset"] = 0 },
+                ["3"] = new JObject { ["nodes"] = "9,10,11,12", ["thickness"] = 200, ["material_id"] = 1, ["offset"] = 0 },
+                ["4"] = new JObject { ["nodes"] = "13,14,15,16", ["thickness"] = 200, ["material_id"] = 1, ["offset"] = 0 },
+            };
+            model["pressures"] = new JObject { ["1"] = new JObject { ["plate_id"] = 2, ["x_mag"] = 0, ["y_mag"] = 0, ["z_mag"] = -2 } };
+
+            var (result, message, app) = Import(Zip(model.ToString()));
+
+            Assert.True(result == Result.Succeeded, message);
+            var doc = app.ActiveUIDocument.Document;
+            Assert.Single(All<Wall>(doc));
+            Assert.Single(All<AreaLoad>(doc));
+            var floors = All<Floor>(doc);
+            Assert.Equal(3, floors.Count);
+            Assert.Equal(2 / Foot, floors[1].get_BoundingBox(null).Max.Z, 6);
+        }
+
+        [Theory]
+        [InlineData(true, 3 / Foot, 3280.83, 999.997, 304.7990612, 200 / (Foot * 1000))]
+        [InlineData(false, 3, 4448.2216152605 / Foot, 4448.2216152605 / Foot, 4448.2216152605 / Foot, 8 / 12.0)]
+        public void AModelThatComesWithARevitFileIsConvertedFromItsOwnUnits(bool metric, double elevation, double force, double lineLoad, double pressure, double thickness)
+        {
+            // An import in the other units first: none of its factors may stay.
+            Import(Zip(Model("Z", !metric, new JObject { ["1"] = Node(0, 0, 0), ["2"] = Node(2, 0, 0) }, new JObject { ["1"] = Member(1, 2) }, 0).ToString()));
+            var model = Model("Z", metric,
+                new JObject { ["1"] = Node(0, 0, 3), ["2"] = Node(2, 0, 3), ["3"] = Node(2, 2, 3), ["4"] = Node(0, 2, 3) },
+                new JObject { ["1"] = Member(1, 2) }, 3);
+            model["plates"] = new JObject { ["1"] = new JObject { ["nodes"] = "1,2,3,4", ["thickness"] = metric ? 200 : 8, ["material_id"] = 1, ["offset"] = 0 } };
+            model["pressures"] = new JObject { ["1"] = new JObject { ["plate_id"] = 1, ["x_mag"] = 0, ["y_mag"] = 0, ["z_mag"] = 1 } };
+            model["point_loads"] = new JObject { ["1"] = new JObject { ["type"] = "n", ["node"] = 2, ["x_mag"] = 0, ["y_mag"] = 0, ["z_mag"] = 1 } };
+            model["distributed_loads"] = new JObject { ["1"] = new JObject { ["member"] = 1, ["x_mag_A"] = 0, ["y_mag_A"] = 0, ["z_mag_A"] = 1, ["x_mag_B"] = 0, ["y_mag_B"] = 0, ["z_mag_B"] = 1, ["position_A"] = 0, ["position_B"] = 100 } };
+
+            // The archive holds the model and a Revit file named like it.
+            var (result, message, app) = Import(Zip(model.ToString(), "frame", "frame.rvt"));
+
+            Assert.True(result == Result.Succeeded, message);
+            var doc = app.ActiveUIDocument.Document;
+            Assert.Equal(elevation, All<Level>(doc).Single(l => l.Name == "L3_SC").Elevation, 6);
+            Assert.Equal(force, All<PointLoad>(doc).Single().ForceVector.Z, 1);
+            Assert.Equal(lineLoad, All<LineLoad>(doc).Single().ForceVector1.Z, 1);
+            Assert.Equal(pressure, All<AreaLoad>(doc).Single().ForceVector1.Z, 1);
+            Assert.Equal(thickness, All<Floor>(doc).Single().FloorType.GetCompoundStructure().GetWidth(), 6);
         }
 
         [Fact]

@@ -51,6 +51,9 @@ namespace SeldeZa.Tests
             var args = Model("ft", new[] { 0, 0, 3.0 }, new[] { 0, 0, -2.0 }, new[] { 4.0, 0, 0 }, new[] { 1.0, 0, 1.0 });
 
             Assert.Equal(new[] { 1, 2 }, GroupingUtil.GroupByVector(args));
+            // Member 1 deleted: the others keep their ids.
+            ((JObject)args["structure"]["members"]).Remove("1");
+            Assert.Equal(new[] { 2 }, GroupingUtil.GroupByVector(args));
         }
 
         [Fact]

@@ -180,10 +180,11 @@ namespace NorteTec.Services {
             {
                 transWall.Start();
                 ElementId defaultWallType = doc.GetDefaultElementTypeId(ElementTypeGroup.WallType);
-                Wall wall = Wall.Create(doc, line, defaultWallType, level.Id, height, lowest_z, false, true);
+                Element wallType = FindElementByName(doc, typeof(WallType), "Wall " + thickness) ?? ((WallType)doc.GetElement(defaultWallType)).Duplicate("Wall " + thickness);
+                Wall wall = Wall.Create(doc, line, wallType.Id, level.Id, height, lowest_z - level.Elevation, false, true);
 
                 CompoundStructure structure = wall.WallType.GetCompoundStructure();
-                int layer_index = structure.GetFirstCoreLayerIndex();
+                int layer_index = 0;
                 var layers = structure.GetLayers();
                 int layers_count = layers.Count;
                 var current_thickness = (DraneNiaService.section_length_conv_factor) * thickness/layers_count;
@@ -244,7 +245,7 @@ namespace NorteTec.Services {
                 plate_curve_loop.Append(x);
             }
 
-            var findFloorType = DraneNiaService.FindElementByName(doc, typeof(FloorType), null);
+            var findFloorType = DraneNiaService.FindElementByName(doc, typeof(FloorType), "Floor " + thickness);
 
             Transaction transFloor = new Transaction(doc, "Create Floors");
             try
@@ -259,7 +260,7 @@ namespace NorteTec.Services {
 
                 Floor floor_obj = null;
 
-                ElementId typeId = Floor.GetDefaultFloorType(doc, false);
+                ElementId typeId = (findFloorType ?? ((FloorType)doc.GetElement(Floor.GetDefaultFloorType(doc, false))).Duplicate("Floor " + thickness)).Id;
                 var curveLoops = new List<CurveLoop> { plate_curve_loop };
 
                 floor_obj = Floor.Create(doc, curveLoops, typeId, floor_level.Id, true, null, 0);
@@ -275,7 +276,7 @@ namespace NorteTec.Services {
                 HandlePlatePressures(doc, structure_obj, level, plate_id, custom_plate_loops, custom_plates);
 
                 CompoundStructure structure = floor_obj.FloorType.GetCompoundStructure();
-                int layer_index = structure.GetFirstCoreLayerIndex();
+                int layer_index = 0;
                 var layers = structure.GetLayers();
                 int layers_count = layers.Count;
                 var current_thickness = (DraneNiaService.section_length_conv_factor) * thickness / layers_count;
@@ -305,8 +306,8 @@ namespace NorteTec.Services {
         {
             bool baseAtZeroZ = false;
             double max_z = 0;
-            double lowest_z = 1000;
-            double highest_z = 0;
+            double lowest_z = double.MaxValue;
+            double highest_z = double.MinValue;
 
             XYZ lowest_XYZ = null;
             XYZ highest_XYZ = null;
@@ -342,7 +343,7 @@ namespace NorteTec.Services {
             if (Math.Abs(highest_XYZ.Subtract(lowest_XYZ).X) > DraneNiaService.tol && Math.Abs(highest_XYZ.Subtract(lowest_XYZ).Y) > DraneNiaService.tol)
             {
                 SlabSlopeExtrusionEnd = Math.Abs(SlopelowestToHighestX) >= Math.Abs(SlopelowestToHighestY) ? Math.Abs(SlopelowestToHighestX) : Math.Abs(SlopelowestToHighestY);
-            }else if (highest_XYZ.Subtract(lowest_XYZ).X < DraneNiaService.tol)
+            }else if (Math.Abs(highest_XYZ.Subtract(lowest_XYZ).X) < DraneNiaService.tol)
             {
                 SlabSlopeExtrusionEnd = Math.Abs(SlopelowestToHighestY);
             }
@@ -393,7 +394,7 @@ namespace NorteTec.Services {
                 Floor slab_obj = null;
                 try
                 {
-                    var slabId = Floor.GetDefaultFloorType(doc, false);
+                    var slabId = (FindElementByName(doc, typeof(FloorType), "Floor " + thickness) ?? ((FloorType)doc.GetElement(Floor.GetDefaultFloorType(doc, false))).Duplicate("Floor " + thickness)).Id;
                     var cur = new List<CurveLoop> { plate_curve_loop };
                     slab_obj = Floor.Create(doc, cur, slabId, slab_level.Id, true, slopeParameter, SlabSlopeExtrusionEnd);
                     Autodesk.Revit.DB.Structure.AnalyticalPanel panel = Autodesk.Revit.DB.Structure.AnalyticalPanel.Create(doc, plate_curve_loop);
@@ -406,7 +407,7 @@ namespace NorteTec.Services {
                 }
 
                 CompoundStructure structure = slab_obj.FloorType.GetCompoundStructure();
-                int layer_index = structure.GetFirstCoreLayerIndex();
+                int layer_index = 0;
                 var layers = structure.GetLayers();
                 int layers_count = layers.Count;
                 var current_thickness = (DraneNiaService.section_length_conv_factor) * thickness / layers_count;

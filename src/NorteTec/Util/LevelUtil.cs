@@ -92,11 +92,11 @@ namespace NorteTec.Util
                                                 if (vertical_axis == "Y")
                                                 {
                                                     start_x = gridline["start_x"].Value;
-                                                    start_z = gridline["start_z"].Value;
-                                                    start_y = 0;
+                                                    start_y = gridline["start_z"].Value;
+                                                    start_z = 0;
                                                     end_x = gridline["end_x"].Value;
-                                                    end_z = gridline["end_z"].Value;
-                                                    end_y = 0;
+                                                    end_y = gridline["end_z"].Value;
+                                                    end_z = 0;
                                                 }
                                                 else
                                                 {

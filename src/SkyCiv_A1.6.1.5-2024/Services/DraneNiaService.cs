@@ -67,11 +67,11 @@ namespace NorteTec.Services
                     matchedLevel = LevelUtil.GetMatchingLevel(allLevels, elementLevelDict, topZ);                  
 
                     // Create the structure (wall, floor, or slab) for the plate
-                    if (Math.Abs(normal.X) == 1 || Math.Abs(normal.Y) == 1)
+                    if (Math.Round(Math.Abs(normal.X), 9) == 1 || Math.Round(Math.Abs(normal.Y), 9) == 1)
                     {
                         CreateWall(doc, platePoints, matchedLevel, thickness);
                     }
-                    else if (Math.Abs(normal.Z) == 1)
+                    else if (Math.Round(Math.Abs(normal.Z), 9) == 1)
                     {
                         // Floor creation based on normal direction
                         try{ CreateFloor(doc, structure_obj, platePoints, matchedLevel, thickness, slabCounter, plateId); slabCounter++; } catch (Exception e) {Console.WriteLine(e);}

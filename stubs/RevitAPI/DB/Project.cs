@@ -187,6 +187,11 @@ namespace Autodesk.Revit.DB
         internal CompoundStructure structure;
         public CompoundStructure GetCompoundStructure() => structure.Copy();
         public void SetCompoundStructure(CompoundStructure structure) { this.structure = structure.Copy(); }
+        public ElementType Duplicate(string name)
+        {
+            if (new FilteredElementCollector(Document).OfClass(typeof(WallType)).Any(t => t.Name == name)) throw new Exceptions.ArgumentException("The name is already in use for a wall type: " + name);
+            return Document.AddElement(new WallType { Name = name, structure = structure.Copy() });
+        }
         public double Width => structure.GetWidth();
         internal override string Describe() => "width " + Document.Num(Width) + " ft";
     }
@@ -196,6 +201,11 @@ namespace Autodesk.Revit.DB
         internal CompoundStructure structure;
         public CompoundStructure GetCompoundStructure() => structure.Copy();
         public void SetCompoundStructure(CompoundStructure structure) { this.structure = structure.Copy(); }
+        public ElementType Duplicate(string name)
+        {
+            if (new FilteredElementCollector(Document).OfClass(typeof(FloorType)).Any(t => t.Name == name)) throw new Exceptions.ArgumentException("The name is already in use for a floor type: " + name);
+            return Document.AddElement(new FloorType { Name = name, structure = structure.Copy() });
+        }
         internal override string Describe() => "thickness " + Document.Num(structure.GetWidth()) + " ft";
     }
 

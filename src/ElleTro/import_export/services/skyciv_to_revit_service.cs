@@ -146,8 +146,11 @@ namespace NorteTec.Services
 
                 var destinationFile = Path.GetFullPath(structureFileName) + "\\" + Path.GetFileName(structureFileName) + ".rvt";
 
-                File.Copy(sourceFile, destinationFile);
-                File.Delete(sourceFile);
+                if (!sourceFile.Equals(destinationFile, StringComparison.OrdinalIgnoreCase))
+                {
+                    File.Copy(sourceFile, destinationFile, true);
+                    File.Delete(sourceFile);
+                }
 
                 opPath = destinationFile;
 
@@ -223,10 +226,11 @@ namespace NorteTec.Services
                         }
                     }
 
-                    section_length_conv_factor = 0.0393701;
+                    section_length_conv_factor = BaseUtil.GetConversionUnit(UnitsEnum.MILLIMETERS, "to");
                     level_conversion_factor = BaseUtil.GetConversionUnit(UnitsEnum.METERS, "to");
-                    force_conv_factor = BaseUtil.GetConversionUnit(UnitsEnum.KIPS, "from") * 3280.83;
+                    force_conv_factor = 3280.83;
                     line_load_conv_factor = 999.997;
+                    area_load_conv_factor = 304.7990612;
                 }
                 else
                 {
@@ -234,6 +238,9 @@ namespace NorteTec.Services
                     length_conv_factor = BaseUtil.GetConversionUnit(UnitsEnum.FEET, "to");
                     section_length_conv_factor = BaseUtil.GetConversionUnit(UnitsEnum.INCHES, "to");
                     force_conv_factor = BaseUtil.GetConversionUnit(UnitsEnum.KIPS, "to");
+                    line_load_conv_factor = BaseUtil.GetConversionUnit(UnitsEnum.KIPPERFEET, "to");
+                    level_conversion_factor = BaseUtil.GetConversionUnit(UnitsEnum.FEET, "to");
+                    area_load_conv_factor = BaseUtil.GetConversionUnit(UnitsEnum.KIPSPERSQUAREFOOT, "to");
                 }
             }
 
