@@ -152,7 +152,12 @@ namespace SeldeZa.Tests
                 var slab = Autodesk.Revit.DB.Floor.Create(doc, new List<CurveLoop> { outline }, floorType.Id, new FilteredElementCollector(doc).OfClass(typeof(Level)).First().Id, true, null, 0);
                 AnalyticalToPhysicalAssociationManager.GetAnalyticalToPhysicalAssociationManager(doc).AddAssociation(AnalyticalPanel.Create(doc, outline).Id, slab.Id);
 
-                var model = Export(ui, "scales-" + unitSystem);
+                // Exported on a machine whose decimal symbol is a comma.
+                var culture = System.Threading.Thread.CurrentThread.CurrentCulture;
+                System.Threading.Thread.CurrentThread.CurrentCulture = new System.Globalization.CultureInfo("de-DE");
+                JObject model;
+                try { model = Export(ui, "scales-" + unitSystem); }
+                finally { System.Threading.Thread.CurrentThread.CurrentCulture = culture; }
 
                 bool metric = unitSystem == UnitSystem.Metric;
                 Assert.Equal(metric ? "m" : "ft", (string)model["settings"]["units"]["length"]);

@@ -373,7 +373,7 @@ namespace NorteTec.Util
                     
                     foreach (var e in Regex.Split(d, @" "))
                     {
-                        if (Double.TryParse(e, out _))
+                        if (Double.TryParse(e.Replace("/", ""), out _))
                         {
                             if (e.Contains("/"))
                             {
@@ -388,7 +388,7 @@ namespace NorteTec.Util
                     }
                 } else
                 {
-                    Double.TryParse(d, out new_d);
+                    Double.TryParse(d, NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out new_d);
                 }
 
                 if (new_d != 0)

@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.Linq;
 using Autodesk.Revit.DB;
 using Autodesk.Revit.DB.Structure;
@@ -103,7 +104,7 @@ namespace NorteTec.Util
                         }
                     }
 
-                    var result = double.TryParse(density, out seldeZaMaterial.Density);
+                    var result = double.TryParse(density, NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out seldeZaMaterial.Density);
                 }
             }
 

@@ -55,8 +55,7 @@ namespace NorteTec.Util
                 }
 
             }
-
-            if (allXEqual)
+            else if (allXEqual)
             {
                var matchingPoints =openingPoints.Where(p => p.X==firstX).ToList();
                 if (matchingPoints.Count==0)
@@ -72,8 +71,7 @@ namespace NorteTec.Util
                     openingPointsInternalRecord = matchingPoints;
                 }
             }
-
-            if (allZEqual)
+            else if (allZEqual)
             {
                 var matchingPoints = openingPoints.Where(p => p.Z == firstZ).ToList();
                 if (matchingPoints.Count == 0)
