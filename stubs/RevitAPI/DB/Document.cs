@@ -58,7 +58,21 @@ namespace Autodesk.Revit.DB
         public override string ToString() => $"{GetType().Name} {Id} \"{Name}\"";
     }
 
-    public class ElementType : Element { }
+    public class ElementType : Element
+    {
+        /// <summary>A new type of this kind under a name not yet in use; its parameters start unset, what else it copies its kind says.</summary>
+        public ElementType Duplicate(string name)
+        {
+            if (new FilteredElementCollector(Document).OfClass(GetType()).Any(t => t.Name == name))
+                throw new Exceptions.ArgumentException("The name is already in use: " + name);
+            var copy = (ElementType)Activator.CreateInstance(GetType());
+            copy.Name = name;
+            CopyTo(copy);
+            return Document.AddElement(copy);
+        }
+
+        internal virtual void CopyTo(ElementType copy) { }
+    }
 
     public partial class Document
     {

@@ -84,16 +84,7 @@ namespace Autodesk.Revit.DB
 
     public partial class View3D : View { }
 
-    public partial class TextNoteType : ElementType
-    {
-        /// <summary>A new text note type under a name not yet in use; its parameters start unset.</summary>
-        public ElementType Duplicate(string name)
-        {
-            if (new FilteredElementCollector(Document).OfClass(typeof(TextNoteType)).Any(t => t.Name == name))
-                throw new Exceptions.ArgumentException("The name is already in use for a text note type: " + name);
-            return Document.AddElement(new TextNoteType { Name = name });
-        }
-    }
+    public partial class TextNoteType : ElementType { }
 
     public class Color
     {
@@ -196,11 +187,7 @@ namespace Autodesk.Revit.DB
         internal CompoundStructure structure;
         public CompoundStructure GetCompoundStructure() => structure.Copy();
         public void SetCompoundStructure(CompoundStructure structure) { this.structure = structure.Copy(); }
-        public ElementType Duplicate(string name)
-        {
-            if (new FilteredElementCollector(Document).OfClass(typeof(WallType)).Any(t => t.Name == name)) throw new Exceptions.ArgumentException("The name is already in use for a wall type: " + name);
-            return Document.AddElement(new WallType { Name = name, structure = structure.Copy() });
-        }
+        internal override void CopyTo(ElementType copy) => ((WallType)copy).structure = structure.Copy();
         public double Width => structure.GetWidth();
         internal override string Describe() => "width " + Document.Num(Width) + " ft";
     }
@@ -210,11 +197,7 @@ namespace Autodesk.Revit.DB
         internal CompoundStructure structure;
         public CompoundStructure GetCompoundStructure() => structure.Copy();
         public void SetCompoundStructure(CompoundStructure structure) { this.structure = structure.Copy(); }
-        public ElementType Duplicate(string name)
-        {
-            if (new FilteredElementCollector(Document).OfClass(typeof(FloorType)).Any(t => t.Name == name)) throw new Exceptions.ArgumentException("The name is already in use for a floor type: " + name);
-            return Document.AddElement(new FloorType { Name = name, structure = structure.Copy() });
-        }
+        internal override void CopyTo(ElementType copy) => ((FloorType)copy).structure = structure.Copy();
         internal override string Describe() => "thickness " + Document.Num(structure.GetWidth()) + " ft";
     }
 
