@@ -168,6 +168,7 @@ namespace SeldeZa.Tests
             Assert.False(succeeded);
             string form = Assert.Single(forms);
             Assert.StartsWith("S3DAnalysisErrorForm: Analysis has failed due to below errors | The model is unstable: it has no supports", form);
+            Assert.EndsWith(" | OK", form);
             Assert.False(File.Exists(Path.Combine(Path.GetDirectoryName(zip), "unstable", "unstable_results.json")));
             Assert.Empty(Tags(app.ActiveUIDocument.Document));
             Assert.All(app.GetRibbonPanels().Single().GetItems(), item => Assert.True(item.Enabled));

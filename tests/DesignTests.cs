@@ -79,17 +79,18 @@ namespace SeldeZa.Tests
         public void AFailedCheckShowsTheMessageInTheErrorForm()
         {
             var uiApplication = Imported(TwoBeams(false));
-            string shown = null;
+            string shown = null, button = null;
             var command = new ElleTro.RevitCommandDesign();
             var data = new ExternalCommandData { Application = uiApplication, JournalData = Journal };
             string message = "";
             Result result;
-            using (WhenShown<S3DDesignErrorForm>(f => shown = f.Controls.OfType<LinkLabel>().Single().Text))
+            using (WhenShown<S3DDesignErrorForm>(f => { shown = f.Controls.OfType<LinkLabel>().Single().Text; button = f.Controls.OfType<Button>().SingleOrDefault()?.Text; }))
                 result = command.Execute(data, ref message, new ElementSet());
 
             Assert.Equal(Result.Failed, result);
             Assert.StartsWith("The model is unstable: it has no supports", message);
             Assert.StartsWith(message.Replace(",", Environment.NewLine), shown);
+            Assert.Equal("OK", button);
             Assert.Empty(new FilteredElementCollector(uiApplication.ActiveUIDocument.Document).OfClass(typeof(TextNote)));
         }
 

@@ -204,6 +204,26 @@ namespace SeldeZa.Tests
         }
 
         [Fact]
+        public void OffsetsOfAnImportedColumnAndBeamExportAsTheyWereImported()
+        {
+            var source = JObject.Parse(PortalFrame);
+            // Column 1: its base 50 mm up, its top 30 mm down; beam 2 (200 mm wide): its end extended by 50 mm, 20 mm aside.
+            source["members"]["1"]["offset_Ax"] = 50;
+            source["members"]["1"]["offset_Bx"] = -30;
+            foreach (var (key, value) in new[] { ("offset_Bx", -150), ("offset_Az", 20), ("offset_Bz", 20) }) source["members"]["2"][key] = value;
+
+            var model = ImportAndExport(source.ToString());
+
+            var nodes = (JObject)model["nodes"];
+            JToken MemberAt(string a, string b) => model["members"].Children<JProperty>().Select(p => p.Value)
+                .Single(m => Point(nodes[(string)m["node_A"]]) == a && Point(nodes[(string)m["node_B"]]) == b);
+            var column = MemberAt("0 0 0", "0 0 3");
+            Assert.Equal(new[] { 50.0, -30 }, new[] { (double)column["offset_Ax"], (double)column["offset_Bx"] });
+            var beam = MemberAt("0 0 3", "5 0 3");
+            Assert.Equal(new[] { -150.0, 20, 20 }, new[] { (double)beam["offset_Bx"], (double)beam["offset_Az"], (double)beam["offset_Bz"] });
+        }
+
+        [Fact]
         public void SupportsTakeTheirCodesFromBoundaryConditionsAndMembersTheirsFromReleasesAndNumbers()
         {
             var (ui, doc) = NewDocument(UnitSystem.Metric);
@@ -294,6 +314,26 @@ namespace SeldeZa.Tests
         }
 
         [Fact]
+        public void AWallWithADoorAtAnOutlineCornerAndAWindowKeepsItsOtherNodeIdsWhole()
+        {
+            var (ui, doc) = NewDocument(UnitSystem.Metric);
+            var level = new FilteredElementCollector(doc).OfClass(typeof(Level)).First();
+            var wall = Wall.Create(doc, Line.CreateBound(Ft(0, 20, 0), Ft(10, 20, 0)), doc.GetDefaultElementTypeId(ElementTypeGroup.WallType), level.Id, 10, 0, false, true);
+            // The outline starts at the door's corner: the member's nodes come first (1, 2), then the door's (3 to 6), the window's, the outline's.
+            var panel = AnalyticalPanel.Create(doc, Loop(Ft(2, 20, 0), Ft(10, 20, 0), Ft(10, 20, 10), Ft(0, 20, 10), Ft(0, 20, 0)));
+            AnalyticalOpening.Create(doc, Loop(Ft(2, 20, 0), Ft(4, 20, 0), Ft(4, 20, 3), Ft(2, 20, 3)), panel.Id);
+            AnalyticalOpening.Create(doc, Loop(Ft(6, 20, 5), Ft(8, 20, 5), Ft(8, 20, 7), Ft(6, 20, 7)), panel.Id);
+            AnalyticalToPhysicalAssociationManager.GetAnalyticalToPhysicalAssociationManager(doc).AddAssociation(panel.Id, wall.Id);
+            Member(doc, Ft(0, 0, 0), Ft(10, 0, 0));
+
+            var model = Export(ui, "door");
+
+            var plate = model["plates"].Children<JProperty>().Single().Value;
+            Assert.Equal("11,12,13,14", (string)plate["nodes"]);
+            Assert.Equal(new[] { "3,4,5,6", "7,8,9,10" }, plate["holes"].Select(h => (string)h));
+        }
+
+        [Fact]
         public void ADocumentWithNothingToExportShowsTheExportErrorFormAndFails()
         {
             var (ui, doc) = NewDocument(UnitSystem.Metric);
@@ -304,7 +344,9 @@ namespace SeldeZa.Tests
                 foreach (var form in Application.OpenForms.OfType<S3DExportErrorForm>().ToList())
                 {
                     shown = string.Join("\n", form.Controls.Cast<Control>().Select(c => c.Text));
-                    form.Close();
+                    // The user closes it with its OK button.
+                    var ok = form.Controls.OfType<Button>().SingleOrDefault(b => b.Text == "OK");
+                    if (ok != null) ok.PerformClick(); else form.Close();
                 }
             };
             timer.Start();
@@ -319,6 +361,7 @@ namespace SeldeZa.Tests
             Assert.Equal(Result.Failed, result);
             Assert.Equal("The document holds no analytical members or plates to export.", message);
             Assert.Contains(message, shown);
+            Assert.EndsWith("\nOK", shown);
             Assert.False(File.Exists(path));
             Assert.All(ui.GetRibbonPanels().Single().GetItems(), item => Assert.True(item.Enabled));
         }

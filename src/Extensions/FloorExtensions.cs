@@ -189,7 +189,7 @@ namespace NorteTec.Extensions
                     Math.Round(planarFace.FaceNormal.Z, 2)
                     );
 
-                if (normal.IsAlmostEqualTo(XYZ.BasisZ, 0.1) || normal.IsAlmostEqualTo(-XYZ.BasisZ, 0.1))
+                if (normal.IsAlmostEqualTo(XYZ.BasisZ, 0.1))
                 {
                     topFace = planarFace;
                 }
@@ -284,7 +284,7 @@ namespace NorteTec.Extensions
 
             //add start and end points, accounting for the 0.1 factor and revit round off
             XYZ pz = p1 + 0.1 * XYZ.BasisZ;
-            if (NodeUtil.IsEqual(points[0], pz))
+            if (points.Count > 0 && NodeUtil.IsEqual(points[0], pz))
             {
                 points.RemoveAll(p => NodeUtil.IsEqual(p, pz));
             }

@@ -91,9 +91,12 @@ namespace NorteTec.Forms
 
 
             this.okButton = new System.Windows.Forms.Button();
+            this.okButton.Text = "OK";
+            this.okButton.Dock = DockStyle.Bottom;
             this.okButton.Click += new System.EventHandler(this.OkButtonClicked);
             this.Controls.Add(this.errorHeaderLabel);
             this.Controls.Add(this.errorLabel);
+            this.Controls.Add(this.okButton);
 
             this.Size = new Size(calculatedwidth + 100, height + 100);
         }

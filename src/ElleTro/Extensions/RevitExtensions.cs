@@ -346,9 +346,9 @@ namespace ElleTro.Extensions
 
                         plate.nodesStr = plate.nodesStr.Replace("," + id + ",", ",");
                         if (plate.nodesStr.StartsWith(id + ","))
-                            plate.nodesStr = plate.nodesStr.Replace(id + ",", "");
+                            plate.nodesStr = plate.nodesStr.Substring(id.Length + 1);
                         if (plate.nodesStr.EndsWith("," + id))
-                            plate.nodesStr = plate.nodesStr.Replace("," + id, "");
+                            plate.nodesStr = plate.nodesStr.Substring(0, plate.nodesStr.Length - id.Length - 1);
                     }
 
                     if (string.IsNullOrWhiteSpace(openingsArray[i]))
@@ -1065,16 +1065,19 @@ namespace ElleTro.Extensions
                         else
                         {
                             member = members.Where(m => m.NodeB == startPointNode.Index && m.NodeA == endPointNode.Index).FirstOrDefault();
-                            if (member != null && memberParamInt != 0)
+                            if (member != null)
                             {
-                                Member existingMember = members.Where(m => m.Index == memberParamInt).FirstOrDefault();
-                                if (existingMember != null)
+                                if (memberParamInt != 0)
                                 {
-                                    existingMember.Index = members.Max(x => x.Index) + 1;
+                                    Member existingMember = members.Where(m => m.Index == memberParamInt).FirstOrDefault();
+                                    if (existingMember != null)
+                                    {
+                                        existingMember.Index = members.Max(x => x.Index) + 1;
+                                    }
+                                    member.Index = memberParamInt;
                                 }
-                                member.Index = memberParamInt;
-                                member.FixityA = GetReleaseCode(fx1) + GetReleaseCode(fy1) + GetReleaseCode(fz1) + GetReleaseCode(mx1) + GetReleaseCode(my1) + GetReleaseCode(mz1);
-                                member.FixityB = GetReleaseCode(fx2) + GetReleaseCode(fy2) + GetReleaseCode(fz2) + GetReleaseCode(mx2) + GetReleaseCode(my2) + GetReleaseCode(mz2);
+                                member.FixityA = GetReleaseCode(fx2) + GetReleaseCode(fy2) + GetReleaseCode(fz2) + GetReleaseCode(mx2) + GetReleaseCode(my2) + GetReleaseCode(mz2);
+                                member.FixityB = GetReleaseCode(fx1) + GetReleaseCode(fy1) + GetReleaseCode(fz1) + GetReleaseCode(mx1) + GetReleaseCode(my1) + GetReleaseCode(mz1);
                             }
                         }
                     }

@@ -62,7 +62,7 @@ namespace NorteTec.Services
 
                     client.Timeout = TimeSpan.FromMinutes(timeout);
 
-                    var response = client.PostAsync(_apiUrl, writeApiBody).Result;
+                    var response = await client.PostAsync(_apiUrl, writeApiBody);
                     JObject resObject = JObject.Parse(await response.Content.ReadAsStringAsync());
 
                     apiResponse.responseMessage = response;
@@ -90,7 +90,7 @@ namespace NorteTec.Services
 
                     client.Timeout = TimeSpan.FromMinutes(timeout);
 
-                    var response = client.PostAsync(_apiUrl, writeApiBody).Result;
+                    var response = await client.PostAsync(_apiUrl, writeApiBody);
                     JObject resObject = JObject.Parse(await response.Content.ReadAsStringAsync());
 
 
@@ -329,7 +329,7 @@ namespace NorteTec.Services
 
             //Construct Blank Model Objects   
             ModelObject.projectName = modelName;
-
+            ModelObject.Settings.UnitSystem = unitSystem;
 
             var selectedUnitSystem = ModelObject.Settings.UnitSystem;
             if (selectedUnitSystem == "METRIC")

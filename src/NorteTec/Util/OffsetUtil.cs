@@ -92,7 +92,7 @@ namespace NorteTec.Util
                     {
                         if (offsetBx != 0)
                         {
-                           var  end_value = offsetBx - 0.5 * b;
+                           var  end_value = offsetBx + 0.5 * b;
                             end_value = end_value * (-1) * unit_factor_distance;
 
                             element.get_Parameter(BuiltInParameter.END_EXTENSION).Set(end_value);
@@ -102,20 +102,20 @@ namespace NorteTec.Util
 
                     break;
                 case StructuralType.Column:
-                    Parameter insertionParameterX = element.get_Parameter(BuiltInParameter.COLUMN_LOCATION_MARK);
-                    Parameter rotationParameterY = element.get_Parameter(BuiltInParameter.COLUMN_ROTATION_PARAM);
+                    Parameter topOffsetParameter = element.get_Parameter(BuiltInParameter.FAMILY_TOP_LEVEL_OFFSET_PARAM);
+                    Parameter baseOffsetParameter = element.get_Parameter(BuiltInParameter.FAMILY_BASE_LEVEL_OFFSET_PARAM);
 
-                    if (insertionParameterX != null)
+                    if (topOffsetParameter != null)
                     {
 
-                        insertionParameterX.Set(offsetBx * unit_factor_distance);
+                        topOffsetParameter.Set(offsetBx * unit_factor_distance);
                     }
 
-                    // Check if the rotation parameter exists and set its value
-                    if (rotationParameterY != null)
+                    // Check if the base offset parameter exists and set its value
+                    if (baseOffsetParameter != null)
                     {
 
-                        rotationParameterY.Set(offsetAx * unit_factor_distance);
+                        baseOffsetParameter.Set(offsetAx * unit_factor_distance);
                     }
                     
                     break;
@@ -155,8 +155,8 @@ namespace NorteTec.Util
                                 buffer_Ax = buffer_Az_param.AsDouble();
                                 buffer_Ax = buffer_Ax * UnitFactorDistance;
 
-                                offset_Az = 1 * buffer_Ax;
-                                offset_Bz = 1 * buffer_Ax;
+                                offset_Az = -1 * buffer_Ax;
+                                offset_Bz = -1 * buffer_Ax;
                             }
                             
                         }else  if ("Independent".Equals(val))
@@ -181,14 +181,14 @@ namespace NorteTec.Util
                                 buffer_Ax = buffer_Az_param.AsDouble();
                                 buffer_Ax = buffer_Ax * UnitFactorDistance;
 
-                                offset_Az = 1 * buffer_Ax;
+                                offset_Az = -1 * buffer_Ax;
                             }
                             Parameter buffer_Bz_param = element.get_Parameter(BuiltInParameter.END_Y_OFFSET_VALUE);
                             if (buffer_Bz_param != null)
                             {
                                 buffer_By = buffer_Bz_param.AsDouble();
                                 buffer_By = buffer_By * UnitFactorDistance;
-                                offset_Bz = 1 * buffer_By;
+                                offset_Bz = -1 * buffer_By;
                             }
 
                            
@@ -240,7 +240,7 @@ namespace NorteTec.Util
                     break;
 
                 case StructuralType.Column:
-                    Parameter column_Bx_param = element.get_Parameter(BuiltInParameter.COLUMN_LOCATION_MARK);
+                    Parameter column_Bx_param = element.get_Parameter(BuiltInParameter.FAMILY_TOP_LEVEL_OFFSET_PARAM);
                     if (column_Bx_param != null)
                     {
                         buffer_By = column_Bx_param.AsDouble();
@@ -248,7 +248,7 @@ namespace NorteTec.Util
                         offset_Bx = buffer_By;
                     }
 
-                    Parameter column_Ax_param = element.get_Parameter(BuiltInParameter.COLUMN_ROTATION_PARAM);
+                    Parameter column_Ax_param = element.get_Parameter(BuiltInParameter.FAMILY_BASE_LEVEL_OFFSET_PARAM);
                     if (column_Ax_param != null)
                     {
                         buffer_Ax = column_Ax_param.AsDouble();
