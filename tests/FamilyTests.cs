@@ -125,7 +125,7 @@ namespace SeldeZa.Tests
         }
 
         // The solid lies between the Left/Right and Front/Back reference planes, with the centre planes at its middle;
-        // making the family again over its saved file succeeds.
+        // making the family again over its saved file succeeds; an imperial section's solid lies as the metric one does.
         [Theory]
         [InlineData("R300x500")]
         [InlineData("C300")]
@@ -152,27 +152,10 @@ namespace SeldeZa.Tests
             Assert.Equal(box.Max.Y, Plane("Back").Y, 9);
             Assert.Equal((box.Min.Y + box.Max.Y) / 2, Plane("Center (Front/Back)").Y, 9);
             Assert.Equal("Success", new CreateFamilyService().CreateFamily(Model(app, doc, section, "metric")));
-        }
-
-        [Theory]
-        [InlineData("R300x500")]
-        [InlineData("C300")]
-        [InlineData("L150x100")]
-        [InlineData("T200")]
-        [InlineData("I400")]
-        [InlineData("RHS200x300")]
-        [InlineData("CHS200x10")]
-        public void AnImperialSectionsSolidLiesWhereTheMetricOneDoes(string name)
-        {
-            BoundingBoxXYZ Box(string unitSystem)
-            {
-                var (app, doc) = Project();
-                var model = Model(app, doc, Shape(name), unitSystem);
-                MakeColumnFamily(model);
-                return new FilteredElementCollector(model.FamilyDoc).OfClass(typeof(Extrusion)).Single().get_BoundingBox(null);
-            }
-
-            Assert.Equal(Box("metric").Min.Y * 25.4, Box("imperial").Min.Y, 9);
+            // The same numbers in inches: the solid lies where the metric one does, 25.4 times as far out.
+            var imperial = Model(app, doc, section, "imperial");
+            MakeColumnFamily(imperial);
+            Assert.Equal(box.Min.Y * 25.4, new FilteredElementCollector(imperial.FamilyDoc).OfClass(typeof(Extrusion)).Single().get_BoundingBox(null).Min.Y, 9);
         }
 
         [Fact]
