@@ -217,13 +217,17 @@ namespace SeldeZa.Tests
         }
 
         [Fact]
-        public void AModelInAFolderOfTheZipImports()
+        public void AModelInAFolderOfTheZipImportsAndTheSameArchiveAgain()
         {
             var model = Model("Z", true, new JObject { ["1"] = Node(0, 0, 3), ["2"] = Node(4, 0, 3) }, new JObject { ["1"] = Member(1, 2) }, 3);
+            var zip = Zip(model.ToString(), "frame", "frame");
 
-            var (result, message, app) = Import(Zip(model.ToString(), "frame", "frame"));
+            var (result, message, app) = Import(zip);
 
             Assert.True(result == Result.Succeeded, message);
+            Assert.Single(All<FamilyInstance>(app.ActiveUIDocument.Document));
+            // Again, in the same session, over the files of the first import: the beam's family file is loaded again.
+            Assert.True(RevitHost.Program.Run(app, "RevitCommandImport", new Dictionary<string, string> { ["zip"] = zip }));
             Assert.Single(All<FamilyInstance>(app.ActiveUIDocument.Document));
         }
 

@@ -97,6 +97,10 @@ namespace NorteTec.Util
                     doc.LoadFamily(familyPath, out f);
                 }
             }
+            else
+            {
+                doc.LoadFamily(familyPath, out f);
+            }
             family_database.Add(familyName);
 
             return (familyPath, f);

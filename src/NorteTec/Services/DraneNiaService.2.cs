@@ -36,7 +36,7 @@ namespace NorteTec.Services
                         Directory.CreateDirectory(Path.GetDirectoryName(destinationPath));
                         if (entry.Name != "")
                         {
-                            entry.ExtractToFile(destinationPath);
+                            entry.ExtractToFile(destinationPath, true);
                         }
                     }
                 }
