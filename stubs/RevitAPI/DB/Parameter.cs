@@ -18,8 +18,6 @@ namespace Autodesk.Revit.DB
         BOUNDARY_RESTRAINT_X = -1009,
         BOUNDARY_RESTRAINT_Y = -1010,
         BOUNDARY_RESTRAINT_Z = -1011,
-        COLUMN_LOCATION_MARK = -1012,
-        COLUMN_ROTATION_PARAM = -1013,
         DATUM_TEXT = -1014,
         END_EXTENSION = -1015,
         END_Y_OFFSET_VALUE = -1016,

@@ -29,7 +29,7 @@ namespace Autodesk.Revit.DB
     {
         static readonly BuiltInParameter[] columnParameters =
         {
-            BuiltInParameter.FAMILY_BASE_LEVEL_PARAM, BuiltInParameter.FAMILY_TOP_LEVEL_PARAM, BuiltInParameter.COLUMN_LOCATION_MARK,
+            BuiltInParameter.FAMILY_BASE_LEVEL_PARAM, BuiltInParameter.FAMILY_TOP_LEVEL_PARAM,
             BuiltInParameter.FAMILY_BASE_LEVEL_OFFSET_PARAM, BuiltInParameter.FAMILY_TOP_LEVEL_OFFSET_PARAM, BuiltInParameter.STRUCTURAL_MATERIAL_PARAM,
         };
         static readonly BuiltInParameter[] beamParameters =
